@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class HorizontalSelectorCallBack : MonoBehaviour {
+
+    public void OnValueChange()
+    {
+        int value = gameObject.GetComponent<Michsky.UI.ModernUIPack.HorizontalSelector>().index;
+
+        Widget w = Widget.GetWidget(gameObject);
+        if (w != null)
+        {
+            XmlAttrib attr = w.GetSharedVar(XmlAttrib.currentSelectionKey.key);
+            w.UpdateAttrib(XmlAttrib.currentSelectionKey.key, value.ToString());
+        }
+
+
+
+    }
+}

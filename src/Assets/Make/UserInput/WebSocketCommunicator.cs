@@ -1,0 +1,183 @@
+using AlrotecUnity;
+using System;
+using System.Collections.Generic;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+public class WebSocketCommunicator : MonoBehaviour
+{
+    public string domain = "ws://192.168.0.105:8775";
+
+    public ClientWebSocket clientWebSocket;
+    private string websocketReply = "";
+
+    public PageManager pageManager;
+
+    private float flashTimeS = 0.5f;
+    private int timeoutS = 5;
+
+    private bool updateConnectionLED = true;
+    public GameObject connectionStatusLED;
+    public GameObject connectionStatusLabel;
+    public GameObject tickbox;
+    private bool connectedToSocket = false;
+    private bool connectedToManager = false;
+    private bool tryConnect = true;
+    public GameObject ipAddressInputField;
+    public PanelManager panelManager;
+
+    private void Awake()
+    {
+        this.txMsgQueueWebsockets = new List<string>();
+        clientWebSocket = new ClientWebSocket();
+    }
+
+    // Start is called before the first frame update
+    private void Start()
+    {
+        this.SetupWebClient();
+    }
+   // Update is called once per frame
+    void Update()
+    {
+        if (clientWebSocket.State == WebSocketState.Open && this.websocketConnected)
+        {
+            if (this.webTxMsg.Count > 0)
+            {
+                for (int i = 0; i < webTxMsg.Count; i++)
+                {
+                    AlrotecMsg msg = webTxMsg[i];
+                    if (msg.type != AlrotecMsgType.NOTHING)
+                    {
+                        for (int j = i+1; j < webTxMsg.Count; j++)
+                        {
+                            AlrotecMsg msg2 = webTxMsg[j];
+                            if (msg2.name == msg.name && msg2.property == msg.property && msg2.type == msg.type)
+                            {
+                                msg.type = AlrotecMsgType.NOTHING;
+                                msg = msg2;    
+                            }
+                        }
+                        this.SendMessageToServer(msg);
+                        msg.type = AlrotecMsgType.NOTHING;
+                    }
+                }
+                webTxMsg.Clear();
+            }
+        }
+    }
+
+    public List<AlrotecMsg> webTxMsg;
+    private bool msgRecieved;
+    private bool msgSent;
+    public List<string> txMsgQueueWebsockets;
+    private bool websocketConnected;
+    public GameObject rxMsgLED = null;
+    public GameObject rxMsgLabel = null;
+    private float rxMsgLastRecieved;
+    private bool rxMsgLedOn;
+    private int totalrxMsg;
+
+    public GameObject txMsgLED = null;
+    public GameObject txMsgLabel = null;
+    private float txMsgLastSent;
+    private bool txMsgLedOn;
+    private int totaltxMsg;
+
+    public static bool isLive = true;
+
+    private async void SetupWebClient()
+    {
+        try
+        {
+            Uri uri = new Uri("ws://127.0.0.1:8765");
+            await this.clientWebSocket.ConnectAsync(uri, System.Threading.CancellationToken.None);
+            if (clientWebSocket.State == WebSocketState.Open)
+            {
+                var bytesToSend = new System.ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes("<opencap type='command'> <connect netid='mopencapapi' timeout='50' user='' password='' sharedgroup='Group1' acceptevents='1' protocolversion='1.1' /> </opencap>"));
+                await this.clientWebSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, System.Threading.CancellationToken.None);
+                while (true)
+                {
+                    var bytesReceived = new System.ArraySegment<byte>(new byte[1024]);
+                    WebSocketReceiveResult result = await this.clientWebSocket.ReceiveAsync(bytesReceived, System.Threading.CancellationToken.None);
+                    Debug.Log(System.Text.Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count));
+                    string responseMessage = System.Text.Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count);
+                }
+
+            }
+            Debug.Log("Connected");
+
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogError("Failed" + e.Message);
+        }
+    }
+
+    public void SendMessageToServer(AlrotecMsg sendMsg)
+    {
+        this.msgSent = true;
+        totaltxMsg++;
+        string txMsg = "";
+        if (sendMsg.sharedVarObj != null && sendMsg.sharedVarObj.GetVarType() == SharedVarType.ENUM)
+        {
+            string[][] items = sendMsg.sharedVarObj.GetItems();
+            foreach (var item in items)
+            {
+                if (item[0] == sendMsg.value)
+                {
+                    sendMsg.value = item[0];
+                    break;
+                }
+            }
+        }
+
+        switch (sendMsg.type)
+        {
+            case AlrotecMsgType.SET_OBJECT_VAL:
+                txMsg = "<opencap type='command'> <setproperty object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' property='" + System.Security.SecurityElement.Escape(sendMsg.property) + "' value='" + System.Security.SecurityElement.Escape(sendMsg.value) + "'/> </opencap>";
+                break;
+
+            case AlrotecMsgType.START_TASK:
+                txMsg = "<opencap type='command'> <perform object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' action='starttask'/> </opencap>";
+                break;
+
+            case AlrotecMsgType.PAUSE_TASK:
+                txMsg = "<opencap type='command'> <perform object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' action='pausetask'/> </opencap>";
+                break;
+
+            case AlrotecMsgType.STOP_TASK:
+                txMsg = "<opencap type='command'> <perform object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' action='stoptask'/> </opencap>";
+                break;
+
+            default:
+                return;
+        }
+        byte[] byteMessage = System.Text.Encoding.ASCII.GetBytes(txMsg);
+        txMsgQueueWebsockets.Add(txMsg);
+        SendWebMessage(txMsg);
+    }
+    private async void SendWebMessage(string _msg)
+    {
+        if (clientWebSocket.State != WebSocketState.Open) return;
+
+        while (txMsgQueueWebsockets.Count > 0)
+        {
+            System.ArraySegment<byte> bytesToSend = new System.ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes(txMsgQueueWebsockets[0]));
+            await this.clientWebSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, System.Threading.CancellationToken.None);
+            txMsgQueueWebsockets.RemoveAt(0);
+        }
+    }
+
+    public void QueueMessage(AlrotecMsg msg)
+    {
+        lock (this.webTxMsg)
+        {
+            webTxMsg.Add(msg);
+        }
+    }
+}

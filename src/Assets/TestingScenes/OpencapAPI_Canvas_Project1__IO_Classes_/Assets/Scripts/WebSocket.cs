@@ -1,0 +1,78 @@
+using System;
+using System.Net.WebSockets;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+public class WebSocket : MonoBehaviour
+{
+    public string domain = "ws://localhost:8765";
+
+    public ClientWebSocket clientWebSocket;
+
+    public Text recieveText;
+    public Text input;
+
+    int count;
+    private void Awake()
+    {
+        this.clientWebSocket = new ClientWebSocket();
+    }
+
+    private void Start()
+    {
+        this.SetupWebClient();
+    }
+
+    private void Update()
+    {
+        if (clientWebSocket.State == WebSocketState.Open)
+        {
+
+        }
+    }
+
+    public async void SetupWebClient()
+    {
+        try
+        {
+            Uri uri = new Uri("ws://192.168.0.105:8765");
+            await this.clientWebSocket.ConnectAsync(uri, System.Threading.CancellationToken.None);
+            if (clientWebSocket.State == WebSocketState.Open)
+            {
+                var bytesToSend = new System.ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes("<opencap type='command'> <connect netid='mopencapapi' timeout='50' user='' password='' sharedgroup='Group1' acceptevents='1' protocolversion='1.1' /> </opencap>"));
+                await this.clientWebSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, System.Threading.CancellationToken.None);
+                while (true)
+                {
+                    var bytesReceived = new System.ArraySegment<byte>(new byte[1024]);
+                    WebSocketReceiveResult result = await this.clientWebSocket.ReceiveAsync(bytesReceived, System.Threading.CancellationToken.None);
+                    Debug.Log(System.Text.Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count));
+                    string responseMessage = System.Text.Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count);
+                    recieveText.text = responseMessage;
+                }
+
+            }
+            Debug.Log("Connected");
+
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogError("Failed" + e.Message);
+        }
+    }
+
+    public void SendMessageToServer()
+    {
+        string txMsg = input.text;
+        byte[] byteMessage = System.Text.Encoding.ASCII.GetBytes(txMsg);
+        this.SendWebMessage(txMsg);
+    }
+    private async void SendWebMessage(string _msg)
+    {
+        if (clientWebSocket.State == WebSocketState.Open)
+        {
+            System.ArraySegment<byte> containerToSend = new System.ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes(_msg));
+           await this.clientWebSocket.SendAsync(containerToSend, WebSocketMessageType.Text, true, System.Threading.CancellationToken.None);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+using Michsky.UI.ModernUIPack;
+using SFB;
+using Klak.Ndi;
+
+public class MedialonTypeInputField : MonoBehaviour
+{
+    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_INPUT_FIELD;
+
+    public void OnChange()
+    {
+        string text = "";
+        if (gameObject.GetComponent<Text>())
+        {
+            text = gameObject.GetComponent<Text>().text;
+        }
+        else if (gameObject.GetComponent<TextMeshProUGUI>())
+        {
+            text = gameObject.GetComponent<TextMeshProUGUI>().text;
+        }
+        else if (gameObject.GetComponent<TMP_InputField>())
+        {
+            text = gameObject.GetComponent<TMP_InputField>().text;
+        }
+        Widget.GetWidget(gameObject).UpdateAttrib(XmlAttrib.textKey.key, text, true);
+    }
+
+}

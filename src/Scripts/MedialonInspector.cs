@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using Michsky.UI.ModernUIPack;
+using Klak.Ndi;
+using SFB;
+
+
+public class InspectorCallBack : MonoBehaviour
+{
+    static bool addedToStak = false;
+    static int wait = 0;
+    MedialonInspector medialonInspector;
+    PanelManager panelManager;
+    public string keyBinding { get; set; }
+
+    void Start()
+    {
+        if (GameObject.Find("Panel-Screen"))
+        {
+            medialonInspector = GameObject.Find("Panel-Screen").gameObject.GetComponent<MedialonInspector>();
+        }
+    }
+    public void OnValueChange()
+    {
+        if (!medialonInspector)
+        {
+            medialonInspector = PanelManager.inspector;
+        }
+        MedialonInspector.isDirty = true;
+        MedialonInspector.keyBinding = keyBinding;
+
+    }
+    public void OnUpdateSharedVar()
+    {
+        string value = gameObject.transform.Find("FilteredInputField").GetComponent<TMP_InputField>().text;
+
+
+        if (!addedToStak)
+        {
+            Dictionary<Widget, string> previousVal = new Dictionary<Widget, string>();
+            Dictionary<Widget, string> currentVal = new Dictionary<Widget, string>();
+
+            foreach (Widget item in Widget.selectedWidgets)
+            {
+                previousVal.Add(item, item.GetSharedVar(keyBinding));
+                currentVal.Add(item, value);
+            }
+            StackContainer.StackItem newItem = new StackContainer.StackItem(StackContainer.ItemType.itSHARED_VAR_UPDATED, keyBinding, previousVal, currentVal);
+
+
+            
+            PanelManager.medialonStack.AddItem(newItem);
+            addedToStak = true;
+            wait = Widget.selectedWidgets.Count;
+        }
+        wait--;
+        if (wait == 0)
+            addedToStak = false;
+
+        foreach (Widget item in Widget.selectedWidgets)
+        {
+
+            item.UpdateAttribSharedVar(keyBinding, value);
+
+            
+            if (MedialonUnity.allSharedVars.ContainsKey(value))
+            {
+                item.UpdateSharedVarType(keyBinding, MedialonUnity.allSharedVars[value].GetVarType());
+                
+                item.SmartUpdateAttrib(keyBinding, MedialonUnity.allSharedVars[value]);
+            }
+            if (value == "" && keyBinding == XmlAttrib.currentSelectionKey.key)
+            {
+                item.UpdateAttribInspect(XmlAttrib.dropdownItemsKey.key, true);
+                
+                item.ApplyAttrib(XmlAttrib.dropdownItemsKey.key);
+
+                MedialonInspector.rebuildInspector = true;
+            }
+
+        }
+        MedialonInspector.keyBinding = keyBinding;
+        MedialonInspector.isDirtyToInspector = true;
+    }
+    public void OnPageDropDownChanged()
+    {
+        MedialonInspector.isDirty = true;
+        MedialonInspector.keyBinding = XmlAttrib.actionKey.key;
+    }
+}

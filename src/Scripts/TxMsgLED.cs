@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TxMsgLED : MonoBehaviour
+{
+    public MedialonCommunicator medialonCommunicator;
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}
