@@ -51,6 +51,17 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        // Builds the scene from a scene view (the host's part in Unity's scene file), then wakes its objects.
+        public static void LoadScene(string file)
+        {
+            List<GameObject> loaded = Prefab.Load(file, true);
+            foreach (GameObject g in loaded) { SetAsset(g, false); roots.Add(g); }
+            foreach (GameObject g in loaded)
+                foreach (Transform t in g.transform.SelfAndDescendants().ToList())
+                    if (t.gameObject.activeInHierarchy)
+                        foreach (MonoBehaviour b in t.gameObject.components.OfType<MonoBehaviour>().ToList()) Wake(b);
+        }
+
         internal static IEnumerable<GameObject> AllSceneObjects() =>
             roots.ToList().SelectMany(r => r.transform.SelfAndDescendants()).Select(t => t.gameObject).Where(g => !g.destroyed);
 
