@@ -16,7 +16,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 
-using static MedialonUnity;
+using static AlrotecUnity;
 
 
 // Client code communicates with the server embedded in
@@ -26,21 +26,21 @@ using static MedialonUnity;
 // This code only implements a subset of the API commands.
 
 
-public class MedialonCommunicator : MonoBehaviour {
+public class AlrotecCommunicator : MonoBehaviour {
     public enum ConnectionType { TCP, WEBSOCKET };
 
     public static bool                  isLive = true;
     public static bool                  sendMessages = true;
 
-    public List<MedialonMsg>            rxMsgQueue;
-    public List<MedialonMsg>            txMsgQueue;
+    public List<AlrotecMsg>            rxMsgQueue;
+    public List<AlrotecMsg>            txMsgQueue;
 
-    public Dictionary<MedialonMsg, float> txBufferQueue;
-    public Dictionary<MedialonMsg, float> rxBufferQueue;
+    public Dictionary<AlrotecMsg, float> txBufferQueue;
+    public Dictionary<AlrotecMsg, float> rxBufferQueue;
 
     List<string>                        txMsgPython;
     List<XmlDocument>                   xmlData;
-    MedialonMsg                         replyMsg;
+    AlrotecMsg                         replyMsg;
 
     public List<string>                 sharedGroups;
 
@@ -112,18 +112,18 @@ public class MedialonCommunicator : MonoBehaviour {
     private void Awake() {
         DontDestroyOnLoad(gameObject);
 
-        rxMsgQueue  = new List<MedialonMsg>();
-        txMsgQueue = new List<MedialonMsg>();
+        rxMsgQueue  = new List<AlrotecMsg>();
+        txMsgQueue = new List<AlrotecMsg>();
 
-        txBufferQueue  = new Dictionary<MedialonMsg, float>();
-        rxBufferQueue  = new Dictionary<MedialonMsg, float>();
+        txBufferQueue  = new Dictionary<AlrotecMsg, float>();
+        rxBufferQueue  = new Dictionary<AlrotecMsg, float>();
 
         txMsgPython = new List<string>();
     }
 
     private void Start() {
 
-        MedialonUnity.ResetMedialonObjects();
+        AlrotecUnity.ResetAlrotecObjects();
 
         switch (choosenConnection) {
             case ConnectionType.TCP:
@@ -175,7 +175,7 @@ public class MedialonCommunicator : MonoBehaviour {
         {
             httpFailed = false;
             //no error
-            MedialonXmlNode.LoadXmlString(www.downloadHandler.text);      //sends text data to be decoded (this has timeout issues)
+            AlrotecXmlNode.LoadXmlString(www.downloadHandler.text);      //sends text data to be decoded (this has timeout issues)
             Debug.Log(www.downloadHandler.text);
             var result = www.downloadHandler.data;                 //sends raw data to be decoded
         }
@@ -226,8 +226,8 @@ public class MedialonCommunicator : MonoBehaviour {
                 {
                     if (txBufferQueue.Count > 0)
                     {
-                        Dictionary<MedialonMsg, float> txRemoveQueue = new Dictionary<MedialonMsg, float>();
-                        foreach (KeyValuePair<MedialonMsg, float> entry in txBufferQueue)
+                        Dictionary<AlrotecMsg, float> txRemoveQueue = new Dictionary<AlrotecMsg, float>();
+                        foreach (KeyValuePair<AlrotecMsg, float> entry in txBufferQueue)
                         {
                             if (tNow - entry.Value > 0.5f)
                             {
@@ -235,7 +235,7 @@ public class MedialonCommunicator : MonoBehaviour {
                             }
                         }
 
-                        foreach (KeyValuePair<MedialonMsg, float> entry in txRemoveQueue)
+                        foreach (KeyValuePair<AlrotecMsg, float> entry in txRemoveQueue)
                         {
                             txBufferQueue.Remove(entry.Key);
                         }
@@ -295,26 +295,26 @@ public class MedialonCommunicator : MonoBehaviour {
                 {
                     for (int i = 0; i < txMsgQueue.Count; i++)
                     {
-                        MedialonMsg thisMsg = txMsgQueue[i];
-                        if (thisMsg.type != MedialonMsgType.NOTHING)
+                        AlrotecMsg thisMsg = txMsgQueue[i];
+                        if (thisMsg.type != AlrotecMsgType.NOTHING)
                         {
                             for (int j = i + 1; j < txMsgQueue.Count; j++)
                             {
-                                MedialonMsg nextMsg = txMsgQueue[j];
+                                AlrotecMsg nextMsg = txMsgQueue[j];
                                 if (nextMsg.name == thisMsg.name && nextMsg.property == thisMsg.property && nextMsg.type == thisMsg.type)
                                 {
-                                    thisMsg.type = MedialonMsgType.NOTHING;
+                                    thisMsg.type = AlrotecMsgType.NOTHING;
                                     thisMsg = nextMsg;
                                 }
                             }
 
                             SendMessageToServer(thisMsg);
-                            thisMsg.type = MedialonMsgType.NOTHING;
+                            thisMsg.type = AlrotecMsgType.NOTHING;
 
                             lock (txBufferQueue) {
                                 if (txBufferQueue.Count > 2000)
                                 {
-                                    foreach (KeyValuePair<MedialonMsg, float> entry in txBufferQueue)
+                                    foreach (KeyValuePair<AlrotecMsg, float> entry in txBufferQueue)
                                     {
                                         txBufferQueue.Remove(entry.Key);
                                         break;
@@ -346,15 +346,15 @@ public class MedialonCommunicator : MonoBehaviour {
                 {
                     for (int i = 0; i < txMsgQueue.Count; i++)
                     {
-                        MedialonMsg thisMsg = txMsgQueue[i];
-                        if (thisMsg.type != MedialonMsgType.NOTHING)
+                        AlrotecMsg thisMsg = txMsgQueue[i];
+                        if (thisMsg.type != AlrotecMsgType.NOTHING)
                         {
                             for (int j = i + 1; j < txMsgQueue.Count; j++)
                             {
-                                MedialonMsg nextMsg = txMsgQueue[j];
+                                AlrotecMsg nextMsg = txMsgQueue[j];
                                 if (nextMsg.name == thisMsg.name && nextMsg.property == thisMsg.property && nextMsg.type == thisMsg.type)
                                 {
-                                    thisMsg.type = MedialonMsgType.NOTHING;
+                                    thisMsg.type = AlrotecMsgType.NOTHING;
                                     thisMsg = nextMsg;
                                 }
                             }
@@ -362,7 +362,7 @@ public class MedialonCommunicator : MonoBehaviour {
 
 
                             SendMessageToServer(thisMsg);
-                            thisMsg.type = MedialonMsgType.NOTHING;
+                            thisMsg.type = AlrotecMsgType.NOTHING;
                         }
                     }
 
@@ -452,12 +452,12 @@ public class MedialonCommunicator : MonoBehaviour {
     // This method acquires the shared variables from Medialon. It can either fetch them
     // from a model hierarchy or it can explicitly specify a list of shared variables.
     public void connectToOpenCap() {
-        MedialonUnity.allSharedVars.Clear();
+        AlrotecUnity.allSharedVars.Clear();
         // Connect to OpenCap. Register to the objects root, a shared variable group, and a task
         // sharedgroup must be unique to this client, because the server assigns a unique name to it, which it sends us
 
-            MedialonInspector.keyBinding = XmlAttrib.medialonObjectKey.key;
-            PanelManager.inspector.GetComponent<MedialonInspector>().UpdateFields(true);
+            AlrotecInspector.keyBinding = XmlAttrib.alrotecObjectKey.key;
+            PanelManager.inspector.GetComponent<AlrotecInspector>().UpdateFields(true);
 
             switch (choosenConnection)
             {
@@ -625,7 +625,7 @@ public class MedialonCommunicator : MonoBehaviour {
                         connectedToSocket = true;
                         updateConnectionLED = true;
 
-                        MedialonInspector.rebuildInspector = true;
+                        AlrotecInspector.rebuildInspector = true;
                     }
                     catch (SocketException)
                     {
@@ -680,7 +680,7 @@ public class MedialonCommunicator : MonoBehaviour {
     }
 
     // This method wraps the request into XML and sends it down the socket as a byte stream.
-    public void SendMessageToServer(MedialonMsg sendMsg) {
+    public void SendMessageToServer(AlrotecMsg sendMsg) {
         if(!isLive)
         {
             return;
@@ -702,16 +702,16 @@ public class MedialonCommunicator : MonoBehaviour {
         }
 
         switch (sendMsg.type) {
-            case MedialonMsgType.SET_OBJECT_VAL:
+            case AlrotecMsgType.SET_OBJECT_VAL:
                 xmlMessage = "<opencap type='command'> <setproperty object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' property='" + System.Security.SecurityElement.Escape(sendMsg.property) + "' value='" + System.Security.SecurityElement.Escape(sendMsg.value) + "'/> </opencap>";
                 break;
-            case MedialonMsgType.START_TASK:
+            case AlrotecMsgType.START_TASK:
                 xmlMessage = "<opencap type='command'> <perform object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' action='starttask'/> </opencap>";
                 break;
-            case MedialonMsgType.PAUSE_TASK:
+            case AlrotecMsgType.PAUSE_TASK:
                 xmlMessage = "<opencap type='command'> <perform object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' action='pausetask'/> </opencap>";
                 break;
-            case MedialonMsgType.STOP_TASK:
+            case AlrotecMsgType.STOP_TASK:
                 xmlMessage = "<opencap type='command'> <perform object='" + System.Security.SecurityElement.Escape(sendMsg.name) + "' action='stoptask'/> </opencap>";
                 break;
             default:
@@ -816,7 +816,7 @@ public class MedialonCommunicator : MonoBehaviour {
 
                         try
                         {
-                            replyMsg = new MedialonMsg(MedialonMsgType.SET_OBJECT_VAL, root.ChildNodes[0].Attributes["object"].Value, root.ChildNodes[0].Attributes["value"].Value, "", null);
+                            replyMsg = new AlrotecMsg(AlrotecMsgType.SET_OBJECT_VAL, root.ChildNodes[0].Attributes["object"].Value, root.ChildNodes[0].Attributes["value"].Value, "");
                         }
                         catch
                         {
@@ -849,17 +849,17 @@ public class MedialonCommunicator : MonoBehaviour {
                                     string objectName = _propertyNode.Attributes["object"].Value;
                                     string objectValue = _propertyNode.Attributes["value"].Value;
 
-                                    MedialonUnity.SetMedialonObject(_propertyNode);
+                                    AlrotecUnity.SetAlrotecObject(_propertyNode);
 
                                     if (isLive)
                                     {
-                                        MedialonMsg rxMsg = new MedialonMsg(MedialonMsgType.SET_OBJECT_VAL, _propertyNode, subpropNode);
+                                        AlrotecMsg rxMsg = new AlrotecMsg(AlrotecMsgType.SET_OBJECT_VAL, _propertyNode, subpropNode);
 
                                         bool duplicateRx = false;
 
                                         lock (txBufferQueue)
                                         {
-                                            foreach (KeyValuePair<MedialonMsg, float> entry in txBufferQueue)
+                                            foreach (KeyValuePair<AlrotecMsg, float> entry in txBufferQueue)
                                             {
                                                 if (entry.Key.name == rxMsg.name &&
                                                     (entry.Key.value == rxMsg.value ||
@@ -920,8 +920,8 @@ public class MedialonCommunicator : MonoBehaviour {
     /// thread than Unity's main MonoBehaviour thread.
     /// </summary>
     /// <returns></returns>
-    public List<MedialonMsg> getMessage() {
-        List<MedialonMsg> recvMsgQueue = new List<MedialonMsg>();
+    public List<AlrotecMsg> getMessage() {
+        List<AlrotecMsg> recvMsgQueue = new List<AlrotecMsg>();
 
         lock (rxMsgQueue)
         {
@@ -940,7 +940,7 @@ public class MedialonCommunicator : MonoBehaviour {
     /// This method takes in a message in a synchronized fashion.
     /// </summary>
     /// <param name="msg"></param>
-    public void setMessage(MedialonMsg msg) {
+    public void setMessage(AlrotecMsg msg) {
         lock (txMsgQueue)
         {
             txMsgQueue.Add(msg);
@@ -1070,7 +1070,7 @@ public class MedialonCommunicator : MonoBehaviour {
                         string description = node.Attributes["Description"].Value;
 
                         bool findMatch = false;
-                        foreach(var task in MedialonUnity.allSharedTasks) {
+                        foreach(var task in AlrotecUnity.allSharedTasks) {
                             if(task[0] == name) {
                                 findMatch = true;
                                 break;
@@ -1079,7 +1079,7 @@ public class MedialonCommunicator : MonoBehaviour {
 
                         if(!findMatch) {
                             string[] taskByReply = new string[] {name, value, description };
-                            MedialonUnity.allSharedTasks.Add(taskByReply);
+                            AlrotecUnity.allSharedTasks.Add(taskByReply);
                         }
                     }
 
@@ -1107,6 +1107,6 @@ public class MedialonCommunicator : MonoBehaviour {
                 responseString = await response.Content.ReadAsStringAsync();
             }
         }
-        MedialonXmlNode.LoadXmlString(responseString);
+        AlrotecXmlNode.LoadXmlString(responseString);
     }
 }

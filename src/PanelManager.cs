@@ -1,5 +1,4 @@
 using Battlehub.UIControls;
-using NDIWidget;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
-using AlrotecUnity;
+using static AlrotecUnity;
 using Michsky.UI.ModernUIPack;
-using UI_v18;
 using UnityEngine;
 using UnityEngine.UI;
 

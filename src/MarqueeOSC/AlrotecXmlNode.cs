@@ -165,7 +165,7 @@ public class AlrotecXmlNode
     }
 
     // Member functions.
-    public XmlAttrib AddAttrib(XmlAttrib.eType _type, XmlAttrib.XmlAttribKey _name,  string _defaultValue, bool _inspect, string _sharedVar = "")
+    public XmlAttrib AddAttrib(XmlAttrib.eType _type, XmlAttrib.XmlAttribKey _name,  string _defaultValue, bool _inspect = true, string _sharedVar = "")
     {
         XmlAttrib newAttr = new XmlAttrib(_type, _name, _defaultValue, _inspect, _sharedVar);
 
@@ -195,7 +195,7 @@ public class AlrotecXmlNode
                                 return;
                             }
 
-                            if (attrib.sharedVarType == AlrotecUnity.SharedVarType.UNDEFINED)
+                            if (attrib.sharedVarType == AlrotecUnity.SharedVarType.DEFUALT)
                             {
                                 attrib.ApplyAttribType();
                             }
@@ -240,7 +240,7 @@ public class AlrotecXmlNode
         }
     }
 
-    public virtual void UpdateAttribInspect (string _key, bool _isInspect)
+    public virtual void UpdateAttribInspect (string _key, bool _isInspect = true)
     {
         foreach (XmlAttrib attrib in attributes)
         {

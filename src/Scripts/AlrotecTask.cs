@@ -1,8 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI; 
-public class MedialonTask : MonoBehaviour
+public class AlrotecTask : MonoBehaviour
 {
-    public enum MedialonTaskAction {  Start,
+    public enum AlrotecTaskAction {  Start,
         Pause,
         Stop,
         NextPage,
@@ -10,15 +10,15 @@ public class MedialonTask : MonoBehaviour
         FirstPage,
         LastPage,
         GotoPage};
-    public  MedialonTaskAction taskAction;
-    public MedialonTaskAction taskActionTwo;
-    public static int defualtDropdownLength { get{ return System.Enum.GetValues(typeof(MedialonTaskAction)).Length;} }
+    public  AlrotecTaskAction taskAction;
+    public AlrotecTaskAction taskActionTwo;
+    public static int defualtDropdownLength { get{ return System.Enum.GetValues(typeof(AlrotecTaskAction)).Length;} }
     // Start is called before the first frame update
     void Start()
     {
-        if (gameObject.GetComponent<Button>() && gameObject.GetComponent<MedialonConnector>())
+        if (gameObject.GetComponent<Button>() && gameObject.GetComponent<AlrotecConnector>())
         {
-            gameObject.GetComponent<Button>().onClick.AddListener(gameObject.GetComponent<MedialonConnector>().onClick); 
+            gameObject.GetComponent<Button>().onClick.AddListener(gameObject.GetComponent<AlrotecConnector>().onClick); 
         }
     }
 

@@ -4,14 +4,13 @@ using UnityEngine.UI;
 using TMPro;
 using Michsky.UI.ModernUIPack;
 using Klak.Ndi;
-using SFB;
 
 
 public class InspectorCallBack : MonoBehaviour
 {
     static bool addedToStak = false;
     static int wait = 0;
-    MedialonInspector medialonInspector;
+    AlrotecInspector medialonInspector;
     PanelManager panelManager;
     public string keyBinding { get; set; }
 
@@ -19,7 +18,7 @@ public class InspectorCallBack : MonoBehaviour
     {
         if (GameObject.Find("Panel-Screen"))
         {
-            medialonInspector = GameObject.Find("Panel-Screen").gameObject.GetComponent<MedialonInspector>();
+            medialonInspector = GameObject.Find("Panel-Screen").gameObject.GetComponent<AlrotecInspector>();
         }
     }
     public void OnValueChange()
@@ -28,8 +27,8 @@ public class InspectorCallBack : MonoBehaviour
         {
             medialonInspector = PanelManager.inspector;
         }
-        MedialonInspector.isDirty = true;
-        MedialonInspector.keyBinding = keyBinding;
+        AlrotecInspector.isDirty = true;
+        AlrotecInspector.keyBinding = keyBinding;
 
     }
     public void OnUpdateSharedVar()
@@ -51,7 +50,7 @@ public class InspectorCallBack : MonoBehaviour
 
 
             
-            PanelManager.medialonStack.AddItem(newItem);
+            PanelManager.alrotecStack.AddItem(newItem);
             addedToStak = true;
             wait = Widget.selectedWidgets.Count;
         }
@@ -65,11 +64,11 @@ public class InspectorCallBack : MonoBehaviour
             item.UpdateAttribSharedVar(keyBinding, value);
 
             
-            if (MedialonUnity.allSharedVars.ContainsKey(value))
+            if (AlrotecUnity.allSharedVars.ContainsKey(value))
             {
-                item.UpdateSharedVarType(keyBinding, MedialonUnity.allSharedVars[value].GetVarType());
+                item.UpdateSharedVarType(keyBinding, AlrotecUnity.allSharedVars[value].GetVarType());
                 
-                item.SmartUpdateAttrib(keyBinding, MedialonUnity.allSharedVars[value]);
+                item.SmartUpdateAttrib(keyBinding, AlrotecUnity.allSharedVars[value]);
             }
             if (value == "" && keyBinding == XmlAttrib.currentSelectionKey.key)
             {
@@ -77,16 +76,16 @@ public class InspectorCallBack : MonoBehaviour
                 
                 item.ApplyAttrib(XmlAttrib.dropdownItemsKey.key);
 
-                MedialonInspector.rebuildInspector = true;
+                AlrotecInspector.rebuildInspector = true;
             }
 
         }
-        MedialonInspector.keyBinding = keyBinding;
-        MedialonInspector.isDirtyToInspector = true;
+        AlrotecInspector.keyBinding = keyBinding;
+        AlrotecInspector.isDirtyToInspector = true;
     }
     public void OnPageDropDownChanged()
     {
-        MedialonInspector.isDirty = true;
-        MedialonInspector.keyBinding = XmlAttrib.actionKey.key;
+        AlrotecInspector.isDirty = true;
+        AlrotecInspector.keyBinding = XmlAttrib.actionKey.key;
     }
 }

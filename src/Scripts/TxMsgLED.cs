@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class TxMsgLED : MonoBehaviour
 {
-    public MedialonCommunicator medialonCommunicator;
+    public AlrotecCommunicator medialonCommunicator;
     // Update is called once per frame
     void Update()
     {

@@ -1,5 +1,5 @@
 using Michsky.UI.ModernUIPack;
-using MedialonUnity;
+using static AlrotecUnity;
 using TMPro;
 
 using Color32 = UnityEngine.Color32;
@@ -14,10 +14,10 @@ using Mathf = UnityEngine.Mathf;
 
 public class WidgetOnOff : Widget
 {
-    private MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_ONOFF;
+    private AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_ONOFF;
     private static System.Collections.Generic.List<WidgetOnOff> allOnOff = new System.Collections.Generic.List<WidgetOnOff>();
 
-    public WidgetOnOff(MedialonXmlNode _parent, string _prefabName) : base(MedialonXmlNode.onOffNodeName, _parent, _prefabName)
+    public WidgetOnOff(AlrotecXmlNode _parent, string _prefabName) : base(AlrotecXmlNode.onOffNodeName, _parent, _prefabName)
     {
         allOnOff.Add(this);
 
@@ -189,7 +189,6 @@ public class WidgetOnOff : Widget
                     a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToInt(_varDesc.GetValue());
                     break;
                 case SharedVarType.FLOAT:
-                case SharedVarType.DOUBLE:
                     a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_varDesc.GetValue());
                     break;
                 default:
@@ -212,7 +211,6 @@ public class WidgetOnOff : Widget
                     checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
                 case SharedVarType.FLOAT:
-                case SharedVarType.DOUBLE:
                     checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                     break;
                 default:
@@ -300,7 +298,6 @@ public class WidgetOnOff : Widget
                             boundObject.transform.Find("Label Off").transform.localPosition.z);
                         break;
                     case SharedVarType.FLOAT:
-                    case SharedVarType.DOUBLE:
                         v = new Vector3(
                             WidgetHelper.StringToFloat(_varDesc.GetValue()), 
                             boundObject.transform.Find("Label Off").transform.localPosition.y, 
@@ -328,7 +325,6 @@ public class WidgetOnOff : Widget
                             boundObject.transform.Find("Label Off").transform.localPosition.z);
                         break;
                     case SharedVarType.FLOAT:
-                    case SharedVarType.DOUBLE:
                         v = new Vector3(
                             boundObject.transform.Find("Label Off").transform.localPosition.x, 
                             WidgetHelper.StringToFloat(_varDesc.GetValue()),
@@ -348,13 +344,13 @@ public class WidgetOnOff : Widget
 
     public void OnCliked()
     {
-        if (boundObject != null && boundObject.GetComponent<MedialonConnector>() != null)
+        if (boundObject != null && boundObject.GetComponent<AlrotecConnector>() != null)
         {
-            boundObject.GetComponent<MedialonConnector>().onClick();
+            boundObject.GetComponent<AlrotecConnector>().onClick();
         }
     }
 
-    public override Widget Copy(MedialonXmlNode _parent, bool _keepName = false)
+    public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
     {
         var sharedVarDict = GetSharedVarToDictionary(); // get the shared var dictionary
         if (sharedVarDict == null) 
@@ -373,7 +369,7 @@ public class WidgetOnOff : Widget
         }
 
         // alter the widgets components:
-        PanelManager.communicator.AlterWidgetComponents(copy.boundObject, MedialonCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(copy.boundObject, AlrotecCommunicator.isLive);
 
         // Update attribute:
         foreach (XmlAttrib a in attributes)

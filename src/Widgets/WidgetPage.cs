@@ -6,11 +6,11 @@ public class WidgetPage : Widget
     private static UnityEngine.GameObject pagePrefab;
     public static System.Collections.Generic.List<WidgetPage> allPages = new System.Collections.Generic.List<WidgetPage>();
 
-    public WidgetPage(MedialonXmlNode _parent) : base(MedialonXmlNode.pageNodeName, _parent, "")
+    public WidgetPage(AlrotecXmlNode _parent) : base(AlrotecXmlNode.pageNodeName, _parent, "")
     {
         allPages.Add(this);
 
-        if (pagesGameObject == null) pagesGameObject = UnityEngine.GameObject.Find(MedialonXmlNode.pagesRootNodeName);
+        if (pagesGameObject == null) pagesGameObject = UnityEngine.GameObject.Find(AlrotecXmlNode.pagesRootNodeName);
 
         if (pagePrefab == null)
         {
@@ -28,7 +28,7 @@ public class WidgetPage : Widget
             boundObject.transform.SetParent(WidgetPagesRoot.pages.boundObject.transform, false);
             boundObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(1, 1);
             boundObject.GetComponent<RectTransform>().anchoredPosition = new UnityEngine.Vector3(0, 0, 0);
-            boundObject.tag = MedialonXmlNode.pageNodeName;
+            boundObject.tag = AlrotecXmlNode.pageNodeName;
             boundObject.name = name;
         }
 
@@ -67,7 +67,7 @@ public class WidgetPage : Widget
         base.UpdateAttrib(_key, _value, updateNode);
     }
 
-    public override void SmartUpdateAttrib(string _key, MedialonUnity.SharedVar _varDesc)
+    public override void SmartUpdateAttrib(string _key, AlrotecUnity.SharedVar _varDesc)
     {
         // has no smart attribs
     }

@@ -3,12 +3,12 @@ public class WidgetPagesRoot : Widget
     public static UnityEngine.GameObject pagesGameObject;
     public static WidgetPagesRoot pages; // are unique    
 
-    public WidgetPagesRoot() : base(MedialonXmlNode.pagesRootNodeName, null, "")
+    public WidgetPagesRoot() : base(AlrotecXmlNode.pagesRootNodeName, null, "")
     {
         boundObject = PanelManager.allPagesObj; // Isnt instanciated is one of the default scene objects
         pagesGameObject = boundObject;
 
-        AddAttrib(XmlAttrib.eType.atString, XmlAttrib.nameKey, MedialonXmlNode.pagesRootNodeName, false);
+        AddAttrib(XmlAttrib.eType.atString, XmlAttrib.nameKey, AlrotecXmlNode.pagesRootNodeName, false);
         AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.backgroundColourKey, WidgetHelper.ColourToString(boundObject.GetComponent<UnityEngine.UI.Image>().color), true);
 
         if (pages != null) UnityEngine.Debug.LogWarning("WidgetPages::WidgetPages() - Trying to create mnore than 1!!");
@@ -30,7 +30,7 @@ public class WidgetPagesRoot : Widget
         }
     }
 
-    public override void SmartUpdateAttrib(string _key, MedialonUnity.SharedVar _varDesc)
+    public override void SmartUpdateAttrib(string _key, AlrotecUnity.SharedVar _varDesc)
     {
         // has no smart attribs
     }

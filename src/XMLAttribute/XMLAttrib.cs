@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using AlrotecUnity;
+using static AlrotecUnity;
 
 public class XmlAttrib
 {
@@ -210,9 +210,9 @@ public class XmlAttrib
 
 	public static bool IsValidType(string _enteredText, XmlAttrib _attrib)
 	{
-		if (AlrotecUnity.AlrotecUnity.allSharedVars.ContainsKey(_enteredText))
+		if (AlrotecUnity.allSharedVars.ContainsKey(_enteredText))
 		{
-			var _foundVarType = AlrotecUnity.AlrotecUnity.allSharedVars[_enteredText].GetVarType();
+			var _foundVarType = AlrotecUnity.allSharedVars[_enteredText].GetVarType();
 			if(_attrib.name.compatibleVarTypes.Contains(_foundVarType))
             {
 				return true;
@@ -220,7 +220,7 @@ public class XmlAttrib
 		}
 		else if(_attrib.name.key == actionKey.key || _attrib.name.key == actionTwoKey.key)
         {
-			foreach(var _task in AlrotecUnity.AlrotecUnity.allSharedTasks)
+			foreach(var _task in AlrotecUnity.allSharedTasks)
             {
 				if(_task[0] == _enteredText)
                 {
@@ -234,7 +234,7 @@ public class XmlAttrib
 
 	public void ApplyAttribType()
 	{
-		foreach(var i in AlrotecUnity.AlrotecUnity.allSharedVars)
+		foreach(var i in AlrotecUnity.allSharedVars)
 		{
 			if (i.Key == sharedVar)
 			{

@@ -1,14 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Battlehub.RTCommon;
-using Battlehub.RTEditor;
-using Battlehub.RTHierarchy;
-using Battlehub.RTSaveLoad;
 using Battlehub.UIControls;
-using Battlehub.RTExport;
-using Battlehub.ProBuilderIntegration;
-using Battlehub.Tools;
-using Battlehub.RuntimeHandles;
 using System.IO;
 using System;
 

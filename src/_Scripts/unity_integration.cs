@@ -3,7 +3,6 @@ using System.Xml;
 using UnityEngine;
 using System.Net.Sockets;
 using System;
-using Battlehub.RTEditor;
 using UnityEngine.Events;
 using TMPro;
 using UnityEngine.SceneManagement;
@@ -30,7 +29,10 @@ public class AlrotecUnity : MonoBehaviour
         FLOAT,
         ENUM,
         TIME,
-        DATE
+        DATE,
+        BOOL,
+        LIST,
+        LIST_SELECTION
     }
 
     // Nessage place holders.
@@ -52,7 +54,7 @@ public class AlrotecUnity : MonoBehaviour
             value = "";
         }
 
-        public AlrotecMsg(AlrotecMsgType _type, string _name, string _value, string _property, XmlNode _xmlSubProp = null)
+        public AlrotecMsg(AlrotecMsgType _type, string _name, string _value, string _property = "", XmlNode _xmlSubProp = null)
         {
             type = _type;
             name = _name;
@@ -279,7 +281,7 @@ public class AlrotecUnity : MonoBehaviour
         lastValue = -1;
     }
 
-    public void SendMsg(GameObject _sender, AlrotecMsgType _type, string _name, string _value, string _property, SharedVar _sharedVar = null)
+    public void SendMsg(GameObject _sender, AlrotecMsgType _type, string _name, string _value = "", string _property = "value", SharedVar _sharedVar = null)
     {
         if (_sender == this.gameObjectBeingUpdatedFromManager) return;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AlrotecUnity;
-using MenuUnity;
-using OutputPaths;
+using static AlrotecUnity;
 using TMPro;
 using UnityEngine.UI;
 using Michsky.UI.ModernUIPack;

@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using AlrotecUnity;
+using static AlrotecUnity;
 using UnityEngine.EventSystems;
-using ikenfell;
 using Klak.Ndi;
 
 /// <summary>

@@ -178,7 +178,7 @@ public class AlrotecUserInputReader : MonoBehaviour
                         return;
                     }
 
-                    StateManager.eViewMode viewMode = stateManager.viewMode == StateManager.eViewMode.vmRun ? StateManager.eViewMode.vmRun : StateManager.eViewMode.vmPreview;
+                    StateManager.eViewMode viewMode = stateManager.viewMode == StateManager.eViewMode.vmRun ? StateManager.eViewMode.vmRun : StateManager.eViewMode.vmEditor;
                      //saving pan position before going to edit mode, this when goign back to run mode it places which the user had it as
                     if (viewMode == StateManager.eViewMode.vmRun)
                     {

@@ -262,7 +262,7 @@ public class WidgetInputField : Widget
             {
                 case AlrotecUnity.SharedVarType.STRING:
                 case AlrotecUnity.SharedVarType.FLOAT:
-                case AlrotecUnity.SharedVarType.BOOLEAN:
+                case AlrotecUnity.SharedVarType.BOOL:
                 case AlrotecUnity.SharedVarType.LIST:
                 case AlrotecUnity.SharedVarType.LIST_SELECTION:
                     if (boundObject.GetComponent<TextMeshPro>())
@@ -379,7 +379,7 @@ public class WidgetInputField : Widget
             {
                 case AlrotecUnity.SharedVarType.STRING:
                 case AlrotecUnity.SharedVarType.FLOAT:
-                case AlrotecUnity.SharedVarType.BOOLEAN:
+                case AlrotecUnity.SharedVarType.BOOL:
                     boundObject.transform.Find("Placeholder").gameObject.GetComponent<TextMeshProUGUI>().text = _varDesc.GetValue();
                     break;
                 default:

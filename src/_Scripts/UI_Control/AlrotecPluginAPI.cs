@@ -100,7 +100,7 @@ public class PluginAPI : Widget
         }
     }
 
-    public virtual void UpdateAttrib(string _key, string _value, bool updateNode = true)
+    public override void UpdateAttrib(string _key, string _value, bool updateNode = true)
     {
         base.UpdateAttrib(_key, _value, updateNode);
     }

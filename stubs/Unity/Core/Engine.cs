@@ -273,7 +273,7 @@ namespace UnityEngine
         }
 
         internal static bool Serialized(FieldInfo f) =>
-            !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized
+            !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute), false)
             && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 
         static void CopyFields(object from, object to, Dictionary<object, object> map, int depth)

@@ -70,8 +70,11 @@ namespace UnityEngine
         }
     }
 
+    public class Collider : Behaviour { }
+
     public struct RaycastHit
     {
+        public Collider collider { get; internal set; }
         public Transform transform { get; internal set; }
         public Vector3 point { get; internal set; }
     }

@@ -1,4 +1,4 @@
-using AlrotecUnity;
+using static AlrotecUnity;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

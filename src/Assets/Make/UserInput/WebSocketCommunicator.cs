@@ -1,4 +1,4 @@
-using AlrotecUnity;
+using static AlrotecUnity;
 using System;
 using System.Collections.Generic;
 using System.Net.WebSockets;
@@ -125,7 +125,7 @@ public class WebSocketCommunicator : MonoBehaviour
         string txMsg = "";
         if (sendMsg.sharedVarObj != null && sendMsg.sharedVarObj.GetVarType() == SharedVarType.ENUM)
         {
-            string[][] items = sendMsg.sharedVarObj.GetItems();
+            string[][] items = sendMsg.sharedVarObj.GetItems().ToArray();
             foreach (var item in items)
             {
                 if (item[0] == sendMsg.value)

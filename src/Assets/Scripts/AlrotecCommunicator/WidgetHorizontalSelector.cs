@@ -3,7 +3,7 @@ using UnityEngine;
 using TMPro;
 using Michsky.UI.ModernUIPack;
 using UnityEngine.UI;
-using AlrotecUnity;
+using static AlrotecUnity;
 
 public class WidgetHorizontolSelector : Widget
 {

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using AlrotecUnity;
+using static AlrotecUnity;
 
 public class WidgetImage : Widget
 {

@@ -233,7 +233,7 @@ public abstract class Widget : AlrotecXmlNode {
 
 
     // Updates any of my attributes and propagate the update to the children where required
-    public virtual void UpdateAttrib(string _key, string _value, bool updateNode = true) {
+    public override void UpdateAttrib(string _key, string _value, bool updateNode = true) {
 
         try {
             if (_key == XmlAttrib.nameKey.key) {

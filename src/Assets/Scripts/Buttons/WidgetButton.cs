@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Michsky.UI.ModernUIPack;
-using MedialonUnity;
+using static AlrotecUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,13 +9,13 @@ using UnityEngine.UI;
 public class WidgetButton : Widget
 {
     private static List<WidgetButton> allButtons = new List<WidgetButton>();
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_BUTTON;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_BUTTON;
 
-    public WidgetButton(MedialonXmlNode _parent, string _prefabName) : base(MedialonXmlNode.buttonNodeName, _parent, _prefabName)
+    public WidgetButton(AlrotecXmlNode _parent, string _prefabName) : base(AlrotecXmlNode.buttonNodeName, _parent, _prefabName)
     {
         allButtons.Add(this);
 
-        boundObject.AddComponent<MedialonTask>();
+        boundObject.AddComponent<AlrotecTask>();
         AddAttrib(XmlAttrib.eType.atString, XmlAttrib.nameKey, WidgetHelper.GenerateUniqueName(this), true);
         AddAttrib(XmlAttrib.eType.atBool, XmlAttrib.enabledToggleKey, "true", true);
         AddAttrib(XmlAttrib.eType.atEmptyDropDown, XmlAttrib.visibleKey, "All", true);
@@ -107,9 +107,9 @@ public class WidgetButton : Widget
 
     public void OnCliked()
     {
-        if (boundObject && boundObject.GetComponent<MedialonConnector>())
+        if (boundObject && boundObject.GetComponent<AlrotecConnector>())
         {
-            boundObject.GetComponent<MedialonConnector>().onClick();
+            boundObject.GetComponent<AlrotecConnector>().onClick();
         }
         
     }
@@ -182,12 +182,12 @@ public class WidgetButton : Widget
             if (WidgetHelper.StringToBool(_value))
             {
                 UpdateAttribInspect(XmlAttrib.actionTwoKey.key, true);
-                MedialonInspector.rebuildInspector = true;
+                AlrotecInspector.rebuildInspector = true;
             }
             else
             {
                 UpdateAttribInspect(XmlAttrib.actionTwoKey.key, false);
-                MedialonInspector.rebuildInspector = true;
+                AlrotecInspector.rebuildInspector = true;
             }
         }
         else if (_key == XmlAttrib.upStateKey.key)
@@ -501,12 +501,12 @@ public class WidgetButton : Widget
                     if (WidgetHelper.StringToBool(_varDesc.GetValue()))
                     {
                         UpdateAttribInspect(XmlAttrib.actionTwoKey.key, true);
-                        MedialonInspector.rebuildInspector = true;
+                        AlrotecInspector.rebuildInspector = true;
                     }
                     else
                     {
                         UpdateAttribInspect(XmlAttrib.actionTwoKey.key, false);
-                        MedialonInspector.rebuildInspector = true;
+                        AlrotecInspector.rebuildInspector = true;
                     }
                     break;
                 default:
@@ -671,7 +671,7 @@ public class WidgetButton : Widget
         base.SmartUpdateAttrib(_key, _varDesc);
     }
 
-    public override Widget Copy(MedialonXmlNode _parent, bool _keepName = false)
+    public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
     {
         
         Dictionary<string, string> sharedVarDict = GetSharedVarToDictionary();
@@ -690,7 +690,7 @@ public class WidgetButton : Widget
             newNode = new WidgetButton(_parent, GetAttrib(XmlAttrib.prefabNameKey.key));
         }
 
-        PanelManager.communicator.AlterWidgetComponents(newNode.boundObject, MedialonCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(newNode.boundObject, AlrotecCommunicator.isLive);
 
         foreach (XmlAttrib i in this.attributes)
         {

@@ -70,7 +70,7 @@ public static class WidgetHelper
     };
 
     #region CreateFrom 
-    public static Widget CreateFromType(WidgetTypes _type, System.Xml.XmlNode _node, AlrotecXmlNode _parent, string _prefabName = "")
+    public static Widget CreateFromType(WidgetTypes _type, System.Xml.XmlNode _node = null, AlrotecXmlNode _parent = null, string _prefabName = "")
     {
         Widget newWidget = null;
 

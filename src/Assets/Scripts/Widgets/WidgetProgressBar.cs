@@ -1,5 +1,5 @@
 using Klak.Ndi;
-using AlrotecUnity;
+using static AlrotecUnity;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class ColourPickerCallBack : MonoBehaviour
 {
-    MedialonInspector inspector;
+    AlrotecInspector inspector;
     FlexibleColorPicker colorPicker;
     Color32 previousColour;
     Color32 currentColour;
@@ -11,7 +11,7 @@ public class ColourPickerCallBack : MonoBehaviour
     void Start()
     {
         colorPicker = gameObject.GetComponent<FlexibleColorPicker>();
-        inspector = GameObject.Find("Panel-Right-Inspector").GetComponent<MedialonInspector>();
+        inspector = GameObject.Find("Panel-Right-Inspector").GetComponent<AlrotecInspector>();
     }
 
     // Update is called once per frame
@@ -25,8 +25,8 @@ public class ColourPickerCallBack : MonoBehaviour
         {  
             if (colorPicker.gameObject.transform.GetChild(0).gameObject.activeSelf)
             {
-                MedialonInspector.isDirty = true;
-                MedialonInspector.keyBinding = keyBinding;
+                AlrotecInspector.isDirty = true;
+                AlrotecInspector.keyBinding = keyBinding;
 
             }
            

@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Book_N_Pages;
 using Michsky.UI.ModernUIPack;
 using UnityEngine.Networking;
 using JetBrains.Annotations;
 using Klak;
 
-public class MedialonTypeButton : MonoBehaviour
+public class AlrotecTypeButton : MonoBehaviour
 {
     public bool upSpriteChange;
     public bool downSpriteChange;

@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeCanvas : MonoBehaviour
+public class AlrotecTypeCanvas : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_CANVAS;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_CANVAS;
     void Start()
     {
         

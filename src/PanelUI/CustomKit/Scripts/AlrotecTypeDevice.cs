@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class MedialonTypeDevice : MonoBehaviour
+public class AlrotecTypeDevice : MonoBehaviour
 {
     // Start is called before the first frame update
 

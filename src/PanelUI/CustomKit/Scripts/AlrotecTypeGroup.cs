@@ -5,9 +5,9 @@ using Klak;
 using Michsky.UI.ModernUIPack;
 
 public class
-MedialonTypeGroup : MonoBehaviour
+AlrotecTypeGroup : MonoBehaviour
 {
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_GROUP;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_GROUP;
     public bool reParent = false;
     public bool isWorldSpace = false;
     public string deviceName = "";

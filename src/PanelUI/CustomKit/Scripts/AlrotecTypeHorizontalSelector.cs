@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeHorizontalSelector : MonoBehaviour
+public class AlrotecTypeHorizontalSelector : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_HORIZONTALSELECTOR;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_HORIZONTALSELECTOR;
     void Start()
     {
         

@@ -1,13 +1,12 @@
 using UnityEngine;
-using SFB;
 using TMPro;
 using UnityEngine.UI;
 using Michsky.UI.ModernUIPack;
 using Klak.Ndi;
 
-public class MedialonTypeImage : MonoBehaviour
+public class AlrotecTypeImage : MonoBehaviour
 {
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_IMAGE;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_IMAGE;
 
     public string path;
     public bool fullScreen;

@@ -2,12 +2,11 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using Michsky.UI.ModernUIPack;
-using SFB;
 using Klak.Ndi;
 
-public class MedialonTypeInputField : MonoBehaviour
+public class AlrotecTypeInputField : MonoBehaviour
 {
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_INPUT_FIELD;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_INPUT_FIELD;
 
     public void OnChange()
     {

@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeKeypad : MonoBehaviour
+public class AlrotecTypeKeypad : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_KEYPAD;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_KEYPAD;
     void Start()
     {
         

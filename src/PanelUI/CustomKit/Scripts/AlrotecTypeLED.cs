@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeLED : MonoBehaviour
+public class AlrotecTypeLED : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_LED;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_LED;
     void Start()
     {
         

@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeList : MonoBehaviour
+public class AlrotecTypeList : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_LIST;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_LIST;
     void Start()
     {
         

@@ -1,7 +1,6 @@
 using UnityEngine;
-using Simple.TreeViewControl;
 
-public class MedialonTypeMenu : MonoBehaviour
+public class AlrotecTypeMenu : MonoBehaviour
 {
     float countX = 0;
     float countY = 0;
@@ -32,7 +31,7 @@ public class MedialonTypeMenu : MonoBehaviour
     {
         foreach (var item in Widget.selectedWidgets)
         {
-            if(item.boundObject.GetComponent<MedialonTypeMenu>())
+            if(item.boundObject.GetComponent<AlrotecTypeMenu>())
             {
                 ((WidgetMenu)item).AddNewMenuOption();
             }

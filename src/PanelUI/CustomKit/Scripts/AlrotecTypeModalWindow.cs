@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeModalWindow : MonoBehaviour
+public class AlrotecTypeModalWindow : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_MODAL_WINDOW;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_MODAL_WINDOW;
     void Start()
     {
         

@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeMovableWindow : MonoBehaviour
+public class AlrotecTypeMovableWindow : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_MOVEABLE_WINDOW;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_MOVEABLE_WINDOW;
     void Start()
     {
         

@@ -1,10 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Video;
 using Klak.Ndi;
 using System.IO;
 
-public class MedialonTypeNDIRx : MonoBehaviour
+public class AlrotecTypeNDIRx : MonoBehaviour
 {
     public UnityEngine.RenderTexture rt;
     // Start is called before the first frame update

@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeNotification : MonoBehaviour
+public class AlrotecTypeNotification : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_NOTIFICATION;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_NOTIFICATION;
     void Start()
     {
         

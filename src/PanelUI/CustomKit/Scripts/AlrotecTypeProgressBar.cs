@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeProgressBar : MonoBehaviour
+public class AlrotecTypeProgressBar : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_PROGRESS_BAR;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_PROGRESS_BAR;
     void Start()
     {
         

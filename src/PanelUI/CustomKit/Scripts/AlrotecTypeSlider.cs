@@ -1,9 +1,9 @@
 using UnityEngine;
 
-public class MedialonTypeSlider : MonoBehaviour
+public class AlrotecTypeSlider : MonoBehaviour
 {
     public bool sliderDirection = true;
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_SLIDER;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_SLIDER;
     // Start is called before the first frame update
     void Start()
     {

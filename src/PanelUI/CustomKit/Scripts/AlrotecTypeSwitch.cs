@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeSwitch : MonoBehaviour
+public class AlrotecTypeSwitch : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_ONOFF;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_ONOFF;
     void Start()
     {
         

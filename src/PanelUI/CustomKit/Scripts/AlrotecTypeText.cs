@@ -1,10 +1,10 @@
 using UnityEngine;
 
-public class MedialonTypeText : MonoBehaviour
+public class AlrotecTypeText : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_TEXT;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_TEXT;
     void Start()
     {
         

@@ -1,13 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems; 
-using Singleton;
 
-public class MedialonTypeTooltip : MonoBehaviour
+public class AlrotecTypeTooltip : MonoBehaviour
 {
     // Start is called before the first frame update
 
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_TOOLTIP;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_TOOLTIP;
     void Start()
     {
         

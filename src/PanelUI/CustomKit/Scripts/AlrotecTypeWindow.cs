@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class MedialonTypeWindow : MonoBehaviour
+public class AlrotecTypeWindow : MonoBehaviour
 {
     // Start is called before the first frame update
     void Start()

@@ -40,8 +40,8 @@ public class DropDownCallBack : MonoBehaviour
         if (w != null)
         {
             w.UpdateAttrib(XmlAttrib.currentSelectionKey.key,value, true);
-            MedialonInspector.keyBinding = XmlAttrib.currentSelectionKey.key;
-            MedialonInspector.isDirtyToInspector = true;
+            AlrotecInspector.keyBinding = XmlAttrib.currentSelectionKey.key;
+            AlrotecInspector.isDirtyToInspector = true;
         }
     }
 }

@@ -1,9 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using UnityEngine.Assertions;
 using TMPro;
-using AlrotecUnity;
+using static AlrotecUnity;
 using System;
 
 /**
@@ -556,8 +555,7 @@ public class WidgetGroup : Widget
                                 temp = new Vector2(WidgetHelper.StringToInt(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().spacing.y);
                                 break;
                             }
-                        case (SharedVarType.REAL):
-                        case (SharedVarType.REAL64):
+                        case (SharedVarType.FLOAT):
                             {
                                 temp = new Vector2(WidgetHelper.StringToFloat(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().spacing.y);
                                 break;
@@ -582,8 +580,7 @@ public class WidgetGroup : Widget
                                 temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().spacing.x, WidgetHelper.StringToInt(_varDesc.GetValue()));
                                 break;
                             }
-                        case (SharedVarType.REAL):
-                        case (SharedVarType.REAL64):
+                        case (SharedVarType.FLOAT):
                             {
                                 temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().spacing.x, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                                 break;
@@ -612,8 +609,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                                 temp.left = WidgetHelper.StringToInt(_varDesc.GetValue());
                                 break;
                             }
-                        case (SharedVarType.REAL):
-                        case (SharedVarType.REAL64):
+                        case (SharedVarType.FLOAT):
                             {
                                 temp.left = (int)WidgetHelper.StringToFloat(_varDesc.GetValue());
                                 break;
@@ -642,8 +638,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                                 temp.top = WidgetHelper.StringToInt(_varDesc.GetValue());
                                 break;
                             }
-                        case (SharedVarType.REAL):
-                        case (SharedVarType.REAL64):
+                        case (SharedVarType.FLOAT):
                             {
                                 temp.top = (int)WidgetHelper.StringToFloat(_varDesc.GetValue());
                                 break;
@@ -668,8 +663,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                                 temp = new Vector2(WidgetHelper.StringToInt(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().cellSize.y);
                                 break;
                             }
-                        case (SharedVarType.REAL):
-                        case (SharedVarType.REAL64):
+                        case (SharedVarType.FLOAT):
                             {
                                 temp = new Vector2(WidgetHelper.StringToFloat(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().cellSize.y);
                                 break;
@@ -694,8 +688,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                                 temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().cellSize.x, WidgetHelper.StringToInt(_varDesc.GetValue()));
                                 break;
                             }
-                        case (SharedVarType.REAL):
-                        case (SharedVarType.REAL64):
+                        case (SharedVarType.FLOAT):
                             {
                                 temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().cellSize.x, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                                 break;
@@ -718,7 +711,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                 switch (_varDesc.GetVarType())
                 {
                     case (SharedVarType.INT):
-                    case (SharedVarType.REAL):
+                    case (SharedVarType.FLOAT):
                         {
                             boundObject.gameObject.GetComponent<rtMovableGroup>().isMoveable = WidgetHelper.StringToBool(_varDesc.GetValue());
                             break;
@@ -736,8 +729,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                 switch (_varDesc.GetVarType())
                 {
                     case (SharedVarType.INT):
-                    case (SharedVarType.REAL):
-                    case (SharedVarType.REAL64):
+                    case (SharedVarType.FLOAT):
                         {
                             boundObject.transform.Find("Text").gameObject.GetComponent<TextMeshProUGUI>().text = _varDesc.GetValue();
                             break;
@@ -756,8 +748,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                             boundObject.transform.Find("Text").gameObject.GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToInt(_varDesc.GetValue());
                             break;
                         }
-                    case (SharedVarType.REAL):
-                    case (SharedVarType.REAL64):
+                    case (SharedVarType.FLOAT):
                         {
                             boundObject.transform.Find("Text").gameObject.GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToFloat(_varDesc.GetValue());
                             break;
@@ -792,8 +783,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                                 temp = new Vector2(WidgetHelper.StringToInt(_varDesc.GetValue()), boundObject.transform.Find("Text").gameObject.GetComponent<RectTransform>().rect.height);
                                 break;
                             }
-                        case (SharedVarType.REAL):
-                        case (SharedVarType.REAL64):
+                        case (SharedVarType.FLOAT):
                             {
                                 temp = new Vector2(WidgetHelper.StringToFloat(_varDesc.GetValue()), boundObject.transform.Find("Text").gameObject.GetComponent<RectTransform>().rect.height);
                                 break;

@@ -10,7 +10,7 @@ public class HorizontalSelectorCallBack : MonoBehaviour {
         Widget w = Widget.GetWidget(gameObject);
         if (w != null)
         {
-            XmlAttrib attr = w.GetSharedVar(XmlAttrib.currentSelectionKey.key);
+            XmlAttrib attr = w.GetFullAttrib(XmlAttrib.currentSelectionKey.key);
             w.UpdateAttrib(XmlAttrib.currentSelectionKey.key, value.ToString());
         }
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Michsky.UI.ModernUIPack;
-using Alrotec;
-using Alrotec.UX;
 using TMPro;
 
 public class OnOffCallBack : MonoBehaviour

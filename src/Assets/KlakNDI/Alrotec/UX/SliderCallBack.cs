@@ -1,5 +1,4 @@
 using UnityEngine;
-using Alrotec;
 using Michsky.UI.ModernUIPack;
 
 public class SliderCallBack : MonoBehaviour

@@ -1,4 +1,4 @@
-using MedialonUnity;
+using static AlrotecUnity;
 using Michsky.UI.ModernUIPack;
 using System.Collections.Generic;
 using TMPro;
@@ -9,10 +9,10 @@ using UnityEngine.UI;
 public class WidgetList : Widget
 {
     private List<CustomDropdown.Item> items = new List<CustomDropdown.Item>();
-    private MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_LIST;
+    private AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_LIST;
 
     // Create a new list widget
-    public WidgetList(MedialonXmlNode _parent, string _prefabName) : base(MedialonXmlNode.listNodeName, _parent, _prefabName)
+    public WidgetList(AlrotecXmlNode _parent, string _prefabName) : base(AlrotecXmlNode.listNodeName, _parent, _prefabName)
     {
         // maintain list
         allLists.Add(this);
@@ -503,7 +503,7 @@ public class WidgetList : Widget
                     if (!GetFullAttrib(XmlAttrib.dropdownItemsKey.key).inspect)
                     {
                         UpdateAttribInspect(XmlAttrib.dropdownItemsKey.key);
-                        MedialonInspector.rebuildInspector = true;
+                        AlrotecInspector.rebuildInspector = true;
                     }
                     break;
 
@@ -565,7 +565,7 @@ public class WidgetList : Widget
                     if (!GetFullAttrib(XmlAttrib.dropdownItemsKey.key).inspect)
                     {
                         UpdateAttribInspect(XmlAttrib.dropdownItemsKey.key);
-                        MedialonInspector.rebuildInspector = true;
+                        AlrotecInspector.rebuildInspector = true;
                     }
                     break;
 
@@ -636,7 +636,7 @@ public class WidgetList : Widget
                     {
                         SmartUpdateAttrib(XmlAttrib.dropdownItemsKey.key, _varDesc);
                         UpdateAttribInspect(XmlAttrib.dropdownItemsKey.key, false);
-                        MedialonInspector.rebuildInspector = true;
+                        AlrotecInspector.rebuildInspector = true;
                     }
                     break;
 
@@ -644,7 +644,7 @@ public class WidgetList : Widget
                     if (!GetFullAttrib(XmlAttrib.dropdownItemsKey.key).inspect)
                     {
                         UpdateAttribInspect(XmlAttrib.dropdownItemsKey.key);
-                        MedialonInspector.rebuildInspector = true;
+                        AlrotecInspector.rebuildInspector = true;
                     }
                     return;
             }
@@ -842,14 +842,14 @@ public class WidgetList : Widget
     // On list clicked
     public void OnCliked()
     {
-        if (boundObject && boundObject.GetComponent<MedialonConnector>())
+        if (boundObject && boundObject.GetComponent<AlrotecConnector>())
         {
-            boundObject.GetComponent<MedialonConnector>().onClick();
+            boundObject.GetComponent<AlrotecConnector>().onClick();
         }
     }
 
     // Copy
-    public override Widget Copy(MedialonXmlNode _parent, bool _keepName = false)
+    public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
     {
         Dictionary<string, string> dictionary = GetSharedVarToDictionary();
         if (dictionary == null)
@@ -866,7 +866,7 @@ public class WidgetList : Widget
         {
             list = new WidgetList(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
-        PanelManager.communicator.AlterWidgetComponents(list.boundObject, MedialonCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(list.boundObject, AlrotecCommunicator.isLive);
 
         foreach (XmlAttrib attrib in attributes)
         {

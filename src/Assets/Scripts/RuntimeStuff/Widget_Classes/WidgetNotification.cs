@@ -7,9 +7,9 @@ using UnityEngine.UI;
 public class WidgetNotification : Widget
 {
     static List<WidgetNotification> allNotifications = new List<WidgetNotification>();
-    MedialonConnector.MedialonType type = MedialonConnector.MedialonType.MEDIALON_NOTIFICATION;
+    AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_NOTIFICATION;
 
-    public WidgetNotification(MedialonXmlNode _parent, string _prefabName) : base(MedialonXmlNode.notificationNodeName, _parent, _prefabName)
+    public WidgetNotification(AlrotecXmlNode _parent, string _prefabName) : base(AlrotecXmlNode.notificationNodeName, _parent, _prefabName)
     {
         allNotifications.Add(this);
         // a name needs to be generated.
@@ -136,16 +136,16 @@ public class WidgetNotification : Widget
         base.UpdateAttrib(_key, _value, updateNode);
     }
 
-    public override void SmartUpdateAttrib(string _key, MedialonUnity.SharedVar _varDesc)
+    public override void SmartUpdateAttrib(string _key, AlrotecUnity.SharedVar _varDesc)
     {
         if (_key == XmlAttrib.textKey.key)
         {
             switch (_varDesc.GetVarType())
             {
 
-                case MedialonUnity.SharedVarType.STRING:
-                case MedialonUnity.SharedVarType.FLOAT:
-                case MedialonUnity.SharedVarType.INT:
+                case AlrotecUnity.SharedVarType.STRING:
+                case AlrotecUnity.SharedVarType.FLOAT:
+                case AlrotecUnity.SharedVarType.INT:
 
                     {
                         if (boundObject.activeSelf)
@@ -166,9 +166,9 @@ public class WidgetNotification : Widget
             switch (_varDesc.GetVarType())
             {
 
-                case MedialonUnity.SharedVarType.STRING:
-                case MedialonUnity.SharedVarType.FLOAT:
-                case MedialonUnity.SharedVarType.INT:
+                case AlrotecUnity.SharedVarType.STRING:
+                case AlrotecUnity.SharedVarType.FLOAT:
+                case AlrotecUnity.SharedVarType.INT:
 
                     {
                         if (boundObject.activeSelf)
@@ -189,12 +189,12 @@ public class WidgetNotification : Widget
             switch (_varDesc.GetVarType())
             {
 
-                case MedialonUnity.SharedVarType.INT:
+                case AlrotecUnity.SharedVarType.INT:
                     checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
 
-                case MedialonUnity.SharedVarType.FLOAT:
-                case MedialonUnity.SharedVarType.STRING:
+                case AlrotecUnity.SharedVarType.FLOAT:
+                case AlrotecUnity.SharedVarType.STRING:
                     checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                     break;
 
@@ -243,13 +243,13 @@ public class WidgetNotification : Widget
 
     public void OnCliked()
     {
-        if (boundObject && boundObject.GetComponent<MedialonConnector>())
+        if (boundObject && boundObject.GetComponent<AlrotecConnector>())
         {
-            boundObject.GetComponent<MedialonConnector>().onClick();
+            boundObject.GetComponent<AlrotecConnector>().onClick();
         }
     }
 
-    public override Widget Copy(MedialonXmlNode _parent, bool _keepName = false)
+    public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
     {
         // getDictionary
         Dictionary<string, string> varWatch = GetSharedVarToDictionary();
@@ -270,7 +270,7 @@ public class WidgetNotification : Widget
             copyNotification = new WidgetNotification(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
 
-        PanelManager.communicator.AlterWidgetComponents(copyNotification.boundObject, MedialonCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(copyNotification.boundObject, AlrotecCommunicator.isLive);
 
         // update the copy with the attribs.
         foreach (XmlAttrib attrib in attributes)

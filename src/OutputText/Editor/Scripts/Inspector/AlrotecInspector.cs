@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Battlehub.UIControls;
 using TMPro;
 
-public class MedialonInspector : MonoBehaviour {
+public class AlrotecInspector : MonoBehaviour {
     public PanelManager panelManager;
     public GameObject fillImage, boarderImage;
 
@@ -284,7 +284,7 @@ public class MedialonInspector : MonoBehaviour {
 
                         obj.GetComponent<InspectorCallBack>().keyBinding = attrib.name.key;
 
-                        if (Widget.selectedWidgets[0].boundObject.GetComponent<MedialonTypeButton>())
+                        if (Widget.selectedWidgets[0].boundObject.GetComponent<AlrotecTypeButton>())
                         {
                             if (attrib.name.key == XmlAttrib.upStateKey.key)
                             {
@@ -357,7 +357,7 @@ public class MedialonInspector : MonoBehaviour {
                         Widget menu = null;
                         foreach (Widget widget in Widget.selectedWidgets)
                         {
-                            if (widget.boundObject.GetComponent<MedialonTypeMenu>())
+                            if (widget.boundObject.GetComponent<AlrotecTypeMenu>())
                             {
                                 menu = widget;
                                 break;
@@ -412,7 +412,7 @@ public class MedialonInspector : MonoBehaviour {
                             obj2.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
                         }
 
-                        else if (MedialonUnity.allSharedVars.ContainsKey(attrib.sharedVar) || attrib.name.key == XmlAttrib.actionKey.key || attrib.name.key == XmlAttrib.actionTwoKey.key)
+                        else if (AlrotecUnity.allSharedVars.ContainsKey(attrib.sharedVar) || attrib.name.key == XmlAttrib.actionKey.key || attrib.name.key == XmlAttrib.actionTwoKey.key)
                         {
                             if (XmlAttrib.IsValidType(attrib.sharedVar, attrib) != false)
                             {
@@ -717,7 +717,7 @@ public class MedialonInspector : MonoBehaviour {
                                 }
 
                                 StackContainer.StackItem stackItem = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, attrib.name.key, singleAttribUndo, singleAttribRedo);
-                                PanelManager.medialonStack.AddItem(stackItem);
+                                PanelManager.alrotecStack.AddItem(stackItem);
                                 break;
                             }
                         }

@@ -1,14 +1,10 @@
 using UnityEngine;
-using AlrotecEnums;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Xml;
-using ExtensionMethods;
-using cakeslice;
 using Klak.Ndi;
 using TMPro;
 using System.Net;
-using Klak.Ndi.Audio;
 using Michsky.UI.ModernUIPack;
 using UnityEngine.EventSystems;
 
@@ -1056,7 +1052,7 @@ public class JugglerPlugin : PluginAPI
         int i = 0;
         while (JugglerData.Preset.current.template.windows.Count > 0)
         {
-            toDel.Add(canvas.children[0].Clone() as Widget);
+            toDel.Add((canvas.children[0] as Widget).Clone() as Widget);
             JugglerData.Preset.current.template.windows[0].Destroy();
             JugglerData.Preset.current.template.windows.RemoveAt(0);
             i++;
