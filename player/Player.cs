@@ -11,6 +11,7 @@ public static class Player
 {
     public static void LoadScene(string name)
     {
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(PanelManager).TypeHandle); // the scene's scripts are in this assembly
         Engine.LoadScene(Path.Combine(AppContext.BaseDirectory, name + ".scene"));
     }
 

@@ -320,7 +320,7 @@ public class AlrotecCommunicator : MonoBehaviour {
                                         break;
                                     }
                                 }
-                                txBufferQueue.Add(txMsgQueue[i], Time.timeSinceLevelLoad);
+                                txBufferQueue.Add(thisMsg, Time.timeSinceLevelLoad);
                             }
                         }
                     }
@@ -473,7 +473,7 @@ public class AlrotecCommunicator : MonoBehaviour {
                             string msg2 = "<opencap type='command'><registergroup sharedgroup='" + sharedGroups[i] + "' acceptevents='1' />" + "</opencap>";
                             SendMessageToServer(msg2);
 
-                            string msg3 = "<opencap type='command'><getobjectlist parentobject='" + sharedGroups[i] + "'" + "objecttype='3'/>" + "</opencap>";
+                            string msg3 = "<opencap type='command'><getobjectlist parentobject='" + sharedGroups[i] + "' " + "objecttype='3'/>" + "</opencap>";
                             SendMessageToServer(msg3);
                         }
                     }
@@ -488,6 +488,7 @@ public class AlrotecCommunicator : MonoBehaviour {
                     {
                         string msg1 = "<opencap type='command'> <connect netid='mopencapapi' timeout='50' user='' password='' sharedgroup='' acceptevents='1' protocolversion='1.1' /> </opencap>";
                         txMsgPython.Add(msg1);
+                        SendWebMessage(msg1);
 
                         //Register Shared groups
                         for (int i = 0; i < sharedGroups.Count; i++)
@@ -498,12 +499,11 @@ public class AlrotecCommunicator : MonoBehaviour {
                                 string msg2 = "<opencap type='command'><registergroup sharedgroup='" + sharedGroups[i] + "' acceptevents='1' />" + "</opencap>";
                                 txMsgPython.Add(msg2);
 
-                                string msg3 = "<opencap type='command'><getobjectlist parentobject='" + sharedGroups[i] + "'" + "objecttype='3'/>" + "</opencap>";
+                                string msg3 = "<opencap type='command'><getobjectlist parentobject='" + sharedGroups[i] + "' " + "objecttype='3'/>" + "</opencap>";
                                 txMsgPython.Add(msg3);
 
-                                SendMessageToServer(msg1);
-                                SendMessageToServer(msg2);
-                                SendMessageToServer(msg3);
+                                SendWebMessage(msg2);
+                                SendWebMessage(msg3);
                             } 
                         }
                     }
@@ -605,9 +605,9 @@ public class AlrotecCommunicator : MonoBehaviour {
 
     // this method should be called by threading
     public void ListenServerMessages() {
-        try
+        while (true)
         {
-            while (true)
+            try
             {
 
                 if (tryConnect)
@@ -615,7 +615,7 @@ public class AlrotecCommunicator : MonoBehaviour {
                     try
                     {
                         if (m_Client == null)
-                            return;
+                            throw new SocketException();
 
                         lock (m_Client)
                         {
@@ -650,10 +650,10 @@ public class AlrotecCommunicator : MonoBehaviour {
                 // Longer poll time and non-busy polling at the same time
                 Thread.Sleep(10);
             }
-        }
-        catch
-        {
+            catch
+            {
 
+            }
         }
     }
 
@@ -694,8 +694,8 @@ public class AlrotecCommunicator : MonoBehaviour {
         // If this is an enumerated value, map the name to the value we need to send to Medialon
         if (sendMsg.sharedVarObj != null && sendMsg.sharedVarObj.GetVarType() == SharedVarType.ENUM) { // get the correct integer value for the named item
             foreach (string[] item in sendMsg.sharedVarObj.GetItems()) {
-                if (item[1] == sendMsg.value) { // item[1] is the name, item[0] is the value as a string
-                    sendMsg.value = item[0];
+                if (item[0] == sendMsg.value) { // item[0] is the name, item[1] is the value as a string
+                    sendMsg.value = item[1];
                     break;
                 }
             }
@@ -988,6 +988,7 @@ public class AlrotecCommunicator : MonoBehaviour {
         {
             await clientWebSocket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
         }
+        StartConnection();
     }
 
 

@@ -101,7 +101,7 @@ public class PanelManager : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        iconScrollPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(iconScrollPanel.GetComponent<RectTransform>().rect.width, (AlrotecTypeButton.amountOfIcons / 6) * 100);
+        iconScrollPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(iconScrollPanel.GetComponent<RectTransform>().rect.width, (LoadInIcons.amountOfIcons / 6) * 100);
     }
 
     // Update is called once per frame
@@ -237,7 +237,7 @@ public class PanelManager : MonoBehaviour
                 if (res_cmdLine.Contains("-projectmrq"))
                 {
                     tmpAllArgs = res_cmdLine;
-                    if (tmpAllArgs.Substring(tmpAllArgs.Length - 1) != "\"")
+                    if (tmpAllArgs.Contains("\"") && tmpAllArgs.Substring(tmpAllArgs.Length - 1) != "\"")
                     {
                         isParms = true;
                     }

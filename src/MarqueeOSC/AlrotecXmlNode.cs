@@ -142,7 +142,7 @@ public class AlrotecXmlNode
             child.Remove();
         }
 
-        if (parent != null)
+        if (parent != null && allNodes.Contains(parent)) // children stay in a removed parent's list, for re-add
         {
             parent.RemoveChild(this);
         }
@@ -157,7 +157,7 @@ public class AlrotecXmlNode
             child.AddToLists();
         }
 
-        if (parent != null)
+        if (parent != null && !parent.children.Contains(this)) // children were kept in the list
         {
             parent.AddChild(this);
         }
@@ -417,14 +417,14 @@ public class AlrotecXmlNode
 
                 if (node.isPlugin)
                 {
-                    if (!Directory.Exists(PanelManager.alrotecMemory.projectPath + "/Plugins"))
+                    if (!Directory.Exists(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins"))
                     {
-                        Directory.CreateDirectory(PanelManager.alrotecMemory.projectPath + "/Plugins");
+                        Directory.CreateDirectory(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins");
                     }
 
-                    if (!Directory.Exists(PanelManager.alrotecMemory.projectPath + "/Plugins/" + node.nodeName))
+                    if (!Directory.Exists(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + node.nodeName))
                     {
-                        Directory.CreateDirectory(PanelManager.alrotecMemory.projectPath + "/Plugins/" + node.nodeName);
+                        Directory.CreateDirectory(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + node.nodeName);
                     }
 
                     XmlDocument pluginDoc = new XmlDocument();
@@ -434,7 +434,7 @@ public class AlrotecXmlNode
 
                     pluginDoc.AppendChild(pluginRoot);
                     
-                    pluginDoc.Save(PanelManager.alrotecMemory.projectPath + "/Plugins/" + node.nodeName + "/" + node.nodeName + ".xml");
+                    pluginDoc.Save(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + node.nodeName + "/" + node.nodeName + ".xml");
                 }
                 else
                 {
@@ -516,7 +516,7 @@ public class AlrotecXmlNode
 
             foreach (XmlNode child in _node)
             {
-                if (_node.Name == jugglerPluginNodeName)
+                if (child.Name == jugglerPluginNodeName)
                 {
                     WidgetHelper.CreateFromType(WidgetHelper.WidgetTypes.wtJugglerPlugin, child, PluginAPI.pluginNode, "");
                 }
@@ -676,7 +676,7 @@ public class AlrotecXmlNode
     public static void LoadXmlString(string _xml) // Used by external xml loads.
     {
         // Clear selected items.
-        foreach (Widget widget in Widget.selectedWidgets)
+        foreach (Widget widget in Widget.selectedWidgets.ToArray())
         {
             PanelManager.userInputReader.SetTreeViewItemSelected(widget, false, true);
         }

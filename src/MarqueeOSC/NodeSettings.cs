@@ -147,7 +147,7 @@ public class NodeSettings : AlrotecXmlNode
     // under the window, key a settings node name
     public static List<GameObject> FindSettings(GameObject _preferences)
     {
-        string[] keys = { screenWidthNodeName, screenHeightNodeName, gridSpacingNodeName, ipNodeName, portNodeName, groupNodeName, userLevel, gridColourName, jugglerPluginToggle };
+        string[] keys = { screenWidthNodeName, screenHeightNodeName, gridSpacingNodeName, ipNodeName, portNodeName, sharedGroupNodeName, userLevel, gridColourName, jugglerPluginToggle };
 
         preferences = _preferences;
         settingsObjects = new List<GameObject>();

@@ -389,6 +389,6 @@ public class WidgetOnOff : Widget
 
         base.Copy(copy, false);
 
-        return this;
+        return copy;
     }
 }

@@ -74,7 +74,7 @@ public class AlrotecLED : MonoBehaviour
 
                 // Update the button colours.
                 Color newCol = new Color32(
-                    (byte) (rCol * 255) , (byte) (gCol * 255) , (byte) (bCol * 255) , (byte) (255)
+                    (byte) (rCol * 255) , (byte) (gCol * 255) , (byte) (bCol * 255) , (byte) (aCol * 255)
                     );
 
                 ((UnityEngine.UI.Graphic) gameObject.GetComponent<UnityEngine.UI.Image>()).color = newCol;

@@ -30,7 +30,7 @@ public class AlrotecMemoryManager : MonoBehaviour
     public bool ExtractProjectDetails(string _file)
     {
         // Extract project name and path.
-        string[] psplit = _file.Split('\\');
+        string[] psplit = _file.Split('\\', '/');
         
         if(psplit.Length < 3) return false;
 
@@ -41,13 +41,13 @@ public class AlrotecMemoryManager : MonoBehaviour
         {
             // Loaded from "Project.mrq"
             projectName = psplit[psplit.Length - 2];
-            for (int i = 0; i < psplit.Length - 2; i++) projectPath = projectPath + psplit[i] + "\\";
+            for (int i = 0; i < psplit.Length - 2; i++) projectPath = projectPath + psplit[i] + Path.DirectorySeparatorChar;
         }
         else
         {
             // Loaded from whole directory f = "C:\Projects - Unity\Test Project"
             projectName = psplit[psplit.Length - 1];
-            for (int i = 0; i < psplit.Length - 1; i++) projectPath = projectPath + psplit[i] + "\\";
+            for (int i = 0; i < psplit.Length - 1; i++) projectPath = projectPath + psplit[i] + Path.DirectorySeparatorChar;
         }
 
         return true;
@@ -62,7 +62,7 @@ public class AlrotecMemoryManager : MonoBehaviour
             return;
         }
 
-        AlrotecXmlNode.Save(projectPath + projectName + "\\" + projectName + ".mrq");
+        AlrotecXmlNode.Save(projectPath + projectName + Path.DirectorySeparatorChar + projectName + ".mrq");
     }
 
 
@@ -105,7 +105,7 @@ public class AlrotecMemoryManager : MonoBehaviour
         panelManager.editCanvas.SetActive(false);
 
         // Clear selection.
-        foreach (Widget wid in Widget.selectedWidgets) PanelManager.userInputReader.SetTreeViewItemSelected(wid, false, true);
+        foreach (Widget wid in Widget.selectedWidgets.ToArray()) PanelManager.userInputReader.SetTreeViewItemSelected(wid, false, true);
         Widget.selectedWidgets.Clear();
 
         // Clear all widgets

@@ -336,7 +336,7 @@ public class Menu : MonoBehaviour
             }
 
 
-            if (_key == AlrotecXmlNode.groupNodeName || _all)
+            if (_key == AlrotecXmlNode.sharedGroupNodeName || _all)
             {
                 PanelManager.communicator.sharedGroups.Clear();
                 foreach (Transform child in mwPreferences.l_sharedGroups.transform.Find("Scroll Area").Find("List"))
@@ -545,7 +545,7 @@ public class Menu : MonoBehaviour
 
             settingsFieldToDelete.GetComponent<TMP_InputField>().text = ""; //just in case cs does not delete it ... so there will be an empty cs if other functions use the string
 
-            sharedGroupList.GetComponent<SettingsCallBack>().UpdateSetings();
+            _go.GetComponent<SettingsCallBack>().UpdateSetings();
 
             Destroy(settingsFieldToDelete);
         }

@@ -24,7 +24,7 @@ public class WidgetMenu : Widget
 
     public WidgetMenu(AlrotecXmlNode _parent, string _prefabName) : base(AlrotecXmlNode.menuNodeName, _parent, _prefabName)
     {
-        allOptions.Clear();
+        allOptions.RemoveAll(option => !allNodes.Contains(option)); // keep the options of the menus still in the project
         allMenus.Add(this);
 
         Color32 menuBackground = new Color32(200, 200, 200, 125);
@@ -221,7 +221,7 @@ public class WidgetMenu : Widget
 
         base.Copy(newSlider, false);
 
-        return this;
+        return newSlider;
     }
 
     /// <summary>
@@ -253,6 +253,7 @@ public class WidgetMenu : Widget
     {
         foreach(MenuOption option in allOptions)
         {
+            if (!option.boundObject.transform.IsChildOf(_parent.transform)) continue; // options of other menus
             option.UpdateAttrib(XmlAttrib.widthKey.key, _width.ToString(), true);
             option.UpdateAttrib(XmlAttrib.heightKey.key, _height.ToString(), true);
         }
@@ -276,7 +277,7 @@ public class WidgetMenu : Widget
     {
         foreach (MenuOption option in allOptions)
         {
-            if(option.boundObject == null)
+            if(option.boundObject == null || !option.boundObject.transform.IsChildOf(boundObject.transform))
             {
                 continue;
             }

@@ -156,6 +156,6 @@ public class WidgetNDIRx : Widget
 
         base.Copy(newSlider, false);
 
-        return this;
+        return newSlider;
     }
 }

@@ -178,7 +178,7 @@ public class AlrotecUserInputReader : MonoBehaviour
                         return;
                     }
 
-                    StateManager.eViewMode viewMode = stateManager.viewMode == StateManager.eViewMode.vmRun ? StateManager.eViewMode.vmRun : StateManager.eViewMode.vmEditor;
+                    StateManager.eViewMode viewMode = stateManager.viewMode == StateManager.eViewMode.vmRun ? StateManager.eViewMode.vmEditor : StateManager.eViewMode.vmRun;
                      //saving pan position before going to edit mode, this when goign back to run mode it places which the user had it as
                     if (viewMode == StateManager.eViewMode.vmRun)
                     {
@@ -594,7 +594,7 @@ public class AlrotecUserInputReader : MonoBehaviour
                     StackContainer.StackItem newItem = new StackContainer.StackItem(StackContainer.ItemType.itDELETED_WIDGET, allRemovedWidgets);
                     PanelManager.alrotecStack.AddItem(newItem);
 
-                    GameObject deletedWidgetStore = new GameObject(PanelManager.alrotecStack.head.ToString());
+                    GameObject deletedWidgetStore = new GameObject(PanelManager.alrotecStack.currentIndex.ToString());
                     deletedWidgetStore.transform.SetParent(PanelManager.alrotecStackStorage.transform);
                     for (int i = 0; i < allRemovedWidgets.Count; i++)
                     {
@@ -624,7 +624,7 @@ public class AlrotecUserInputReader : MonoBehaviour
 
         if (stateManager.viewMode != StateManager.eViewMode.vmRun && Input.GetKeyDown(KeyCode.Escape) && !(SimpleFileBrowser.FileBrowser.IsVisible()))
         {
-            stateManager.setViewMode(stateManager.viewMode == StateManager.eViewMode.vmEditor ? StateManager.eViewMode.vmEditor : StateManager.eViewMode.vmRun);
+            stateManager.setViewMode(stateManager.viewMode == StateManager.eViewMode.vmEditor ? StateManager.eViewMode.vmRun : StateManager.eViewMode.vmEditor);
 
         windowManager.GetComponent<Michsky.UI.ModernUIPack.WindowManager>().MyStart();
 
@@ -722,7 +722,7 @@ public class AlrotecUserInputReader : MonoBehaviour
             }
             tvi.IsSelected = _selected;
         }
-        else
+        else if (_selected)
         {
             Battlehub.UIControls.TreeViewItem pageroot = hierachy.TreeView.GetTreeViewItem(WidgetPagesRoot.pages);
             hierachy.FindTreeViewItem1(_widget);

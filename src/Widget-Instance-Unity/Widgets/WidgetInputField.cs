@@ -61,8 +61,8 @@ public class WidgetInputField : Widget
         }
         else if (boundObject.GetComponent<InputField>())
         {
-            AddAttrib(XmlAttrib.eType.atString, XmlAttrib.textKey, boundObject.GetComponent<TextMeshProUGUI>().text);
-            AddAttrib(XmlAttrib.eType.atFloat, XmlAttrib.textSizeKey, boundObject.GetComponent<TextMeshProUGUI>().fontSize.ToString());
+            AddAttrib(XmlAttrib.eType.atString, XmlAttrib.textKey, boundObject.GetComponent<InputField>().text);
+            AddAttrib(XmlAttrib.eType.atFloat, XmlAttrib.textSizeKey, boundObject.GetComponentInChildren<Text>().fontSize.ToString());
             AddAttrib(XmlAttrib.eType.atString, XmlAttrib.titleKey, "Title"); // holds the prompting message in this case
             AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.backgroundColourKey, WidgetHelper.ColourToString(boundObject.GetComponent<InputField>().colors.normalColor));
         }
@@ -171,6 +171,7 @@ public class WidgetInputField : Widget
             {
                 ColorBlock cb = boundObject.GetComponent<InputField>().colors;
                 cb.normalColor = WidgetHelper.StringToColour(_value);
+                boundObject.GetComponent<InputField>().colors = cb;
                 boundObject.transform.Find("Background").Find("Filled").GetComponent<Image>().color = WidgetHelper.StringToColour(_value);
             }
             else if (boundObject.GetComponent<TMP_InputField>())
@@ -262,6 +263,9 @@ public class WidgetInputField : Widget
             {
                 case AlrotecUnity.SharedVarType.STRING:
                 case AlrotecUnity.SharedVarType.FLOAT:
+                case AlrotecUnity.SharedVarType.INT:
+                case AlrotecUnity.SharedVarType.TIME:
+                case AlrotecUnity.SharedVarType.DATE:
                 case AlrotecUnity.SharedVarType.BOOL:
                 case AlrotecUnity.SharedVarType.LIST:
                 case AlrotecUnity.SharedVarType.LIST_SELECTION:
@@ -352,6 +356,7 @@ public class WidgetInputField : Widget
             {
                 ColorBlock cb = boundObject.GetComponent<InputField>().colors;
                 cb.normalColor = DecodeColour(_varDesc);
+                boundObject.GetComponent<InputField>().colors = cb;
                 boundObject.transform.Find("Background").Find("Filled").GetComponent<Image>().color = DecodeColour(_varDesc);
             }
             else if (boundObject.GetComponent<TMP_InputField>())
@@ -486,6 +491,6 @@ public class WidgetInputField : Widget
         }
         base.Copy(wi);
         
-        return this; // return the original widget
+        return wi; // return the new widget
     }
 }

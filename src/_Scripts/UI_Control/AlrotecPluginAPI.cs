@@ -47,6 +47,7 @@ public class PluginAPI : Widget
         }
 
         addedActions.Clear();
+        allPlugins.Remove(this);
 
         base.Destroy();
     }
@@ -54,16 +55,16 @@ public class PluginAPI : Widget
     public static void LoadPluginData(string _pluginName)
     {
         XmlElement plugXML = null;
-        if (Directory.Exists(PanelManager.alrotecMemory.projectPath + "/" + PanelManager.alrotecMemory.projectName + "/Plugins"))
+        if (Directory.Exists(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins"))
         {
-            if (Directory.Exists(PanelManager.alrotecMemory.projectPath + "/" + PanelManager.alrotecMemory.projectName + "/Plugins/" + _pluginName))
+            if (Directory.Exists(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + _pluginName))
             {
                 XmlDocument myXML = new XmlDocument();
                 myXML.XmlResolver = null;
 
                 try
                 {
-                    myXML.Load(PanelManager.alrotecMemory.projectPath + "/" + PanelManager.alrotecMemory.projectName + "/Plugins/" + _pluginName + "/" + _pluginName + ".xml");
+                    myXML.Load(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + _pluginName + "/" + _pluginName + ".xml");
                     plugXML = myXML.DocumentElement;
                 }
                 catch
@@ -242,7 +243,10 @@ public class PluginAPI : Widget
     /// </summary>
     public void AddBehaviour(string _value)
     {
-        allBehaviours.Add(_value);
+        if (!allBehaviours.Contains(_value))
+        {
+            allBehaviours.Add(_value);
+        }
     }
 
     public virtual void UpdateBehaviour(Widget w, string _value)

@@ -33,6 +33,7 @@ public class MarqueePlugin : PluginAPI
 
     public bool PauseTask(List<string> _params)
     {
+        if (_params == null) return false;
         if (_params.Count < 2) return false;
         GameObject receiver = GameObject.Find(_params[0]);
         if (receiver == null) return false;
@@ -42,6 +43,7 @@ public class MarqueePlugin : PluginAPI
 
     public bool StopTask(List<string> _params)
     {
+        if (_params == null) return false;
         if (_params.Count < 2) return false;
         GameObject receiver = GameObject.Find(_params[0]);
         if (receiver == null) return false;
@@ -75,7 +77,7 @@ public class MarqueePlugin : PluginAPI
 
     public bool GoToPage(List<string> _params)
     {
-        if (_params.Count > 3)
+        if (_params != null && _params.Count > 3)
         {
             string pageName = _params[3];
             PanelManager.pageManager.GoToPage(pageName, true);

@@ -272,6 +272,25 @@ namespace UnityEngine
             return g;
         }
 
+        // As Unity's serializer leaves them: serialized strings, arrays, lists and serializable classes are never null.
+        internal static void InitSerialized(object c, int depth = 0)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!Serialized(f) || f.GetValue(c) != null || !Copyable(f.FieldType, out bool deep) || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(c, "");
+                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (deep && depth < 7 && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        object v = Activator.CreateInstance(ft, true);
+                        f.SetValue(c, v);
+                        if (!(v is IList)) InitSerialized(v, depth + 1);
+                    }
+                }
+        }
+
         internal static bool Serialized(FieldInfo f) =>
             !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute), false)
             && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));

@@ -51,6 +51,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(type)) return transform;
             var c = (Component)Activator.CreateInstance(type, true);
+            Engine.InitSerialized(c);
             Attach(c);
             Engine.ComponentAdded(c);
             return c;

@@ -92,14 +92,15 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying => true;
         public static string productName { get; set; } = "Alrotec";
-        // src/Assets of the checkout, found upwards from the program, unless the host sets it.
+        // src/Assets of the checkout, found upwards from the program or the working folder, unless the host sets it.
         public static string dataPath
         {
             get
             {
                 if (data != null) return data;
-                for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                    if (Directory.Exists(Path.Combine(d.FullName, "src", "Assets"))) return data = Path.Combine(d.FullName, "src", "Assets");
+                foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+                    for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
+                        if (Directory.Exists(Path.Combine(d.FullName, "src", "Assets"))) return data = Path.Combine(d.FullName, "src", "Assets");
                 return data = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
             }
             set => data = value;

@@ -75,6 +75,7 @@ namespace Battlehub.UIControls
 
         public event EventHandler<SelectionChangedArgs> SelectionChanged;
         readonly List<object> selectedItems = new List<object>();
+        bool selectionLocked; // a selection change made while SelectionChanged is being raised is ignored
 
         public IEnumerable SelectedItems
         {
@@ -83,10 +84,12 @@ namespace Battlehub.UIControls
             {
                 object[] old = selectedItems.ToArray();
                 object[] now = value == null ? new object[0] : value.Cast<object>().Distinct().ToArray();
-                if (old.SequenceEqual(now)) return;
+                if (selectionLocked || old.SequenceEqual(now)) return;
                 selectedItems.Clear();
                 selectedItems.AddRange(now);
-                SelectionChanged?.Invoke(this, new SelectionChangedArgs(old, now));
+                selectionLocked = true;
+                try { SelectionChanged?.Invoke(this, new SelectionChangedArgs(old, now)); }
+                finally { selectionLocked = false; }
             }
         }
 

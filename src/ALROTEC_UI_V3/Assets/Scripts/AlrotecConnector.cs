@@ -97,7 +97,7 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
 		{
 			alrotecType = AlrotecType.ALROTEC_KEYPAD; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeKeypad>() as AlrotecTypeKeypad)
+		else if (gameObject.GetComponent<AlrotecTypeNDIRx>() as AlrotecTypeNDIRx)
 		{
 			alrotecType = AlrotecType.ALROTEC_NDIRX; 
 		}

@@ -148,6 +148,12 @@ public class WebSocketFromJava : MonoBehaviour
     {
         while (true)
         {
+            string jsMsg;
+            while ((jsMsg = WebSocketRecv()) != null)
+            {
+                recvList.Enqueue(jsMsg);
+            }
+
             if (recvList.Count > 0)
             {
                 string recvStr = recvList.Dequeue();
@@ -160,7 +166,7 @@ public class WebSocketFromJava : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes a alrotec message and converts it into an XML protocol message, adds it to the recvList and, when connected, sends it to the server.
+    /// Takes a alrotec message and converts it into an XML protocol message and, when connected, sends it to the server.
     /// </summary>
     /// <param name="sendMsg"></param>
     public void SendMessageToServer(AlrotecMsg sendMsg)
@@ -205,12 +211,10 @@ public class WebSocketFromJava : MonoBehaviour
         }
 
         byte[] msg = Encoding.ASCII.GetBytes(txStr);
-        recvList.Enqueue(txStr);
 
         if (CheckConnection())
         {
             Send(txStr);
-            recvList.Clear();
         }
     }
 

@@ -82,7 +82,7 @@ public class WidgetMemoryManager : MonoBehaviour
             newWidget.GetComponent<BoxCollider2D>().offset = new Vector2(width / 2, -height / 2);
 
             newWidget.AddComponent<AlrotecConnector>();
-            newWidget.GetComponent<AlrotecConnector>().alrotecObject = xmlAttribs["AlrotecObject"];
+            newWidget.GetComponent<AlrotecConnector>().alrotecObject = xmlAttribs["MedialonObject"];
 
             //add snap to grid component
             newWidget.AddComponent<SnapToGrid>();

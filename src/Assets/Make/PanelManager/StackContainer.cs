@@ -80,7 +80,7 @@ public class StackContainer
     bool passedFirstRedo = false;
     public int tail = 49;
     public int head = -1;
-    int currentIndex = -1;
+    public int currentIndex = -1;
     bool firstUndo = true;
     public StackContainer()
     {
@@ -198,7 +198,7 @@ public class StackContainer
                     {
                         parentName = widget.boundObject.transform.parent.name;
                         widget.boundObject.SetActive(true);
-                        widget.boundObject.transform.SetParent(widget.parent.boundObject.transform);
+                        widget.boundObject.transform.SetParent(widget.parent.nodeName == AlrotecXmlNode.groupNodeName ? widget.parent.boundObject.transform.Find("Mask").Find("Contents") : widget.parent.boundObject.transform);
                         
                         widget.AddToLists();
                     }
@@ -312,7 +312,7 @@ public class StackContainer
                     {
                         ctrlZList[i].affectedWidgets[fixedVariableIndex].SetParent(valPair.Key.parent as Widget);
                         ctrlZList[i].affectedWidgets[fixedVariableIndex].parent = valPair.Key.parent;
-                        PanelManager.treeView.ChangeParent(valPair.Key.parent, ctrlZList[i].affectedWidgets[fixedVariableIndex].parent);
+                        PanelManager.treeView.ChangeParent(valPair.Key.parent, ctrlZList[i].affectedWidgets[fixedVariableIndex]);
                         fixedVariableIndex += 1;
                     }
 

@@ -311,7 +311,7 @@ public class WidgetHorizontolSelector : Widget
 
         base.Copy(newNode);
 
-        return this;
+        return newNode;
     }
 
 }

@@ -269,11 +269,11 @@ public class WidgetImage : Widget
 
         if(_parent == null)
         {
-            newNode = new WidgetImage(this.parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newNode = new WidgetImage(this.parent, GetAttrib(XmlAttrib.prefabNameKey.key));
         }
         else
         {
-            newNode = new WidgetImage(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newNode = new WidgetImage(_parent, GetAttrib(XmlAttrib.prefabNameKey.key));
         }
 
         foreach (XmlAttrib attrib in attributes)
@@ -296,7 +296,7 @@ public class WidgetImage : Widget
 
         base.Copy(newNode);
 
-        return this;
+        return newNode;
     }
 
     

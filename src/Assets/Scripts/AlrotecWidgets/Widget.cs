@@ -154,6 +154,8 @@ public abstract class Widget : AlrotecXmlNode {
         treeView.AddChild(parent, this);
 
         allWidgets.Add(this);
+
+        base.AddToLists();
     }
 
     public object Clone() {

@@ -585,7 +585,8 @@ public class WidgetButton : Widget
             }
             if (panelManager != null)
             {
-                panelManager.gameObject.GetComponent<LoadInIcons>().downSpriteChange = true;
+                panelManager.gameObject.GetComponent<LoadInIcons>().highlightImageChange = true;
+                panelManager.gameObject.GetComponent<LoadInIcons>().downSpriteChange = false;
                 panelManager.gameObject.GetComponent<LoadInIcons>().upSpriteChange = false;
             }
             else
@@ -713,6 +714,6 @@ public class WidgetButton : Widget
 
         base.Copy(newNode);
 
-        return this;
+        return newNode;
     }
 }

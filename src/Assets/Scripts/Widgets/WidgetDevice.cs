@@ -141,6 +141,6 @@ public class WidgetDevice : Widget
             newDevice.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key));
 
         base.Copy(newDevice);
-        return this;
+        return newDevice;
     }
 }

@@ -81,7 +81,7 @@ public class WidgetProgressBar : Widget
     public override void AddToLists()
     {
         allProgressbars.Add(this);
-        base.Remove();
+        base.AddToLists();
     }
 
     public override void UpdateAttrib(string _key, string _value, bool updateNode = true)
@@ -188,7 +188,7 @@ public class WidgetProgressBar : Widget
 
         if (_key == XmlAttrib.loadingColourKey.key)
         {
-            if (boundObject.transform.childCount > 1)
+            if (boundObject.transform.GetChild(0).childCount > 0)
             {
                 boundObject.transform.GetChild(0).GetChild(0).gameObject.GetComponent<Image>().color = WidgetHelper.StringToColour(_value);
             }
@@ -211,7 +211,7 @@ public class WidgetProgressBar : Widget
         }
         else if (_key == XmlAttrib.textSizeKey.key)
         {
-            checkChildrenForText(boundObject, WidgetHelper.StringToInt(_value));
+            checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_value));
         }
         else if (_key == XmlAttrib.rotationKey.key)
         {
@@ -322,13 +322,27 @@ public class WidgetProgressBar : Widget
                     break;
 
                 case SharedVarType.TIME:
-                    boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().usePercent = false;
-                    boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().currentPercent = WidgetHelper.StringToSeconds(_varDesc.GetValue());
+                    if (boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>())
+                    {
+                        boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().usePercent = false;
+                        boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().currentPercent = WidgetHelper.StringToSeconds(_varDesc.GetValue());
+                    }
+                    else if (boundObject.GetComponent<Speedometer>())
+                    {
+                        boundObject.GetComponent<Speedometer>().speed = WidgetHelper.StringToSeconds(_varDesc.GetValue());
+                    }
                     break;
 
                 case SharedVarType.DATE:
-                    boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().usePercent = false;
-                    boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().currentPercent = WidgetHelper.StringToDay(_varDesc.GetValue());
+                    if (boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>())
+                    {
+                        boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().usePercent = false;
+                        boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().currentPercent = WidgetHelper.StringToDay(_varDesc.GetValue());
+                    }
+                    else if (boundObject.GetComponent<Speedometer>())
+                    {
+                        boundObject.GetComponent<Speedometer>().speed = WidgetHelper.StringToDay(_varDesc.GetValue());
+                    }
                     break;
                 default:
                     UnityEngine.Debug.LogWarning("WidgetProgressBar::SmartUpdateAttrib()-> un-supported shared var type for key = " + _key);
@@ -354,7 +368,7 @@ public class WidgetProgressBar : Widget
 
         if (_key == XmlAttrib.loadingColourKey.key)
         {
-            if (boundObject.transform.childCount > 1)
+            if (boundObject.transform.GetChild(0).childCount > 0)
             {
                 boundObject.transform.GetChild(0).GetChild(0).gameObject.GetComponent<Image>().color = DecodeColour(_varDesc);
             }
@@ -493,7 +507,7 @@ public class WidgetProgressBar : Widget
 
         base.Copy(newWidgetProgressBar, false);
 
-        return this;
+        return newWidgetProgressBar;
     }
 
     public void updateProgressBar(int _value)

@@ -147,6 +147,6 @@ public class WidgetKeypad : Widget
         }
 
         base.Copy(newWidget);
-        return this;
+        return newWidget;
     }
 }

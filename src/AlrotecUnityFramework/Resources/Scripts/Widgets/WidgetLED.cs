@@ -307,7 +307,7 @@ public class WidgetLED : Widget
         }
 
         base.Copy(newWidget);
-        return this;
+        return newWidget;
     }
 
 }

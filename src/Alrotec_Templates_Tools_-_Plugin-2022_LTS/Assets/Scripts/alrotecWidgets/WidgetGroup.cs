@@ -552,12 +552,12 @@ public class WidgetGroup : Widget
                     {
                         case (SharedVarType.INT):
                             {
-                                temp = new Vector2(WidgetHelper.StringToInt(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().spacing.y);
+                                temp = new Vector2(WidgetHelper.StringToInt(_varDesc.GetValue()), boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().spacing.y);
                                 break;
                             }
                         case (SharedVarType.FLOAT):
                             {
-                                temp = new Vector2(WidgetHelper.StringToFloat(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().spacing.y);
+                                temp = new Vector2(WidgetHelper.StringToFloat(_varDesc.GetValue()), boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().spacing.y);
                                 break;
                             }
                         default:
@@ -567,7 +567,7 @@ public class WidgetGroup : Widget
                             }
                     }
                 }
-                boundObject.GetComponent<GridLayoutGroup>().spacing = temp;
+                boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().spacing = temp;
             }
             else if (_key == XmlAttrib.widgetSpacingYKey.key)
             {
@@ -577,12 +577,12 @@ public class WidgetGroup : Widget
                     {
                         case (SharedVarType.INT):
                             {
-                                temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().spacing.x, WidgetHelper.StringToInt(_varDesc.GetValue()));
+                                temp = new Vector2(boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().spacing.x, WidgetHelper.StringToInt(_varDesc.GetValue()));
                                 break;
                             }
                         case (SharedVarType.FLOAT):
                             {
-                                temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().spacing.x, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                                temp = new Vector2(boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().spacing.x, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                                 break;
                             }
                         default:
@@ -592,15 +592,15 @@ public class WidgetGroup : Widget
                             }
                     }
                 }
-                boundObject.GetComponent<GridLayoutGroup>().spacing = temp;
+                boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().spacing = temp;
             }
             else if (_key == XmlAttrib.paddingLeftKey.key)
             {
                 RectOffset temp = new RectOffset(
-boundObject.GetComponent<GridLayoutGroup>().padding.left,
-boundObject.GetComponent<GridLayoutGroup>().padding.right,
-boundObject.GetComponent<GridLayoutGroup>().padding.top,
-boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.left,
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.right,
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.top,
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.bottom);
                 {
                     switch (_varDesc.GetVarType())
                     {
@@ -621,15 +621,15 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                             }
                     }
                 }
-                boundObject.GetComponent<GridLayoutGroup>().padding = temp;
+                boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding = temp;
             }
             else if (_key == XmlAttrib.paddingTopKey.key)
             {
                 RectOffset temp = new RectOffset(
-boundObject.GetComponent<GridLayoutGroup>().padding.left,
-boundObject.GetComponent<GridLayoutGroup>().padding.right,
-boundObject.GetComponent<GridLayoutGroup>().padding.top,
-boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.left,
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.right,
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.top,
+boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding.bottom);
                 {
                     switch (_varDesc.GetVarType())
                     {
@@ -650,7 +650,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                             }
                     }
                 }
-                boundObject.GetComponent<GridLayoutGroup>().padding = temp;
+                boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().padding = temp;
             }
             else if (_key == XmlAttrib.childSizeXKey.key)
             {
@@ -660,12 +660,12 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                     {
                         case (SharedVarType.INT):
                             {
-                                temp = new Vector2(WidgetHelper.StringToInt(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().cellSize.y);
+                                temp = new Vector2(WidgetHelper.StringToInt(_varDesc.GetValue()), boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().cellSize.y);
                                 break;
                             }
                         case (SharedVarType.FLOAT):
                             {
-                                temp = new Vector2(WidgetHelper.StringToFloat(_varDesc.GetValue()), boundObject.GetComponent<GridLayoutGroup>().cellSize.y);
+                                temp = new Vector2(WidgetHelper.StringToFloat(_varDesc.GetValue()), boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().cellSize.y);
                                 break;
                             }
                         default:
@@ -675,7 +675,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                             }
                     }
                 }
-                boundObject.GetComponent<GridLayoutGroup>().cellSize = temp;
+                boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().cellSize = temp;
             }
             else if (_key == XmlAttrib.childSizeYKey.key)
             {
@@ -685,12 +685,12 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                     {
                         case (SharedVarType.INT):
                             {
-                                temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().cellSize.x, WidgetHelper.StringToInt(_varDesc.GetValue()));
+                                temp = new Vector2(boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().cellSize.x, WidgetHelper.StringToInt(_varDesc.GetValue()));
                                 break;
                             }
                         case (SharedVarType.FLOAT):
                             {
-                                temp = new Vector2(boundObject.GetComponent<GridLayoutGroup>().cellSize.x, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                                temp = new Vector2(boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().cellSize.x, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                                 break;
                             }
                         default:
@@ -700,7 +700,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                             }
                     }
                 }
-                boundObject.GetComponent<GridLayoutGroup>().cellSize = temp;
+                boundObject.transform.Find("Mask").Find("Contents").GetComponent<GridLayoutGroup>().cellSize = temp;
             }
         }
         else
@@ -730,6 +730,7 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
                 {
                     case (SharedVarType.INT):
                     case (SharedVarType.FLOAT):
+                    case (SharedVarType.STRING):
                         {
                             boundObject.transform.Find("Text").gameObject.GetComponent<TextMeshProUGUI>().text = _varDesc.GetValue();
                             break;
@@ -852,6 +853,6 @@ boundObject.GetComponent<GridLayoutGroup>().padding.bottom);
 
         base.Copy(newWidget);
 
-        return this;
+        return newWidget;
     }
 }

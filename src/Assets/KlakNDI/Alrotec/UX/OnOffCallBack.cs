@@ -61,7 +61,7 @@ public class OnOffCallBack : MonoBehaviour
             {
                 if(Widget.selectedWidgets.Contains(w))
                 {
-                    field.transform.GetChild(1).GetComponent<UnityEngine.UI.Toggle>().isOn = !value;
+                    field.transform.GetChild(1).GetComponent<UnityEngine.UI.Toggle>().isOn = WidgetHelper.StringToBool(w.GetAttrib(XmlAttrib.stateKey.key));
                 }
             }
         }

@@ -9,6 +9,7 @@ public class WidgetWindow : Widget
     {
         allWindows.Add(this);
         AddAttrib(XmlAttrib.eType.atString, XmlAttrib.nameKey, WidgetHelper.GenerateUniqueName(this), true);
+        AddAttrib(XmlAttrib.eType.atString, XmlAttrib.prefabNameKey, _prefabName, false);
         AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.xPosKey, "0", true);
         AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.yPosKey, "0", true);
         AddAttrib(XmlAttrib.eType.atFloat, XmlAttrib.widthKey, "300", true);

@@ -747,11 +747,11 @@ public class WidgetList : Widget
                             }
                             stringItems += item_2[0];
                         }
-                        _varDesc.SetValue(stringItems);
 
                         boundObject.GetComponent<CustomDropdown>().dropdownItems = items;
                         // retain the index number
                         boundObject.GetComponent<CustomDropdown>().selectedItemIndex = WidgetHelper.StringToInt(_varDesc.GetValue());
+                        _varDesc = new SharedVar(_varDesc.GetVarType(), stringItems, _varDesc.GetItems());
                         boundObject.GetComponent<CustomDropdown>().UpdateValues();
                         boundObject.GetComponent<CustomDropdown>().SetupDropdown();
                     }
@@ -798,7 +798,7 @@ public class WidgetList : Widget
                                 }
                                 stringItems += item[0];
                             }
-                            _varDesc.SetValue(stringItems);
+                            _varDesc = new SharedVar(_varDesc.GetVarType(), stringItems, _varDesc.GetItems());
                             // update size
                             ApplyAttrib(XmlAttrib.textSizeKey.key);
                         }
@@ -887,7 +887,7 @@ public class WidgetList : Widget
         }
 
         base.Copy(list, false);
-        return this;
+        return list;
     }
     public void UpdateListWidgetItems()
     {

@@ -207,11 +207,11 @@ public class WidgetNotification : Widget
         {
             if (_varDesc.GetValue() == "left")
             {
-                boundObject.transform.localScale = new Vector3(-1, 1, 1);
+                boundObject.transform.localScale = new Vector3(1, 1, 1);
             }
             if (_varDesc.GetValue() == "right")
             {
-                boundObject.transform.localScale = new Vector3(1, 1, 1);
+                boundObject.transform.localScale = new Vector3(-1, 1, 1);
             }
         }
 
@@ -294,7 +294,7 @@ public class WidgetNotification : Widget
 
         base.Copy(copyNotification, false);
 
-        return this;
+        return copyNotification;
     }
 
 }

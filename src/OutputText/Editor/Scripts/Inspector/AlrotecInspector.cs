@@ -250,7 +250,7 @@ public class AlrotecInspector : MonoBehaviour {
                         obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options = pageList;
 
                         if (obj.transform.Find("Value").GetComponent<SearchListControl2>().allItems.Count > 0 &&
-                            obj.transform.Find("Value").GetComponent<SearchListControl2>().allItems[WidgetHelper.StringToInt(split[0])] == "GoToPage")
+                            split[0] == "Marquee.GoToPage")
                         {
                             obj.transform.Find("PageDropdown").gameObject.SetActive(true);
                         }
@@ -366,7 +366,7 @@ public class AlrotecInspector : MonoBehaviour {
 
                         foreach (Transform child in transform)
                         {
-                            if (child.GetComponent<TreeViewMenu>())
+                            if (child.gameObject == obj && child.GetComponent<TreeViewMenu>())
                             {
                                 treeViewMenu = child.GetComponent<TreeViewMenu>();
                                 break;

@@ -47,6 +47,7 @@ public class ControlColourPicker : MonoBehaviour
                 child.gameObject.SetActive(colourActive);
             }
         }
+        colourActive = false;
     }
 
     //check if mouse clicked

@@ -83,7 +83,7 @@ public class WidgetSlider : Widget  {
                 AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.offColourKey, WidgetHelper.ColourToString(boundObject.transform.GetChild(0).gameObject.GetComponent<Image>().color));
                 AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.handleColourKey, WidgetHelper.ColourToString(boundObject.transform.Find("Handle Slide Area").GetChild(0).gameObject.GetComponent<Image>().color));
             } else {
-                AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.onColourKey, WidgetHelper.ColourToString(boundObject.transform.Find("Fill Area").GetChild(0).GetComponent<Slider>().colors.normalColor));
+                AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.onColourKey, WidgetHelper.ColourToString(boundObject.transform.Find("Fill Area").GetChild(0).GetComponent<Image>().color));
                 AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.offColourKey, WidgetHelper.ColourToString(boundObject.transform.GetChild(0).gameObject.GetComponent<Image>().color));
                 AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.handleColourKey, WidgetHelper.ColourToString(boundObject.transform.Find("Handle Slide Area").GetChild(0).gameObject.GetComponent<Image>().color));
             }
@@ -277,7 +277,7 @@ public class WidgetSlider : Widget  {
                         cap2 = Mathf.Floor(WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.maxValueKey.key)));
                     }
 
-                    _value = WidgetHelper.SecondsToString(_value);
+                    _value = WidgetHelper.SecondsToString(val2.ToString());
 
                     if (val2 > cap2) {
                         val2 = cap2;
@@ -332,7 +332,7 @@ public class WidgetSlider : Widget  {
                 setColours[1].color = WidgetHelper.StringToColour(_value);
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[1].alpha = WidgetHelper.StringToFloat(_value);
+                alphaKeys[1].alpha = WidgetHelper.StringToColour(_value).a;
 
                 boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Content") && boundObject.transform.Find("Content").Find("Slider Image").GetComponent<UIGradient>()) {
@@ -368,7 +368,7 @@ public class WidgetSlider : Widget  {
                 setColours[0].color = WidgetHelper.StringToColour(_value);
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[0].alpha = WidgetHelper.StringToFloat(_value);
+                alphaKeys[0].alpha = WidgetHelper.StringToColour(_value).a;
 
                 boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             }
@@ -392,7 +392,7 @@ public class WidgetSlider : Widget  {
                 float modifier = diameter / width;
                 boundObject.transform.localScale = new Vector3(modifier, modifier, 1);
 
-                UpdateAttrib(XmlAttrib.textFontKey.key, WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.textSizeKey.key)).ToString());
+                UpdateAttrib(XmlAttrib.textSizeKey.key, WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.textSizeKey.key)).ToString());
             }
             if (boundObject.GetComponent<RadialSlider>()) {
                 boundObject.GetComponent<RadialSlider>().UpdateUI();
@@ -711,7 +711,7 @@ public class WidgetSlider : Widget  {
                         float modifier = diameter / width;
                         boundObject.transform.localScale = new Vector3(modifier, modifier, 1);
 
-                        UpdateAttrib(XmlAttrib.textFontKey.key, WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.textSizeKey.key)).ToString());
+                        UpdateAttrib(XmlAttrib.textSizeKey.key, WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.textSizeKey.key)).ToString());
                     }
                 break;
 
@@ -725,7 +725,7 @@ public class WidgetSlider : Widget  {
                         float modifier1 = diameter1 / width1;
                         boundObject.transform.localScale = new Vector3(modifier1, modifier1, 1);
 
-                        UpdateAttrib(XmlAttrib.textFontKey.key, WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.textSizeKey.key)).ToString());
+                        UpdateAttrib(XmlAttrib.textSizeKey.key, WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.textSizeKey.key)).ToString());
                     }
                 break;
 
@@ -849,6 +849,6 @@ public class WidgetSlider : Widget  {
         }
 
         base.Copy(tempWidget, false);
-        return this;
+        return tempWidget;
     }
 }

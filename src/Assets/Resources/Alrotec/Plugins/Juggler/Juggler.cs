@@ -213,6 +213,9 @@ public class JugglerPlugin : PluginAPI
             createTemplatePresetWindow.transform.Find("Content").Find("Bttns").Find("Yes").GetComponent<Button>().onClick.AddListener(delegate { InitPreset(""); });
             createTemplatePresetWindow.transform.Find("Content").Find("Bttns").Find("No").GetComponent<Button>().onClick.AddListener(delegate { CancelCreatingPreset(); });
             createTemplatePresetWindow.SetActive(false);
+
+            eraseCheckWindow.transform.Find("Content").Find("Bttns").Find("Yes").GetComponent<Button>().onClick.AddListener(delegate { EraseAllWindowsIsConfirmed(); eraseCheckWindow.SetActive(false); });
+            eraseCheckWindow.transform.Find("Content").Find("Bttns").Find("No").GetComponent<Button>().onClick.AddListener(delegate { eraseCheckWindow.SetActive(false); });
         }
 
 
@@ -226,6 +229,17 @@ public class JugglerPlugin : PluginAPI
     public override void UpdateAttrib(string _key, string _value, bool updateNode = true)
     {
         base.UpdateAttrib(_key, _value, updateNode);
+    }
+
+    // plugin switched off: its modals go and nothing treats juggler as running //
+    public override void Destroy()
+    {
+        Object.Destroy(createTemplateModalWindow);
+        Object.Destroy(createTemplatePresetWindow);
+        Object.Destroy(eraseCheckWindow);
+        juggler = null;
+
+        base.Destroy();
     }
 
     // manage the current juggler state. Any button press/drag will require juggler state //
@@ -407,7 +421,7 @@ public class JugglerPlugin : PluginAPI
 
     private bool AlignTop(List<string> _params = null)
     {
-        if (selected.Count == 0)
+        if (selected.Count == 0 || selected[0] == null)
         {
             return true;
         }
@@ -441,7 +455,7 @@ public class JugglerPlugin : PluginAPI
 
     private bool AlignBottom(List<string> _params = null)
     {
-        if (selected.Count == 0)
+        if (selected.Count == 0 || selected[0] == null)
         {
             return true;
         }
@@ -474,7 +488,7 @@ public class JugglerPlugin : PluginAPI
 
     private bool AlignRight(List<string> _params = null)
     {
-        if (selected.Count == 0)
+        if (selected.Count == 0 || selected[0] == null)
         {
             return true;
         }
@@ -508,7 +522,7 @@ public class JugglerPlugin : PluginAPI
 
     private bool AlignLeft(List<string> _params = null)
     {
-        if (selected.Count == 0)
+        if (selected.Count == 0 || selected[0] == null)
         {
             return true;
         }
@@ -541,6 +555,11 @@ public class JugglerPlugin : PluginAPI
 
     private bool AlignCentreX(List<string> _params = null)
     {
+        if (selected.Count == 0 || selected[0] == null)
+        {
+            return true;
+        }
+
         Dictionary<Widget, string> BeforeValues = new Dictionary<Widget, string>();
         Dictionary<Widget, string> AfterValues = new Dictionary<Widget, string>();
 
@@ -578,6 +597,11 @@ public class JugglerPlugin : PluginAPI
 
     private bool AlignCentreY(List<string> _params = null)
     {
+        if (selected.Count == 0 || selected[0] == null)
+        {
+            return true;
+        }
+
         Dictionary<Widget, string> BeforeValues = new Dictionary<Widget, string>();
         Dictionary<Widget, string> AfterValues = new Dictionary<Widget, string>();
 
@@ -674,7 +698,7 @@ public class JugglerPlugin : PluginAPI
     #region layer
     private bool BringToFront(List<string> _params)
     {
-        if (selected.Count != 1)
+        if (selected.Count != 1 || selected[0] == null)
         {
             return false;
         }
@@ -693,7 +717,7 @@ public class JugglerPlugin : PluginAPI
 
     private bool PutToBack(List<string> _params)
     {
-        if (selected.Count != 1)
+        if (selected.Count != 1 || selected[0] == null)
         {
             return false;
         }
@@ -713,7 +737,7 @@ public class JugglerPlugin : PluginAPI
 
     private bool IncrementLayer(List<string> _params)
     {
-        if (selected.Count != 1 || selected[0].GetSiblingIndex() == (canvas.children.Count - 1))
+        if (selected.Count != 1 || selected[0] == null || selected[0].GetSiblingIndex() == (canvas.children.Count - 1))
         {
             return false;
         }
@@ -738,7 +762,7 @@ public class JugglerPlugin : PluginAPI
 
     private bool DecrementLayer(List<string> _params)
     {
-        if (selected.Count != 1 || selected[0].GetSiblingIndex() == 0)
+        if (selected.Count != 1 || selected[0] == null || selected[0].GetSiblingIndex() == 0)
         {
             return false;
         }
@@ -1139,8 +1163,19 @@ public class JugglerPlugin : PluginAPI
         {    
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            string path = PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
-            xmlDoc.Load(path);
+            string path = PanelManager.alrotecMemory.projectPath + "/" + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
+            if (System.IO.File.Exists(path))
+            {
+                xmlDoc.Load(path);
+            }
+            else
+            {
+                // not saved with the project yet: start the file as the project save writes it //
+                XmlNode pluginRoot = xmlDoc.CreateElement(AlrotecXmlNode.jugglerPluginNodeName);
+                AddXml(ref xmlDoc, ref pluginRoot);
+                xmlDoc.AppendChild(pluginRoot);
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            }
 
             // remove all Preset secion //
             XmlElement rootNode = xmlDoc.DocumentElement;
@@ -1178,7 +1213,7 @@ public class JugglerPlugin : PluginAPI
 
             }
 
-            xmlDoc.Save(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml");
+            xmlDoc.Save(path);
 
             return true;
         }
@@ -1203,7 +1238,7 @@ public class JugglerPlugin : PluginAPI
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            string path = PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
+            string path = PanelManager.alrotecMemory.projectPath + "/" + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
             xmlDoc.Load(path);
 
             XmlElement rootNode = xmlDoc.DocumentElement;
@@ -1310,7 +1345,10 @@ public class JugglerPlugin : PluginAPI
         selected.Clear();
         selected.Add(temp);
 
-        selected[0].UpdateAttrib(XmlAttrib.shadowColourKey.key, "0,0,255,255", true);
+        if (selected[0] != null)
+        {
+            selected[0].UpdateAttrib(XmlAttrib.shadowColourKey.key, "0,0,255,255", true);
+        }
 
         return true;
     }
@@ -1737,8 +1775,9 @@ public class JugglerPlugin : PluginAPI
 
         try
         {
-            int num = int.Parse(_params[0]);
-            JugglerData.Template.current.AddWindow(num, WidgetHelper.StringToInt(_params[1]), WidgetHelper.StringToInt(_params[2]), WidgetHelper.StringToInt(_params[3]));            
+            string[] xywh = _params[3].Split(','); // button argument "x,y,w,h" (ActionDown "Juggler.AddWindow;x,y,w,h") //
+            int num = int.Parse(xywh[0]);
+            JugglerData.Template.current.AddWindow(num, WidgetHelper.StringToInt(xywh[1]), WidgetHelper.StringToInt(xywh[2]), WidgetHelper.StringToInt(xywh[3]));            
         }
         catch
         {
@@ -1791,8 +1830,6 @@ public class JugglerPlugin : PluginAPI
     {
         if(_name.ToLower() == "presets" && _widget.nodeName == AlrotecXmlNode.groupNodeName)
         {
-            presets = _widget;
-
             _widget.UpdateAttrib(XmlAttrib.widthKey.key, "250");
             _widget.UpdateAttrib(XmlAttrib.heightKey.key, "350");
             
@@ -1807,6 +1844,9 @@ public class JugglerPlugin : PluginAPI
             presetList.UpdateAttrib(XmlAttrib.heightKey.key, "250");
             presetList.UpdateAttrib(XmlAttrib.yPosKey.key, "50");
             presetList.UpdateAttrib(XmlAttrib.highLightedColour.key, WidgetHelper.ColourToString(Color.blue));
+            presetList.boundObject.AddComponent<JugglerCallBacks>();
+            presetList.boundObject.GetComponent<JugglerCallBacks>().callBackType = JugglerCallBacks.CallBackType.cbtCHANGE_PRESET;
+            presets = presetList;
            
 
             Widget listControls = WidgetHelper.CreateFromType(WidgetHelper.WidgetTypes.wtGROUP, null, _widget, "StandardGroup");
@@ -1850,14 +1890,13 @@ public class JugglerPlugin : PluginAPI
             remove.UpdateAttrib(XmlAttrib.offTextKey.key, "");
             remove.UpdateAttrib(XmlAttrib.upStateKey.key, "TrashCan_Simple_Icons_UI");
             remove.UpdateAttrib(XmlAttrib.downStateKey.key, "TrashCan_Simple_Icons_UI");
+            remove.UpdateAttrib(XmlAttrib.actionKey.key, "Juggler.RemovePreset");
 
             return true;
         }
 
         if (_name.ToLower() == "templates" && _widget.nodeName == AlrotecXmlNode.groupNodeName)
         {
-            templatesList = _widget;
-
             _widget.UpdateAttrib(XmlAttrib.widthKey.key, "250");
             _widget.UpdateAttrib(XmlAttrib.heightKey.key, "350");
 
@@ -1874,6 +1913,7 @@ public class JugglerPlugin : PluginAPI
             templateList.UpdateAttrib(XmlAttrib.highLightedColour.key, WidgetHelper.ColourToString(Color.blue));
             templateList.boundObject.AddComponent<JugglerCallBacks>();
             templateList.boundObject.GetComponent<JugglerCallBacks>().callBackType = JugglerCallBacks.CallBackType.cbtCHANGE_TEMPLATE;
+            templatesList = templateList;
 
             Widget listControls = WidgetHelper.CreateFromType(WidgetHelper.WidgetTypes.wtGROUP, null, _widget, "StandardGroup");
             listControls.UpdateAttrib(XmlAttrib.widthKey.key, "250");
@@ -1981,7 +2021,7 @@ public class JugglerPlugin : PluginAPI
             case PluginAPI.PluginStackTypes.JUGGLER_REMOVE_WINDOW_FROM_CANVAS:
                 foreach (Widget w in _stackItem.affectedWidgets)
                 {
-                    JugglerData.Template.current.windows.Add(w);
+                    JugglerData.Preset.current.template.windows.Add(w);
 
                     foreach (AlrotecXmlNode mw in w.children)
                     {
@@ -2014,7 +2054,7 @@ public class JugglerPlugin : PluginAPI
             case PluginAPI.PluginStackTypes.JUGGLER_REMOVE_WINDOW_FROM_CANVAS:
                 foreach (Widget w in _stackItem.affectedWidgets)
                 {
-                    JugglerData.Template.current.windows.Remove(w);
+                    JugglerData.Preset.current.template.windows.Remove(w);
 
                     foreach (AlrotecXmlNode mw in w.children)
                     {
@@ -2133,9 +2173,16 @@ public class JugglerPlugin : PluginAPI
             {
                 selected.Remove(widgetClicked);
                 widgetClicked.UpdateAttrib(XmlAttrib.shadowColourKey.key, "0,0,255,0", true);
+
+                // keep the empty selection's placeholder //
+                if (selected.Count == 0)
+                {
+                    selected.Add(null);
+                }
             }
             else
             {
+                selected.Remove(null);
                 selected.Add(widgetClicked);
                 widgetClicked.UpdateAttrib(XmlAttrib.shadowColourKey.key, "0,0,255,255", true);
             }

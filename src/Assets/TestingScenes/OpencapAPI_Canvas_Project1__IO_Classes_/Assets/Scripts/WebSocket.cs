@@ -36,7 +36,7 @@ public class WebSocket : MonoBehaviour
     {
         try
         {
-            Uri uri = new Uri("ws://192.168.0.105:8765");
+            Uri uri = new Uri(domain);
             await this.clientWebSocket.ConnectAsync(uri, System.Threading.CancellationToken.None);
             if (clientWebSocket.State == WebSocketState.Open)
             {
