@@ -312,7 +312,7 @@ namespace UnityEngine
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract && !typeof(Events.UnityEventBase).IsAssignableFrom(t)) return false;
             if (t.IsValueType) return true;
             deep = true;
-            return t.IsDefined(typeof(SerializableAttribute), false);
+            return t.IsDefined(typeof(SerializableAttribute), false) || typeof(Events.UnityEventBase).IsAssignableFrom(t);
         }
 
         static object CloneValue(object v, Type declared, Dictionary<object, object> map, int depth)
@@ -323,7 +323,6 @@ namespace UnityEngine
             if (v is string || t.IsPrimitive || t.IsEnum || !Copyable(t, out bool deep)) return v;
             if (!deep && t.IsValueType) { if (depth < 7) { object boxed = v; CopyStructRefs(boxed, map, depth); return boxed; } return v; }
             if (depth > 7) return null;
-            if (v is Events.UnityEventBase) return Activator.CreateInstance(t, true);
             if (v is Array a)
             {
                 Array n = Array.CreateInstance(t.GetElementType(), a.Length);
