@@ -1163,7 +1163,7 @@ public class JugglerPlugin : PluginAPI
         {    
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            string path = PanelManager.alrotecMemory.projectPath + "/" + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
+            string path = PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
             if (System.IO.File.Exists(path))
             {
                 xmlDoc.Load(path);
@@ -1238,7 +1238,7 @@ public class JugglerPlugin : PluginAPI
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            string path = PanelManager.alrotecMemory.projectPath + "/" + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
+            string path = PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
             xmlDoc.Load(path);
 
             XmlElement rootNode = xmlDoc.DocumentElement;
