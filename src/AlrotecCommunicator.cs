@@ -279,7 +279,7 @@ public class AlrotecCommunicator : MonoBehaviour {
                         }
                     }
                 } // End of connected to socket
-                else
+                else if (!tryConnect)
                 {
                     try
                     {
@@ -961,10 +961,7 @@ public class AlrotecCommunicator : MonoBehaviour {
         {
             lock (m_Client)
             {
-                if (m_Client.Connected)
-                {
-                    m_Client.Close();
-                }
+                m_Client.Close();
 
                 if (m_Client != null)
                 {
