@@ -16,6 +16,7 @@ public static class Designer
     {
         if (!loaded)
         {
+            Application.dataPath = System.IO.Path.Combine(Root, "src", "Assets");
             Player.LoadScene("Designer");
             loaded = true;
             Frames(3);
@@ -23,6 +24,10 @@ public static class Designer
         PanelManager.menu.NewProject();
         Frames(2);
     }
+
+    // The checkout's root folder, wherever the tests are built.
+    public static string Root => System.IO.Path.GetFullPath(System.IO.Path.Combine(Here(), "..", "..", ".."));
+    static string Here([System.Runtime.CompilerServices.CallerFilePath] string path = "") => path;
 
     public static void Frames(int n = 1)
     {

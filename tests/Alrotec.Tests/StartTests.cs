@@ -1,4 +1,7 @@
-using System.Linq;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class StartTests
@@ -12,5 +15,27 @@ public class StartTests
         Assert.True(WidgetPage.allPages[0].boundObject.activeSelf);
         Assert.Contains(AlrotecXmlNode.allNodes, n => n.nodeName == AlrotecXmlNode.marqueePluginNodeName);
         Assert.Contains(AlrotecXmlNode.allNodes, n => n.nodeName == AlrotecXmlNode.settingsNodeName);
+    }
+
+    [Fact]
+    public void OpencapTestSceneShowsTheManagersReply()
+    {
+        var manager = new MedialonManager.ManagerServer(Path.Combine(Designer.Root, "stubs/MedialonManager/example.xml"));
+        manager.Start(-1, 0);
+        try
+        {
+            Engine.LoadScene(Path.Combine(System.AppContext.BaseDirectory, "OpencapTest.scene"));
+            GameObject.Find("Canvas/WebSocket").GetComponent<WebSocket>().domain = "ws://localhost:" + manager.WebSocketPort;
+            Text received = GameObject.Find("Canvas/RecieveText").GetComponent<Text>();
+            for (int i = 0; i < 200 && received.text == ""; i++) { Engine.RunFrame(); Thread.Sleep(10); }
+
+            Assert.Contains("resultstring='Success'", received.text);
+        }
+        finally
+        {
+            Object.Destroy(GameObject.Find("Canvas"));
+            Engine.RunFrame();
+            manager.Stop();
+        }
     }
 }

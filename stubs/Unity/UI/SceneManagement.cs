@@ -1,17 +1,12 @@
-// Stand-in for Unity's UnityEngine.SceneManagement (not Unity's code): there are no scene files here, so LoadScene
-// hands the scene's build index to whatever the host set in sceneLoader (the host builds its scenes itself).
-using System;
-
+// Stand-in for Unity's UnityEngine.SceneManagement (not Unity's code): there are no built scenes here (the host
+// builds its scene itself), so LoadScene only says so.
 namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static Action<int> sceneLoader;
-
         public static void LoadScene(int sceneBuildIndex)
         {
-            if (sceneLoader == null) Debug.LogWarning("SceneManager.LoadScene(" + sceneBuildIndex + "): the host set no sceneLoader");
-            else sceneLoader(sceneBuildIndex);
+            Debug.LogWarning("SceneManager.LoadScene(" + sceneBuildIndex + "): no built scenes in this host");
         }
     }
 }
