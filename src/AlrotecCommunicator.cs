@@ -218,9 +218,6 @@ public class AlrotecCommunicator : MonoBehaviour {
     void Update() {
 
         tNow = Time.timeSinceLevelLoad;
-        switch (choosenConnection)
-        {
-            case ConnectionType.TCP:
                 // Flush out the hanging messages from the queue
                 lock (txBufferQueue)
                 {
@@ -242,6 +239,9 @@ public class AlrotecCommunicator : MonoBehaviour {
                     }
                 }
 
+        switch (choosenConnection)
+        {
+            case ConnectionType.TCP:
                 // Connect to Medialon
                 if (connectedToSocket && m_NetStream == null)
                 {
@@ -363,6 +363,10 @@ public class AlrotecCommunicator : MonoBehaviour {
 
                             SendMessageToServer(thisMsg);
                             thisMsg.type = AlrotecMsgType.NOTHING;
+
+                            lock (txBufferQueue) {
+                                txBufferQueue.Add(thisMsg, Time.timeSinceLevelLoad);
+                            }
                         }
                     }
 
@@ -854,6 +858,10 @@ public class AlrotecCommunicator : MonoBehaviour {
                                     if (isLive)
                                     {
                                         AlrotecMsg rxMsg = new AlrotecMsg(AlrotecMsgType.SET_OBJECT_VAL, _propertyNode, subpropNode);
+                                        if (objectName.EndsWith("/NAVIGATION")) // page navigation from Manager: NextPage, PrevPage, FirstPage, LastPage or GoToPage;<page name>
+                                        {
+                                            rxMsg = new AlrotecMsg(AlrotecMsgType.NAVIGATION, objectValue.Split(';')[0], objectValue.Contains(";") ? objectValue.Split(';')[1] : "");
+                                        }
 
                                         bool duplicateRx = false;
 

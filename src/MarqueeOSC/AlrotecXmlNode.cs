@@ -432,6 +432,21 @@ public class AlrotecXmlNode
                     XmlNode pluginRoot = pluginDoc.CreateElement(node.nodeName);
                     node.AddXml(ref pluginDoc, ref pluginRoot);
 
+                    // keep what the plugin saved itself beside its node (the Juggler's PresetList)
+                    string pluginFile = PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + node.nodeName + "/" + node.nodeName + ".xml";
+                    if (File.Exists(pluginFile))
+                    {
+                        XmlDocument savedDoc = new XmlDocument();
+                        savedDoc.Load(pluginFile);
+                        foreach (XmlNode kept in savedDoc.DocumentElement.ChildNodes)
+                        {
+                            if (kept.Name != node.nodeName)
+                            {
+                                pluginRoot.AppendChild(pluginDoc.ImportNode(kept, true));
+                            }
+                        }
+                    }
+
                     pluginDoc.AppendChild(pluginRoot);
                     
                     pluginDoc.Save(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + node.nodeName + "/" + node.nodeName + ".xml");
@@ -714,6 +729,7 @@ public class AlrotecXmlNode
             allNodes[0].Destroy();
         }
         allNodes = new List<AlrotecXmlNode>();
+        PluginAPI.pluginNode = null; // removed with the rest, the loaded file's <Plugins> makes a new one
     }
 
     // Helper functions.

@@ -52,7 +52,7 @@ public class InspectorCallBack : MonoBehaviour
             
             PanelManager.alrotecStack.AddItem(newItem);
             addedToStak = true;
-            wait = Widget.selectedWidgets.Count;
+            wait = 1; // one call binds every selected widget
         }
         wait--;
         if (wait == 0)

@@ -94,7 +94,7 @@ public class AlrotecMemoryManager : MonoBehaviour
         string mi = DateTime.Now.Minute.ToString("00");
         string s = DateTime.Now.Second.ToString("00");
 
-        AlrotecXmlNode.Save(projectPath + projectName + "\\BackUps\\" + projectName + "(" + y + "," + m + "," + d + "," + h + "," + mi + "," + s + ")" + ".mrq");
+        AlrotecXmlNode.Save(projectPath + projectName + "/BackUps/" + projectName + "(" + y + "," + m + "," + d + "," + h + "," + mi + "," + s + ")" + ".mrq");
     }
 
 

@@ -544,6 +544,7 @@ public class Menu : MonoBehaviour
         {
 
             settingsFieldToDelete.GetComponent<TMP_InputField>().text = ""; //just in case cs does not delete it ... so there will be an empty cs if other functions use the string
+            settingsFieldToDelete.transform.SetParent(null); // out of the list before it is read, Destroy waits for the end of the frame
 
             _go.GetComponent<SettingsCallBack>().UpdateSetings();
 

@@ -158,10 +158,13 @@ public class AlrotecUserInputReader : MonoBehaviour
 
                         Widget createdWidget = WidgetHelper.CreateFromType(WidgetHelper.GetWidgeType(obj), null, currentPage, prefabName);
 
+                        if (createdWidget != null) // types that nothing creates, and an image still to be picked
+                        {
                         List<Widget> createdWidgetList = new List<Widget>();
                         createdWidgetList.Add(createdWidget);
                         StackContainer.StackItem newWidets = new StackContainer.StackItem(StackContainer.ItemType.itCREATED_WIDGET, createdWidgetList);
                         PanelManager.alrotecStack.AddItem(newWidets);
+                        }
                     }
                     else if (obj != null && WidgetPage.allPages.Count == 0)
                     {
@@ -295,7 +298,7 @@ public class AlrotecUserInputReader : MonoBehaviour
 
 
                         string currentAttrib = loadInIcons.upSpriteChange ? XmlAttrib.upStateKey.key : XmlAttrib.downStateKey.key;
-                        if (loadInIcons.highlightImageChange)
+                        if (loadInIcons.highlightImageChange && !loadInIcons.upSpriteChange && !loadInIcons.downSpriteChange) // as LoadInIcons.ChangeSprite picks
                         {
                             currentAttrib = XmlAttrib.highlightImage.key;
                         }
@@ -365,7 +368,7 @@ public class AlrotecUserInputReader : MonoBehaviour
 
                         foreach (Widget childWidget in Widget.allWidgets)
                         {
-                        if (childWidget.nodeName != AlrotecXmlNode.pagesRootNodeName && childWidget.nodeName != AlrotecXmlNode.pageNodeName)
+                        if (childWidget.nodeName != AlrotecXmlNode.pagesRootNodeName && childWidget.nodeName != AlrotecXmlNode.pageNodeName && !childWidget.isPlugin) // plugins sit at 0,0 without an object
                         {
                             if (!childWidget.boundObject || childWidget.boundObject.activeInHierarchy)
                             {

@@ -65,24 +65,19 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
 
+        // A path "A/B" finds a B whose parent is an A, anywhere; "/A/B" starts at a root object.
         public static GameObject Find(string name)
         {
             if (name == null) return null;
-            if (name.Contains('/'))
-            {
-                string path = name.TrimStart('/');
-                int i = path.IndexOf('/');
-                string first = i < 0 ? path : path.Substring(0, i);
-                foreach (GameObject r in Engine.roots.ToArray())
-                    if (r.name == first && r.activeInHierarchy)
-                    {
-                        if (i < 0) return r;
-                        Transform t = r.transform.Find(path.Substring(i + 1));
-                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                    }
-                return null;
-            }
-            return Engine.AllSceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            string[] parts = name.TrimStart('/').Split('/');
+            return Engine.AllSceneObjects().FirstOrDefault(g => g.activeInHierarchy && Matches(g.transform, parts, name.StartsWith("/")));
+        }
+
+        static bool Matches(Transform t, string[] parts, bool fromRoot)
+        {
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.gameObject.name != parts[i]) return false;
+            return !fromRoot || t == null;
         }
         public static GameObject FindWithTag(string tag) => Engine.AllSceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);

@@ -93,6 +93,11 @@ namespace Michsky.UI.ModernUIPack
         public List<Item> itemList = new List<Item>();
         public int index;
         public TextMeshProUGUI label;
+        public UnityEngine.Events.UnityEvent<int> selectorEvent = new UnityEngine.Events.UnityEvent<int>();
+
+        // The arrows' clicks: one item back or on (not past the ends), then the event with the new index.
+        public void PreviousClick() { index = Mathf.Max(index - 1, 0); UpdateUI(); selectorEvent.Invoke(index); }
+        public void ForwardClick() { index = Mathf.Min(index + 1, Mathf.Max(itemList.Count - 1, 0)); UpdateUI(); selectorEvent.Invoke(index); }
 
         public void SetupSelector()
         {
@@ -135,6 +140,7 @@ namespace Michsky.UI.ModernUIPack
         public float minValue, maxValue = 100, currentValue;
         public Image sliderImage;
         public TextMeshProUGUI valueText;
+        public UnityEngine.Events.UnityEvent<float> onValueChanged = new UnityEngine.Events.UnityEvent<float>(); // raised by a user's drag
         [SerializeField] float sliderAngle;
 
         public float SliderAngle

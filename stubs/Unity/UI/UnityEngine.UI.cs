@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI (not Unity's code): the uGUI components that src/ uses, holding their state
-// and raising their events; no rendering, no layout engine.
+// and raising their events; no rendering, and of the layouts only GridLayoutGroup places its children.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -147,10 +147,28 @@ namespace UnityEngine.UI
         public RectOffset padding = new RectOffset();
     }
 
+    // Lays its active children out in cells, left to right then top to bottom, from its top-left corner.
     public class GridLayoutGroup : LayoutGroup
     {
         public Vector2 cellSize = new Vector2(100, 100);
         public Vector2 spacing = Vector2.zero;
+
+        void LateUpdate()
+        {
+            var rt = (RectTransform)transform;
+            int columns = Math.Max(1, (int)((rt.rect.width - padding.horizontal + spacing.x) / (cellSize.x + spacing.x)));
+            int i = 0;
+            foreach (Transform t in transform)
+            {
+                if (!t.gameObject.activeSelf) continue;
+                var c = (RectTransform)t;
+                c.anchorMin = c.anchorMax = new Vector2(0, 1);
+                c.sizeDelta = cellSize;
+                Vector2 corner = new Vector2(padding.left + i % columns * (cellSize.x + spacing.x), -padding.top - i / columns * (cellSize.y + spacing.y));
+                c.anchoredPosition = corner + new Vector2(c.pivot.x * cellSize.x, -(1 - c.pivot.y) * cellSize.y);
+                i++;
+            }
+        }
     }
 
     public class CanvasScaler : UIBehaviour

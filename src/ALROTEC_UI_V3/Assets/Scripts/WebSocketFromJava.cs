@@ -184,7 +184,7 @@ public class WebSocketFromJava : MonoBehaviour
                 {
                     if (item[0] == sendMsg.value)
                     {
-                        sendMsg.value = item[0];
+                        sendMsg.value = item[1];
                         break;
                     }
                 }
@@ -321,7 +321,7 @@ public class WebSocketFromJava : MonoBehaviour
                                 AlrotecUnity.SetAlrotecObject(itemsNode);
 
           
-                                text.text = itemsNode.ToString();
+                                text.text = itemsNode.OuterXml;
 
                                 if (isLive)
                                 {

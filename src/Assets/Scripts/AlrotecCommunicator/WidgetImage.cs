@@ -32,7 +32,7 @@ public class WidgetImage : Widget
 			String projectName = GameObject.Find("Save/Load").GetComponent<AlrotecMemoryManager>().projectName;
 
 			//Loads file and loads texture bytes.
-			byte[] fileData = FileBrowserHelpers.ReadBytesFromFile(projectPath + projectName + "\\Images\\" + _filePath);
+			byte[] fileData = FileBrowserHelpers.ReadBytesFromFile(projectPath + projectName + "/Images/" + _filePath);
 	        boundObject = new GameObject("Image", typeof(Image));
 	        boundObject.transform.SetParent(_parent.boundObject.transform);
 			myImg = new Texture2D(0, 0, TextureFormat.RGBA32, false);

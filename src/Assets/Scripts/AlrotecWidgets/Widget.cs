@@ -244,6 +244,7 @@ public abstract class Widget : AlrotecXmlNode {
                     //check name in other widget settings (change references)
                     WidgetHelper.CheckNameReference(boundObject.name, _value);
                     boundObject.name = _value;
+                    WidgetHelper.CheckPluginWidgets(this, _value);
                 }
 
                 if (hierachyManager != null) hierachyManager.UpdateItemContainerName(this);

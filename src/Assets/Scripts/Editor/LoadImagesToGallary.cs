@@ -46,7 +46,7 @@ public class LoadImagesToGallary : MonoBehaviour
             imageFolderDir = "../" + s[0] + "/Images";
             string path = GameObject.Find("Save/Load").GetComponent<AlrotecMemoryManager>().projectPath;
             project = GameObject.Find("Save/Load").GetComponent<AlrotecMemoryManager>().projectName;
-            string store = path + project + @"\Images";
+            string store = path + project + Path.DirectorySeparatorChar + "Images";
 
             files = Directory.GetFiles(store);
             LoadImageToTexture(files);
@@ -112,7 +112,7 @@ public class LoadImagesToGallary : MonoBehaviour
                     loadedIcon.GetComponent<BoxCollider2D>().size = new Vector2(image.width, image.height);
                     loadedIcon.GetComponent<BoxCollider2D>().offset = new Vector2(image.width / 2, -image.height / 2);
 
-                    string[] name = dir.Split('\\');
+                    string[] name = dir.Split('\\', '/');
                     loadedIcon.GetComponent<ReferenceComponent>().prefabName = name[name.Length - 1];
 
 

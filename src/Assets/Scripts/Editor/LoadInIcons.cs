@@ -219,7 +219,7 @@ public class LoadInIcons : MonoBehaviour
 
                 string path = GameObject.Find("Save/Load").GetComponent<AlrotecMemoryManager>().projectPath;
                 string project = GameObject.Find("Save/Load").GetComponent<AlrotecMemoryManager>().projectName;
-                string store = path + project + @"\Icons";
+                string store = path + project + Path.DirectorySeparatorChar + "Icons";
 
                 files = Directory.GetFiles(store);
 

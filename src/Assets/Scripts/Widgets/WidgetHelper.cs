@@ -7,6 +7,7 @@ public static class WidgetHelper
 {
 
     private static PanelManager panelManager = GameObject.Find("Panel-Screen").GetComponent<PanelManager>();
+    static WidgetHelper() { } // panelManager is found at the first call, while the edit canvas is shown, not at a later load that hides it
 
     public enum WidgetTypes
     { 
@@ -124,6 +125,8 @@ public static class WidgetHelper
             case WidgetTypes.wtMenuOption:
                 break;
             case WidgetTypes.wtJugglerPlugin:
+                // only one juggler plugin allowed (an older project holds it in <Plugins> and enables it)
+                if (JugglerPlugin.juggler != null) return null;
                 newWidget = new JugglerPlugin(_parent,_node);
                 break;
             case WidgetTypes.wtMarqueePlugin:
@@ -241,7 +244,8 @@ public static class WidgetHelper
         }
         if (type == WidgetTypes.wtJugglerPlugin)
         {
-            JugglerPlugin.juggler.Destroy();
+            if (JugglerPlugin.juggler != null) // none after a new project
+                JugglerPlugin.juggler.Destroy();
             return;
         }
         Debug.LogWarning("WidgetHelper::RemovePLugin() -> no plugin type");
@@ -489,7 +493,7 @@ public static class WidgetHelper
 
     public static void LoadImage(string _directory)
     {
-        WidgetImage newWidget = new WidgetImage(PanelManager.pageManager.GetCurrentPage(), _directory);
+        WidgetImage newWidget = new WidgetImage(PanelManager.pageManager.GetCurrentPage(), System.IO.Path.GetFileName(_directory)); // images are named as in the project's Images folder
         newWidget.ResetPositionToZero();
         newWidget.ApplyAllAttribs();
     }

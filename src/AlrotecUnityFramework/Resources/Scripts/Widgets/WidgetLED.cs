@@ -37,6 +37,8 @@ public class WidgetLED : Widget
                 AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.colour0Key, WidgetHelper.ColourToString(ledRTScript.colours[0]), true, "");
                 AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.colour1Key, WidgetHelper.ColourToString(ledRTScript.colours[1]), true, "");
                 AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.colour2Key, WidgetHelper.ColourToString(ledRTScript.colours[2]), true, "");
+                AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.colour3Key, WidgetHelper.ColourToString(ledRTScript.colours[0]), true, "");
+                AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.colour4Key, WidgetHelper.ColourToString(ledRTScript.colours[0]), true, "");
             }
             AddAttrib(XmlAttrib.eType.atFloat, XmlAttrib.flashTimeKey, "0", true, "");
             AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.stateKey, ledRTScript.LEDState.ToString(), true, "");

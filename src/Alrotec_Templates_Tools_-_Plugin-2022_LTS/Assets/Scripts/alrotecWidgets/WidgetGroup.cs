@@ -84,9 +84,9 @@ public class WidgetGroup : Widget
         AddAttrib(XmlAttrib.eType.atBool, XmlAttrib.scrollableKey, false.ToString());
         AddAttrib(XmlAttrib.eType.atString, XmlAttrib.scrollableWidthKey, GetAttrib(XmlAttrib.widthKey.key), false);
         AddAttrib(XmlAttrib.eType.atString, XmlAttrib.scrollableHeightKey, GetAttrib(XmlAttrib.heightKey.key), false);
-        AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.arrowColourKey, WidgetHelper.ColourToString(boundObject.transform.Find("Arrows").GetComponentInChildren<UnityEngine.UI.Image>().color), false);
-        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowWidthKey, boundObject.transform.Find("Arrows").GetComponentInChildren<RectTransform>().rect.width.ToString(), false);
-        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowHeightKey, boundObject.transform.Find("Arrows").GetComponentInChildren<RectTransform>().rect.height.ToString(), false);
+        AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.arrowColourKey, WidgetHelper.ColourToString(boundObject.transform.Find("Arrows").GetComponentInChildren<UnityEngine.UI.Image>(true).color), false);
+        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowWidthKey, boundObject.transform.Find("Arrows").GetComponentInChildren<RectTransform>(true).rect.width.ToString(), false);
+        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowHeightKey, boundObject.transform.Find("Arrows").GetComponentInChildren<RectTransform>(true).rect.height.ToString(), false);
 
         AddAttrib(XmlAttrib.eType.atEmptySearchableDropDown, XmlAttrib.behaviourKey, "");
 

@@ -17,4 +17,16 @@ public class WidgetWindow : Widget
         AddAttrib(XmlAttrib.eType.atBool, XmlAttrib.keepParentSizeKey, false.ToString(), true);
         AddAttrib(XmlAttrib.eType.atEmptyDropDown, XmlAttrib.anchorKey, "0;none;top-left;top-right;bottom-right;bottom-left", true);
     }
+
+    public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
+    {
+        WidgetWindow newWindow = new WidgetWindow(_parent == null ? parent : _parent, GetAttrib(XmlAttrib.prefabNameKey.key));
+        foreach (XmlAttrib a in attributes)
+        {
+            if (a.name.key != XmlAttrib.nameKey.key) newWindow.UpdateAttrib(a.name.key, a.value);
+        }
+        if (_keepName) newWindow.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key));
+        base.Copy(newWindow);
+        return newWindow;
+    }
 }

@@ -663,8 +663,8 @@ public class WidgetSlider : Widget  {
                 boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Background") && boundObject.transform.Find("Background").GetComponent<Image>()) {
                 boundObject.transform.Find("Background").GetComponent<Image>().color = offColour;
-            } else if (boundObject.transform.Find("Content") && boundObject.transform.Find("Content").Find("Slider Image")) {
-                boundObject.transform.Find("Content").Find("Slider Image").GetComponent<Image>().color = offColour;
+            } else if (boundObject.transform.Find("Content")) {
+                boundObject.transform.Find("Content").GetComponent<Image>().color = offColour;
             }
         } else if (_key == XmlAttrib.off2ColourKey.key) {
             Color32 off2Colour = DecodeColour(_varDesc);
@@ -681,7 +681,11 @@ public class WidgetSlider : Widget  {
         } else if (_key == XmlAttrib.handleColourKey.key) {
             Color handleColour = (Color) DecodeColour(_varDesc);
 
-            boundObject.transform.Find("Handle Slide Area").GetChild(0).gameObject.GetComponent<Image>().color = handleColour;
+            if (boundObject.transform.Find("Handle Slide Area")) {
+                boundObject.transform.Find("Handle Slide Area").GetChild(0).gameObject.GetComponent<Image>().color = handleColour;
+            } else if (boundObject.transform.Find("Content") && boundObject.transform.Find("Content").Find("Slider Image") && boundObject.transform.Find("Content").Find("Slider Image").Find("Indicator Pivot")) {
+                boundObject.transform.Find("Content").Find("Slider Image").Find("Indicator Pivot").GetChild(0).GetComponent<Image>().color = handleColour;
+            }
         } else if (_key == XmlAttrib.handleDiameterKey.key) {
             AlrotecUnity.SharedVarType type = _varDesc.GetVarType();
             switch (type) {

@@ -238,6 +238,10 @@ public class JugglerPlugin : PluginAPI
         Object.Destroy(createTemplatePresetWindow);
         Object.Destroy(eraseCheckWindow);
         juggler = null;
+        allTemplates.Clear();
+        allPresets.Clear();
+        JugglerData.Template.current = null;
+        JugglerData.Preset.current = null;
 
         base.Destroy();
     }
@@ -1071,6 +1075,12 @@ public class JugglerPlugin : PluginAPI
 
     public void EraseAllWindowsIsConfirmed()
     {
+        // no preset on the canvas yet: nothing to erase //
+        if (JugglerData.Preset.current == null)
+        {
+            return;
+        }
+
         List<Widget> toDel = new List<Widget>();
 
         int i = 0;
@@ -1168,7 +1178,7 @@ public class JugglerPlugin : PluginAPI
             {
                 xmlDoc.Load(path);
             }
-            else
+            else if (System.IO.Directory.Exists(PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName))
             {
                 // not saved with the project yet: start the file as the project save writes it //
                 XmlNode pluginRoot = xmlDoc.CreateElement(AlrotecXmlNode.jugglerPluginNodeName);
@@ -2194,6 +2204,20 @@ public class JugglerPlugin : PluginAPI
     }
 
 
+    // Manager names each shared var "<shared group>/<name>": the full name of one of ours once Manager has sent it //
+    private static string SharedVarName(string _name)
+    {
+        foreach (string fullName in AlrotecUnity.allSharedVars.Keys)
+        {
+            if (fullName.EndsWith("/" + _name))
+            {
+                return fullName;
+            }
+        }
+
+        return _name;
+    }
+
     private Widget GetWindow(string _inputNumber)
     {
         foreach (AlrotecXmlNode mn in canvas.children)
@@ -2274,7 +2298,7 @@ public class JugglerPlugin : PluginAPI
                 child.UpdateIgnoreSharedVar(XmlAttrib.enabledToggleKey.key, true);
                 child.UpdateAttrib(XmlAttrib.spriteImageKey.key, "Stop_Simple_Icons_UI");
                 child.boundObject.GetComponent<rtMovableGroup>().clampToParent = false;
-                child.UpdateAttrib(XmlAttrib.nameKey.key, "Input_-_" + (i + 1));
+                child.ForceNameChange("Input_-_" + (i + 1)); // each preset has input windows of its own, of the same names //
                 child.AddAttrib(XmlAttrib.eType.atString, XmlAttrib.layerKey, "0", true);
                 child.AddAttrib(XmlAttrib.eType.atString, XmlAttrib.ownerKey, "", true);
                 child.AddAttrib(XmlAttrib.eType.atBool, XmlAttrib.addedWindowKey, "0", true);
@@ -2282,15 +2306,15 @@ public class JugglerPlugin : PluginAPI
 
 
                 string numForShare = (i + 1) < 10 ? "0" + (i + 1).ToString() : (i + 1).ToString();                
-                child.UpdateAttribSharedVar(XmlAttrib.enabledToggleKey.key, "window_" + numForShare + "_enabled");
-                child.UpdateAttribSharedVar(XmlAttrib.xPosKey.key, "window_" + numForShare + "_x");
-                child.UpdateAttribSharedVar(XmlAttrib.yPosKey.key, "window_" + numForShare + "_y");
-                child.UpdateAttribSharedVar(XmlAttrib.widthKey.key, "window_" + numForShare + "_width");
-                child.UpdateAttribSharedVar(XmlAttrib.heightKey.key, "window_" + numForShare + "_height");
-                child.UpdateAttribSharedVar(XmlAttrib.layerKey.key, "window_" + numForShare + "_layer");
-                child.UpdateAttribSharedVar(XmlAttrib.ownerKey.key, "window_" + numForShare + "_owner");
-                child.UpdateAttribSharedVar(XmlAttrib.addedWindowKey.key, "window_" + numForShare + "_added");
-                child.UpdateAttribSharedVar(XmlAttrib.removedWindowKey.key, "window_" + numForShare + "_removed");
+                child.UpdateAttribSharedVar(XmlAttrib.enabledToggleKey.key, SharedVarName("window_" + numForShare + "_enabled"));
+                child.UpdateAttribSharedVar(XmlAttrib.xPosKey.key, SharedVarName("window_" + numForShare + "_x"));
+                child.UpdateAttribSharedVar(XmlAttrib.yPosKey.key, SharedVarName("window_" + numForShare + "_y"));
+                child.UpdateAttribSharedVar(XmlAttrib.widthKey.key, SharedVarName("window_" + numForShare + "_width"));
+                child.UpdateAttribSharedVar(XmlAttrib.heightKey.key, SharedVarName("window_" + numForShare + "_height"));
+                child.UpdateAttribSharedVar(XmlAttrib.layerKey.key, SharedVarName("window_" + numForShare + "_layer"));
+                child.UpdateAttribSharedVar(XmlAttrib.ownerKey.key, SharedVarName("window_" + numForShare + "_owner"));
+                child.UpdateAttribSharedVar(XmlAttrib.addedWindowKey.key, SharedVarName("window_" + numForShare + "_added"));
+                child.UpdateAttribSharedVar(XmlAttrib.removedWindowKey.key, SharedVarName("window_" + numForShare + "_removed"));
                 child.ApplyAttrib(XmlAttrib.addedWindowKey.key);
                 child.ApplyAttrib(XmlAttrib.removedWindowKey.key);
 
@@ -2306,7 +2330,7 @@ public class JugglerPlugin : PluginAPI
                 ndi.UpdateAttrib(XmlAttrib.xPosKey.key, "0");
                 ndi.UpdateAttrib(XmlAttrib.yPosKey.key, "0");
                 ndi.UpdateAttrib(XmlAttrib.lockedKey.key, true.ToString());
-                ndi.UpdateAttribSharedVar(XmlAttrib.NDISourceKey.key, "window_" + numForShare + "_input");
+                ndi.UpdateAttribSharedVar(XmlAttrib.NDISourceKey.key, SharedVarName("window_" + numForShare + "_input"));
                 ndi.UpdateAttrib(XmlAttrib.NDISourceKey.key, "NDI-HOST.example (Test Pattern)", true);
                 ndi.UpdateAttrib(XmlAttrib.keepParentSizeKey.key, true.ToString());
 
@@ -2549,7 +2573,7 @@ public class JugglerPlugin : PluginAPI
             }
             else
             {
-                float posX = toDrop.boundObject.transform.localPosition.x - WidgetHelper.StringToFloat(((Widget)canvas.parent).GetAttrib(XmlAttrib.xPosKey.key));
+                float posX = toDrop.boundObject.transform.localPosition.x - WidgetHelper.StringToFloat(((Widget)canvas.parent).GetAttrib(XmlAttrib.xPosKey.key)) - WidgetHelper.StringToFloat(canvas.GetAttrib(XmlAttrib.xPosKey.key));
                 float posY = (-toDrop.boundObject.transform.localPosition.y) - WidgetHelper.StringToFloat(((Widget)canvas.parent).GetAttrib(XmlAttrib.yPosKey.key)) - WidgetHelper.StringToFloat(canvas.GetAttrib(XmlAttrib.yPosKey.key));
 
                 posX /= canvas.boundObject.transform.localScale.x;
@@ -2681,7 +2705,7 @@ public class JugglerPlugin : PluginAPI
 
             if(ratio == 0)
             {
-                ratio = prevH / WidgetHelper.StringToFloat(selected[0].GetAttrib(XmlAttrib.widthKey.key));
+                ratio = prevH / (float)prevW;
             }
 
             selected[0].UpdateAttrib(XmlAttrib.heightKey.key, ((int)(prevH + (deltaX * ratio))).ToString(), true);
@@ -2751,7 +2775,7 @@ public class JugglerPlugin : PluginAPI
     #region behaviours
     public void ApplyAllBehaviours()
     {
-        foreach(Widget w in Widget.allWidgets)
+        foreach(Widget w in Widget.allWidgets.ToArray()) // the ribbon's windows are destroyed on the way
         {
             string behaviour = w.GetAttrib(XmlAttrib.behaviourKey.key);
 
@@ -2771,8 +2795,8 @@ public class JugglerPlugin : PluginAPI
                 canvas.boundObject.GetComponent<rtMovableGroup>().enabled = false;
                 canvas.UpdateAttrib(XmlAttrib.moveableKey.key, false.ToString(), true);
 
-                canvas.UpdateAttribSharedVar(XmlAttrib.widthKey.key, "canvas_width");
-                canvas.UpdateAttribSharedVar(XmlAttrib.heightKey.key, "canvas_height");
+                canvas.UpdateAttribSharedVar(XmlAttrib.widthKey.key, SharedVarName("canvas_width"));
+                canvas.UpdateAttribSharedVar(XmlAttrib.heightKey.key, SharedVarName("canvas_height"));
 
                 canvas.pluginAssociated.Add(XmlAttrib.widthKey.key);
                 canvas.pluginAssociated.Add(XmlAttrib.heightKey.key);
@@ -2792,6 +2816,16 @@ public class JugglerPlugin : PluginAPI
                 {
                     w.boundObject.AddComponent<JugglerCallBacks>();
                     w.boundObject.GetComponent<JugglerCallBacks>().callBackType = JugglerCallBacks.CallBackType.cbtCHANGE_PRESET;
+                }
+            }
+            else if (behaviour.ToLower() == "templates")
+            {
+                templatesList = w;
+
+                if (w.nodeName == AlrotecXmlNode.listNodeName)
+                {
+                    w.boundObject.AddComponent<JugglerCallBacks>();
+                    w.boundObject.GetComponent<JugglerCallBacks>().callBackType = JugglerCallBacks.CallBackType.cbtCHANGE_TEMPLATE;
                 }
             }
             else if (behaviour.ToLower() == "window-ribbon")
@@ -2857,20 +2891,20 @@ public class JugglerPlugin : PluginAPI
         {
             canvas = w;
 
-            if (AlrotecUnity.allSharedVars.ContainsKey("canvas_width") && AlrotecUnity.allSharedVars.ContainsKey("canvas_height"))
+            if (AlrotecUnity.allSharedVars.ContainsKey(SharedVarName("canvas_width")) && AlrotecUnity.allSharedVars.ContainsKey(SharedVarName("canvas_height")))
             {
                 if (w.pluginAssociated.Count == 2)
                 {
                     w.pluginAssociated.Remove(XmlAttrib.widthKey.key);
                     w.pluginAssociated.Remove(XmlAttrib.heightKey.key);
 
-                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_width"].GetValue());
+                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_width")].GetValue());
                     float attribScaleW = 1150 / (float)shareW;
 
                     canvas.UpdateAttrib(XmlAttrib.widthKey.key, shareW.ToString(), true);
                     canvas.UpdateAttrib(XmlAttrib.xScaleKey.key, attribScaleW.ToString(), true);
 
-                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_height"].GetValue());
+                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_height")].GetValue());
                     float attribScaleH = attribScaleW;
                     canvas.UpdateAttrib(XmlAttrib.heightKey.key, shareH.ToString(), true);
                     canvas.UpdateAttrib(XmlAttrib.yScaleKey.key, attribScaleH.ToString(), true);
@@ -2880,7 +2914,7 @@ public class JugglerPlugin : PluginAPI
                 }
                 else if (w.pluginAssociated.Count > 0)
                 {
-                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_width"].GetValue());
+                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_width")].GetValue());
                     float attribScaleW = 1150 / (float)shareW;
 
                     canvas.UpdateAttrib(XmlAttrib.widthKey.key, shareW.ToString(), true);
@@ -2888,8 +2922,8 @@ public class JugglerPlugin : PluginAPI
                 }
                 else
                 {
-                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_width"].GetValue());
-                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_height"].GetValue());
+                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_width")].GetValue());
+                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_height")].GetValue());
 
                     float attribScaleW = 1150 / (float)shareW;
 

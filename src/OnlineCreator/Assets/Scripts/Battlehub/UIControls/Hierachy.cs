@@ -433,7 +433,7 @@ namespace Battlehub.UIControls
                     iconPath = "Alrotec/Icon-Amber/or_Screen_Icon32";
                 }
 
-                Image image = e.ItemPresenter.GetComponentsInChildren<Image>()[4];
+                Image image = e.ItemPresenter.GetComponentsInChildren<Image>(true)[4];
                 image.sprite = Resources.Load<Sprite>(iconPath);
 
                 float xScale = image.preferredWidth;
@@ -499,7 +499,7 @@ namespace Battlehub.UIControls
                 }
             }
             //can't drag pages into other widgets
-            else if (target.nodeName != AlrotecXmlNode.pageNodeName)
+            else if (target.nodeName != AlrotecXmlNode.pageNodeName && !target.isPlugin) // plugin targets are refused below
             {
                 // check if anything is being dragged onto widget other than a page
                 foreach (object obj in e.DragItems)
