@@ -20,14 +20,6 @@ namespace UnityEngine
         static readonly FrameContext context = new FrameContext();
         public static bool quitRequested;
 
-        // Empties the scene (tests start each from nothing).
-        public static void Reset()
-        {
-            foreach (GameObject g in roots.ToList()) DestroyNow(g);
-            roots.Clear(); behaviours.Clear(); coroutines.Clear(); toDestroy.Clear();
-            quitRequested = false;
-        }
-
         public static void RunFrame(float deltaTime = 1f / 30)
         {
             SynchronizationContext.SetSynchronizationContext(context);
@@ -217,12 +209,6 @@ namespace UnityEngine
                 return;
             }
             c.done = true;
-        }
-
-        internal static IEnumerator InvokeLater(MonoBehaviour b, string method, float time)
-        {
-            yield return new WaitForSeconds(time);
-            FindMethod(b.GetType(), method)?.Invoke(b, null);
         }
 
         // --- Instantiate ---

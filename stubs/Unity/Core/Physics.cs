@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public float orthographicSize = 5;
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.gameObject.tag == "MainCamera");
     }
 
@@ -18,8 +17,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode;
         public float scaleFactor = 1;
-        public int sortingOrder;
-        public bool overrideSorting;
     }
 
     public class CanvasGroup : Behaviour

@@ -17,7 +17,6 @@ namespace UnityEngine
         [NonSerialized] internal float z;
 
         public Transform parent { get => parentT; set => SetParent(value); }
-        public Transform root => parentT == null ? this : parentT.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -33,7 +32,6 @@ namespace UnityEngine
         public Quaternion localRotation { get => rot; set => rot = value; }
         public Quaternion rotation { get => rot; set => rot = value; }
         public Vector3 localEulerAngles { get => rot.eulerAngles; set => rot = Quaternion.Euler(value); }
-        public Vector3 eulerAngles { get => rot.eulerAngles; set => rot = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? scale : Vector3.Scale(parentT.lossyScale, scale);
 
         public Vector3 position
@@ -48,8 +46,6 @@ namespace UnityEngine
         }
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
         public Vector3 forward => Vector3.forward;
-
-        public void Translate(Vector3 v) { position += v; }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
@@ -82,7 +78,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (Transform c in children.ToList()) c.SetParent(null); }
 
         public Transform Find(string path)
         {
@@ -106,15 +101,6 @@ namespace UnityEngine
         public new T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             SelfAndDescendants().Where(t => includeInactive || t.go.activeInHierarchy)
                 .SelectMany(t => t.go.components).Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
-        public new T GetComponentInParent<T>()
-        {
-            for (Transform t = this; t != null; t = t.parentT)
-            {
-                T c = t.go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
     }
 
     public sealed class RectTransform : Transform
@@ -133,7 +119,6 @@ namespace UnityEngine
         }
 
         public Vector2 anchoredPosition { get => anchored; set => anchored = value; }
-        public Vector3 anchoredPosition3D { get => new Vector3(anchored.x, anchored.y, z); set { anchored = value; z = value.z; } }
         public Vector2 sizeDelta { get => sizeDeltaV; set => sizeDeltaV = value; }
         public Vector2 pivot { get => pivotV; set => pivotV = value; }
         public Vector2 anchorMin { get => anchorMinV; set => anchorMinV = value; }
@@ -161,17 +146,6 @@ namespace UnityEngine
             set { Vector2 d = value - offsetMax; sizeDeltaV += d; anchored += Vector2.Scale(d, pivotV); }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            RectTransform p = ParentRect;
-            float parentSize = p == null ? 0 : p.rect.size[(int)axis];
-            Vector2 sd = sizeDeltaV;
-            sd[(int)axis] = size - parentSize * (anchorMaxV[(int)axis] - anchorMinV[(int)axis]);
-            sizeDeltaV = sd;
-        }
-
-        public enum Axis { Horizontal, Vertical }
-
         internal void CopyFrom(RectTransform s)
         {
             anchorMinV = s.anchorMinV; anchorMaxV = s.anchorMaxV; pivotV = s.pivotV; sizeDeltaV = s.sizeDeltaV;
@@ -186,11 +160,6 @@ namespace UnityEngine
             Vector3 s = rect.lossyScale, d = (Vector3)screenPoint - rect.position;
             localPoint = new Vector2(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y);
             return true;
-        }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out Vector2 p);
-            return rect.rect.Contains(p);
         }
     }
 }
