@@ -248,6 +248,9 @@ namespace MedialonManager
                 case "connect":
                     client.Send(Reply("<connect/>"));
                     done = "Success";
+                    // a shared group named on connect, with acceptevents, is registered as registergroup does
+                    if (Arg("sharedgroup") != "" && Arg("acceptevents") == "1")
+                        done += "; " + RegisterGroup(client, Arg("sharedgroup"));
                     break;
                 case "registergroup":
                     done = RegisterGroup(client, Arg("sharedgroup"));

@@ -18,7 +18,7 @@ public class StartTests
     }
 
     [Fact]
-    public void OpencapTestSceneShowsTheManagersReply()
+    public void OpencapTestSceneShowsWhatTheManagerSends()
     {
         var manager = new MedialonManager.ManagerServer(Path.Combine(Designer.Root, "stubs/MedialonManager/example.xml"));
         manager.Start(-1, 0);
@@ -27,9 +27,9 @@ public class StartTests
             Engine.LoadScene(Path.Combine(System.AppContext.BaseDirectory, "OpencapTest.scene"));
             GameObject.Find("Canvas/WebSocket").GetComponent<WebSocket>().domain = "ws://localhost:" + manager.WebSocketPort;
             Text received = GameObject.Find("Canvas/RecieveText").GetComponent<Text>();
-            for (int i = 0; i < 200 && received.text == ""; i++) { Engine.RunFrame(); Thread.Sleep(10); }
+            for (int i = 0; i < 200 && !received.text.Contains("propertychanges"); i++) { Engine.RunFrame(); Thread.Sleep(10); }
 
-            Assert.Contains("resultstring='Success'", received.text);
+            Assert.Contains("<property object='Group1/Volume' value='10'>", received.text);
         }
         finally
         {
