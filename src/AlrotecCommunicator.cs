@@ -631,7 +631,7 @@ public class AlrotecCommunicator : MonoBehaviour {
 
                         AlrotecInspector.rebuildInspector = true;
                     }
-                    catch (SocketException)
+                    catch (Exception)   // also a client that the main thread closed meanwhile: this attempt ends either way
                     {
                         CloseClient();
                     }
@@ -989,7 +989,7 @@ public class AlrotecCommunicator : MonoBehaviour {
         connectedToManager = false;
         updateConnectionLED = true;
 
-        if (clientWebSocket != null)
+        if (clientWebSocket != null && (clientWebSocket.State == WebSocketState.Open || clientWebSocket.State == WebSocketState.CloseReceived)) // an aborted socket can't be closed, only replaced
         {
             await clientWebSocket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
         }
