@@ -138,7 +138,6 @@ namespace Battlehub.UIControls
             }
         }
 
-        public int SelectedIndex => SelectedItem == null ? -1 : rows.FindIndex(r => r.Item == SelectedItem);
 
         public TreeViewItem GetTreeViewItem(object item) => item == null ? null : rows.Find(r => r.Item == item);
 

@@ -53,7 +53,6 @@ namespace Michsky.UI.ModernUIPack
         public bool isOn;
 
         public void OpenWindow() { isOn = true; }
-        public void CloseWindow() { isOn = false; }
 
         public void UpdateUI()
         {
@@ -68,7 +67,6 @@ namespace Michsky.UI.ModernUIPack
         [Serializable]
         public class WindowItem
         {
-            public string windowName = "My Window";
             public GameObject windowObject;
         }
 

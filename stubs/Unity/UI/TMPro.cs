@@ -56,7 +56,6 @@ namespace TMPro
 
         public bool isFocused => m_IsFocused;
         public int caretPosition { get => m_CaretPosition; set => m_CaretPosition = m_AnchorPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        public int selectionAnchorPosition => m_AnchorPosition;
 
         public void ActivateInputField() => Select();
 

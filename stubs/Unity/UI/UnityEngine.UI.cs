@@ -91,7 +91,6 @@ namespace UnityEngine.UI
             set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
         }
 
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class Slider : Selectable
@@ -99,11 +98,9 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
         [SerializeField] private float m_MinValue = 0f, m_MaxValue = 1f, m_Value;
-        [SerializeField] private bool m_WholeNumbers;
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public float value { get => m_Value; set => Set(value, true); }
 
         public void SetValueWithoutNotify(float input) => Set(input, false);
@@ -111,7 +108,6 @@ namespace UnityEngine.UI
         void Set(float input, bool notify)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) v = Mathf.Round(v);
             if (m_Value == v) return;
             m_Value = v;
             if (notify) onValueChanged.Invoke(v);
@@ -139,7 +135,7 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1;
+        public float minHeight = -1, preferredWidth = -1, preferredHeight = -1;
     }
 
     public abstract class LayoutGroup : UIBehaviour
