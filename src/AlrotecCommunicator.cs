@@ -858,7 +858,7 @@ public class AlrotecCommunicator : MonoBehaviour {
                                     if (isLive)
                                     {
                                         AlrotecMsg rxMsg = new AlrotecMsg(AlrotecMsgType.SET_OBJECT_VAL, _propertyNode, subpropNode);
-                                        if (objectName.EndsWith("/NAVIGATION")) // page navigation from Manager: NextPage, PrevPage, FirstPage, LastPage or GoToPage;<page name>
+                                        if (objectName == "NAVIGATION") // page navigation from Manager: NextPage, PrevPage, FirstPage, LastPage or GoToPage;<page name>
                                         {
                                             rxMsg = new AlrotecMsg(AlrotecMsgType.NAVIGATION, objectValue.Split(';')[0], objectValue.Contains(";") ? objectValue.Split(';')[1] : "");
                                         }

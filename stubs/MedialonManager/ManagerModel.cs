@@ -82,13 +82,18 @@ namespace MedialonManager
 
         public SharedGroup FindGroup(string name) => Groups.Find(g => Same(g.Name, name));
 
-        /// <summary>Finds "Group/Variable".</summary>
-        public SharedVariable FindVariable(string objectName, out SharedGroup group)
+        /// <summary>Finds a variable by its own name (as OpenCap names it), in the first group that holds it.</summary>
+        public SharedVariable FindVariable(string name, out SharedGroup group)
         {
-            int slash = objectName.IndexOf('/');
-            group = slash < 0 ? null : FindGroup(objectName.Substring(0, slash));
-            string name = objectName.Substring(slash + 1);
-            return group?.Variables.Find(v => Same(v.Name, name));
+            foreach (SharedGroup g in Groups)
+            {
+                group = g;
+                SharedVariable v = g.Variables.Find(x => Same(x.Name, name));
+                if (v != null)
+                    return v;
+            }
+            group = null;
+            return null;
         }
 
         /// <summary>Finds a task given as "Task" (in any group) or as "Group/Task".</summary>

@@ -20,8 +20,7 @@ namespace MedialonManager
     /// </summary>
     public sealed class ManagerServer
     {
-        // The command is the first element inside <opencap>; attributes are read with a regex so that
-        // "parentobject='G'objecttype='3'" (no space, as the client sends it) is accepted.
+        // The command is the first element inside <opencap>; its attributes are read with a regex.
         static readonly Regex CommandRx = new Regex(@"<opencap\b[^>]*>\s*<([A-Za-z_][\w.-]*)([^>]*)>", RegexOptions.Compiled);
         static readonly Regex AttributeRx = new Regex(@"([A-Za-z_][\w.-]*)\s*=\s*(?:'([^']*)'|""([^""]*)"")", RegexOptions.Compiled);
 
@@ -74,7 +73,7 @@ namespace MedialonManager
             cts?.Cancel();
         }
 
-        /// <summary>Sets "Group/Variable" as an operator would and sends the event to every client registered on the group.
+        /// <summary>Sets a variable, by its own name, as an operator would and sends the event to every client registered on the group.
         /// Returns false if the variable is unknown.</summary>
         public bool SetVariable(string objectName, string value)
         {
@@ -86,7 +85,7 @@ namespace MedialonManager
                 if (v == null)
                     return false;
                 v.Value = ToStoredValue(v, value);
-                ev = Event(group, v);
+                ev = Event(v);
                 targets = clients.Where(c => c.Groups.Contains(group.Name)).ToArray();
                 foreach (ClientConnection c in targets)
                     c.Send(ev);
@@ -95,7 +94,7 @@ namespace MedialonManager
             return true;
         }
 
-        /// <summary>The current value of "Group/Variable", or null.</summary>
+        /// <summary>The current value of a variable, by its own name, or null.</summary>
         public string GetValue(string objectName)
         {
             lock (stateLock)
@@ -121,7 +120,7 @@ namespace MedialonManager
                     foreach (SharedVariable v in g.Variables)
                     {
                         string items = v.Items.Count == 0 ? "" : " [" + string.Join(", ", v.Items.Select(i => i.Name + "=" + i.Value)) + "]";
-                        sb.AppendLine($"  {g.Name}/{v.Name} ({v.Type}) = '{v.Value}'{items}");
+                        sb.AppendLine($"  {v.Name} ({v.Type}) = '{v.Value}'{items}");
                     }
                     foreach (ManagerTask t in g.Tasks)
                         sb.AppendLine($"  task {t.Name}: {t.State}");
@@ -291,7 +290,7 @@ namespace MedialonManager
                     return "Failed: unknown group";
                 }
                 client.Groups.Add(group.Name);
-                ev = Event(group, group.Variables.ToArray());
+                ev = Event(group.Variables.ToArray());
                 // Sent under the lock so that no later change event can overtake the initial values.
                 client.Send(Reply($"<registergroup sharedgroup='{Esc(group.Name)}'/>"));
                 client.Send(ev);
@@ -336,11 +335,11 @@ namespace MedialonManager
                 }
                 v.Value = ToStoredValue(v, value);
                 client.Send(Reply($"<setproperty object='{Esc(objectName)}' value='{Esc(v.Value)}'/>"));
-                string ev = Event(group, v);
+                string ev = Event(v);
                 others = clients.Where(c => c != client && c.Groups.Contains(group.Name)).ToArray();
                 foreach (ClientConnection c in others)
                     c.Send(ev);
-                return $"Success, {group.Name}/{v.Name} = '{v.Value}', event to {others.Length} other client(s)";
+                return $"Success, {v.Name} = '{v.Value}', event to {others.Length} other client(s)";
             }
         }
 
@@ -376,12 +375,12 @@ namespace MedialonManager
             return value;
         }
 
-        static string Event(SharedGroup group, params SharedVariable[] variables)
+        static string Event(params SharedVariable[] variables)
         {
             var sb = new StringBuilder("<opencap type='event'><propertychanges>");
             foreach (SharedVariable v in variables)
             {
-                sb.Append($"<property object='{Esc(group.Name + "/" + v.Name)}' value='{Esc(v.Value)}'>");
+                sb.Append($"<property object='{Esc(v.Name)}' value='{Esc(v.Value)}'>");
                 if (v.Type == "EnumData")
                 {
                     sb.Append("<subprop type='EnumData'><items>");

@@ -46,7 +46,7 @@ namespace MedialonManager
             }
             Console.WriteLine($"Medialon Manager stand-in (not the real product): {file}");
             Console.WriteLine($"listening on 127.0.0.1 tcp {server.TcpPort}, websocket {server.WebSocketPort}");
-            Console.WriteLine("console: set Group/Var value | list | quit");
+            Console.WriteLine("console: set Var value | list | quit");
 
             var quit = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; quit.Set(); };
@@ -82,7 +82,7 @@ namespace MedialonManager
                         quit.Set();
                         return;
                     default:
-                        Console.WriteLine("commands: set Group/Var value | list | quit");
+                        Console.WriteLine("commands: set Var value | list | quit");
                         break;
                 }
             }

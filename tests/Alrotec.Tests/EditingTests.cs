@@ -242,13 +242,13 @@ public class EditingTests
         Click(Assert.Single(bind.GetComponent<SearchListControl2>().allText).transform.position + new Vector3(10, -10));
         bind.DeactivateInputField();
         Designer.Frames(2);
-        Assert.Equal(("Group1/Volume", "10"), (slider.GetSharedVar(XmlAttrib.currentValueKey.key), slider.GetAttrib(XmlAttrib.currentValueKey.key)));
+        Assert.Equal(("Volume", "10"), (slider.GetSharedVar(XmlAttrib.currentValueKey.key), slider.GetAttrib(XmlAttrib.currentValueKey.key)));
         Assert.Equal((Color.white, 1f), (SharedVarField(XmlAttrib.currentValueKey.key).GetComponent<Image>().color, SharedVarField(XmlAttrib.currentValueKey.key).colors.normalColor.a));
         bind = SharedVarField(XmlAttrib.maxValueKey.key);
-        Type(bind, "Group1/Mode");
+        Type(bind, "Mode");
         Assert.Equal(new Color(0.7f, 0, 0, 1), bind.GetComponent<Image>().color);
         Designer.Key(KeyCode.Z, KeyCode.LeftControl);
-        Assert.Equal(("Group1/Volume", ""), (slider.GetSharedVar(XmlAttrib.currentValueKey.key), slider.GetSharedVar(XmlAttrib.maxValueKey.key)));
+        Assert.Equal(("Volume", ""), (slider.GetSharedVar(XmlAttrib.currentValueKey.key), slider.GetSharedVar(XmlAttrib.maxValueKey.key)));
     }
 
     [Fact]
@@ -257,10 +257,10 @@ public class EditingTests
         using var manager = new Manager();
         Widget slider = Add("Slider"), other = Place(Add("Slider"), 400, 0);
         RubberBand(On(slider, -5, -5), On(other, 320, 60));
-        Type(SharedVarField(XmlAttrib.currentValueKey.key), "Group1/Volume");
-        Type(SharedVarField(XmlAttrib.currentValueKey.key), "Group1/Level");
+        Type(SharedVarField(XmlAttrib.currentValueKey.key), "Volume");
+        Type(SharedVarField(XmlAttrib.currentValueKey.key), "Level");
         Designer.Key(KeyCode.Z, KeyCode.LeftControl);
-        Assert.Equal(new[] { "Group1/Volume", "Group1/Volume" }, new[] { slider, other }.Select(w => w.GetSharedVar(XmlAttrib.currentValueKey.key)));
+        Assert.Equal(new[] { "Volume", "Volume" }, new[] { slider, other }.Select(w => w.GetSharedVar(XmlAttrib.currentValueKey.key)));
     }
 
     [Fact]
@@ -489,7 +489,7 @@ public class EditingTests
             server.Start(0, 0);
             Pref(Groups, "Group1");
             Pref(PanelManager.menu.mwPreferences.if_Port, server.TcpPort.ToString());
-            for (int i = 0; i < 300 && !(registered && AlrotecUnity.allSharedVars.ContainsKey("Group1/Volume")); i++) { Designer.Frames(); System.Threading.Thread.Sleep(10); }
+            for (int i = 0; i < 300 && !(registered && AlrotecUnity.allSharedVars.ContainsKey("Volume")); i++) { Designer.Frames(); System.Threading.Thread.Sleep(10); }
         }
         public void Dispose()
         {

@@ -11,7 +11,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 using static AlrotecCommunicator.ConnectionType;
 using Selector = Michsky.UI.ModernUIPack.HorizontalSelector;
 
@@ -20,8 +19,6 @@ using Selector = Michsky.UI.ModernUIPack.HorizontalSelector;
 public class ManagerLinkTests
 {
     static readonly Color Green = new Color(0, 1, 0, 1), Grey = new Color(0.5f, 0.5f, 0.5f, 1), Red = new Color(1, 0, 0, 1);
-    readonly ITestOutputHelper output;
-    public ManagerLinkTests(ITestOutputHelper output) { this.output = output; }
 
     static AlrotecCommunicator C => PanelManager.communicator;
 
@@ -30,15 +27,14 @@ public class ManagerLinkTests
     [InlineData(WEBSOCKET)]
     public void ConnectRegistersTheGroupAndFillsTheCatalogue(AlrotecCommunicator.ConnectionType via)
     {
-        using Link m = Link.Open(via, output);
-        if (m == null) return;
+        using Link m = Link.Open(via);
 
         Assert.Equal(new[] { "Show1", "Show2" }, AlrotecUnity.GetAllTaskNames());
-        Assert.Equal(new[] { "Volume", "Level", "Mode", "Title", "Duration", "ShowDate", "MarqueeCommand", "NAVIGATION" }.Select(v => "Group1/" + v),
+        Assert.Equal(new[] { "Volume", "Level", "Mode", "Title", "Duration", "ShowDate", "MarqueeCommand", "NAVIGATION" },
             AlrotecUnity.GetAllAlrotecObjectNames());
-        Assert.Equal(AlrotecUnity.SharedVarType.INT, AlrotecUnity.allSharedVars["Group1/Volume"].GetVarType());
-        Assert.Equal("10", AlrotecUnity.GetAlrotecObject("Group1/Volume"));
-        AlrotecUnity.SharedVar mode = AlrotecUnity.allSharedVars["Group1/Mode"];
+        Assert.Equal(AlrotecUnity.SharedVarType.INT, AlrotecUnity.allSharedVars["Volume"].GetVarType());
+        Assert.Equal("10", AlrotecUnity.GetAlrotecObject("Volume"));
+        AlrotecUnity.SharedVar mode = AlrotecUnity.allSharedVars["Mode"];
         Assert.Equal(AlrotecUnity.SharedVarType.ENUM, mode.GetVarType());
         Assert.Equal("Off=0 On=1 Auto=2", string.Join(" ", mode.GetItems().Select(i => i[0] + "=" + i[1])));
         Assert.Contains(m.Log, l => l.Contains("registergroup sharedgroup='Group1' acceptevents='1' => Success"));
@@ -47,14 +43,14 @@ public class ManagerLinkTests
     [Fact]
     public void ManagerChangeReachesEveryBoundWidgetEnumsIncluded()
     {
-        using Link m = Link.Open(TCP, output);
-        Widget a = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Group1/Volume");
-        Widget b = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Group1/Volume");
-        Widget selector = Bound(WidgetHelper.WidgetTypes.wtHORIZONTALSELECTOR, "HorizontalSelector", XmlAttrib.currentSelectionKey.key, "Group1/Mode");
+        using Link m = Link.Open(TCP);
+        Widget a = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume");
+        Widget b = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume");
+        Widget selector = Bound(WidgetHelper.WidgetTypes.wtHORIZONTALSELECTOR, "HorizontalSelector", XmlAttrib.currentSelectionKey.key, "Mode");
         m.Run();
 
-        m.server.SetVariable("Group1/Volume", "42");
-        m.server.SetVariable("Group1/Mode", "2");
+        m.server.SetVariable("Volume", "42");
+        m.server.SetVariable("Mode", "2");
 
         Assert.True(m.WaitFor(() => SliderOf(b).value == 42 && selector.boundObject.GetComponent<Selector>().index == 2));
         Assert.Equal(42, SliderOf(a).value);
@@ -66,20 +62,19 @@ public class ManagerLinkTests
     [InlineData(WEBSOCKET)]
     public void BoundWidgetChangeGoesToManagerOnceWithTheEnumsValue(AlrotecCommunicator.ConnectionType via)
     {
-        using Link m = Link.Open(via, output);
-        if (m == null) return;
-        Widget a = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Group1/Volume");
-        Widget b = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Group1/Volume");
-        Widget field = Bound(WidgetHelper.WidgetTypes.wtINPUT_FIELD, "InputField", XmlAttrib.textKey.key, "Group1/Mode");
+        using Link m = Link.Open(via);
+        Widget a = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume");
+        Widget b = Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume");
+        Widget field = Bound(WidgetHelper.WidgetTypes.wtINPUT_FIELD, "InputField", XmlAttrib.textKey.key, "Mode");
         m.Run();
 
         SliderOf(a).value = 77;
         Enter(field.boundObject.GetComponent<TMP_InputField>(), "Auto");
 
-        Assert.True(m.WaitFor(() => m.server.GetValue("Group1/Volume") == "77" && m.server.GetValue("Group1/Mode") == "2"));
+        Assert.True(m.WaitFor(() => m.server.GetValue("Volume") == "77" && m.server.GetValue("Mode") == "2"));
         Designer.Frames(5);
-        Assert.Single(m.Log, l => l.Contains("setproperty object='Group1/Volume'"));
-        Assert.Contains(m.Log, l => l.Contains("setproperty object='Group1/Mode' property='value' value='2'"));
+        Assert.Single(m.Log, l => l.Contains("setproperty object='Volume'"));
+        Assert.Contains(m.Log, l => l.Contains("setproperty object='Mode' property='value' value='2'"));
         Assert.Equal(77, SliderOf(b).value);
     }
 
@@ -88,9 +83,8 @@ public class ManagerLinkTests
     [InlineData(WEBSOCKET)]
     public void ManagersLateEchoOfASentValueDoesNotMoveTheWidgetBack(AlrotecCommunicator.ConnectionType via)
     {
-        using Link m = Link.Open(via, output);
-        if (m == null) return;
-        Slider slider = SliderOf(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Group1/Volume"));
+        using Link m = Link.Open(via);
+        Slider slider = SliderOf(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume"));
         m.Run();
 
         slider.value = 55;
@@ -98,9 +92,9 @@ public class ManagerLinkTests
         Designer.Frames();          // 55 and 57 in one frame: only 57 goes out
         slider.value = 60;
         Designer.Frames();
-        Assert.True(Link.Until(() => m.server.GetValue("Group1/Volume") == "60"));
-        m.server.SetVariable("Group1/Volume", "57");   // the Manager's event for 57 arrives late
-        Assert.True(m.WaitFor(() => AlrotecUnity.GetAlrotecObject("Group1/Volume") == "57"));
+        Assert.True(Link.Until(() => m.server.GetValue("Volume") == "60"));
+        m.server.SetVariable("Volume", "57");   // the Manager's event for 57 arrives late
+        Assert.True(m.WaitFor(() => AlrotecUnity.GetAlrotecObject("Volume") == "57"));
         Designer.Frames(2);
 
         Assert.Equal(60, slider.value);
@@ -109,7 +103,7 @@ public class ManagerLinkTests
     [Fact]
     public void ButtonActionsStartPauseAndStopTheManagerTask()
     {
-        using Link m = Link.Open(TCP, output);
+        using Link m = Link.Open(TCP);
         Widget button = Add(WidgetHelper.WidgetTypes.wtBUTTON, "Blue_Basic");
         button.UpdateAttribSharedVar(XmlAttrib.actionKey.key, "Show1");
         m.Run();
@@ -126,13 +120,13 @@ public class ManagerLinkTests
     [Fact]
     public void MarqueeVariableSetsAWidgetAttributeAndATildeBindingPassesItOn()
     {
-        using Link m = Link.Open(TCP, output);
+        using Link m = Link.Open(TCP);
         Widget a = Add(WidgetHelper.WidgetTypes.wtSLIDER, "Slider");
         Widget b = Add(WidgetHelper.WidgetTypes.wtSLIDER, "Slider");
         b.UpdateAttribSharedVar(XmlAttrib.currentValueKey.key, "~" + a.GetAttrib(XmlAttrib.nameKey.key) + "." + XmlAttrib.xPosKey.key);
         m.Run();
 
-        m.server.SetVariable("Group1/MarqueeCommand", b.GetAttrib(XmlAttrib.nameKey.key) + ".CurrentValue=66");
+        m.server.SetVariable("MarqueeCommand", b.GetAttrib(XmlAttrib.nameKey.key) + ".CurrentValue=66");
 
         Assert.True(m.WaitFor(() => SliderOf(b).value == 66));
         Assert.Equal("66", a.GetAttrib(XmlAttrib.xPosKey.key));
@@ -142,8 +136,8 @@ public class ManagerLinkTests
     [Fact]
     public void LiveToggleGatesTheWidgetsAndTheTraffic()
     {
-        using Link m = Link.Open(TCP, output);
-        Slider slider = SliderOf(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Group1/Volume"));
+        using Link m = Link.Open(TCP);
+        Slider slider = SliderOf(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume"));
         Toggle live = C.tickbox.GetComponent<Toggle>();
         live.isOn = true;
         Assert.True(slider.enabled);
@@ -151,32 +145,32 @@ public class ManagerLinkTests
         Assert.False(slider.enabled);
 
         slider.value = 20;
-        m.server.SetVariable("Group1/Volume", "30");
-        Assert.True(m.WaitFor(() => AlrotecUnity.GetAlrotecObject("Group1/Volume") == "30"));
+        m.server.SetVariable("Volume", "30");
+        Assert.True(m.WaitFor(() => AlrotecUnity.GetAlrotecObject("Volume") == "30"));
         Designer.Frames(3);
         Assert.Equal(20, slider.value);
         Assert.DoesNotContain(m.Log, l => l.Contains("setproperty"));
 
         live.isOn = true;
         slider.value = 25;
-        Assert.True(m.WaitFor(() => m.server.GetValue("Group1/Volume") == "25"));
-        m.server.SetVariable("Group1/Volume", "35");
+        Assert.True(m.WaitFor(() => m.server.GetValue("Volume") == "25"));
+        m.server.SetVariable("Volume", "35");
         Assert.True(m.WaitFor(() => slider.value == 35));
     }
 
     [Fact]
     public void LedsAndCountersShowTheTrafficAndTheConnectionState()
     {
-        using Link m = Link.Open(TCP, output);
+        using Link m = Link.Open(TCP);
         Image rx = C.rxMsgLED.GetComponent<Image>(), tx = C.txMsgLED.GetComponent<Image>(), status = C.connectionStatusLED.GetComponent<Image>();
-        Slider slider = SliderOf(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Group1/Volume"));
+        Slider slider = SliderOf(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume"));
         m.Run();
         Designer.Frames(20);
         Assert.Equal((Green, Grey, Grey), (status.color, rx.color, tx.color));
         int rxCount = Count(C.rxMsgLabel), txCount = Count(C.txMsgLabel);
 
-        m.server.SetVariable("Group1/Volume", "71");
-        Assert.True(Link.Until(() => AlrotecUnity.GetAlrotecObject("Group1/Volume") == "71"));
+        m.server.SetVariable("Volume", "71");
+        Assert.True(Link.Until(() => AlrotecUnity.GetAlrotecObject("Volume") == "71"));
         Designer.Frames();
         Assert.Equal((Green, rxCount + 1), (rx.color, Count(C.rxMsgLabel)));
         slider.value = 70;
@@ -195,12 +189,11 @@ public class ManagerLinkTests
     [InlineData(WEBSOCKET)]
     public void NewPreferencesReconnectAndRegisterTheGroupsAgain(AlrotecCommunicator.ConnectionType via)
     {
-        using Link m = Link.Open(via, output);
-        if (m == null) return;
+        using Link m = Link.Open(via);
 
         Link.Group("Group2");
-        Assert.True(m.WaitFor(() => AlrotecUnity.allSharedVars.ContainsKey("Group2/Brightness")));
-        Assert.DoesNotContain("Group1/Volume", AlrotecUnity.GetAllAlrotecObjectNames());
+        Assert.True(m.WaitFor(() => AlrotecUnity.allSharedVars.ContainsKey("Brightness")));
+        Assert.DoesNotContain("Volume", AlrotecUnity.GetAllAlrotecObjectNames());
         Assert.Equal(2, m.Log.Count(l => l.Contains("] connect ")));
         if (via == WEBSOCKET) return;   // the WebSocket address is fixed in the code: no IP or port applies to it
 
@@ -285,15 +278,10 @@ public class ManagerLinkTests
         readonly List<string> log = new List<string>();
         public string[] Log { get { lock (log) return log.ToArray(); } }
 
-        public static Link Open(AlrotecCommunicator.ConnectionType via, ITestOutputHelper output)
+        public static Link Open(AlrotecCommunicator.ConnectionType via)
         {
             Designer.NewProject();
             AlrotecUnity.allSharedTasks.Clear();
-            if (via == WEBSOCKET && !Free(8765))
-            {
-                output.WriteLine("skipped: port 8765 (the WebSocket address fixed in AlrotecCommunicator) is in use");
-                return null;
-            }
             var m = new Link();
             if (via == WEBSOCKET)
             {
@@ -306,7 +294,7 @@ public class ManagerLinkTests
                 Enter(PanelManager.menu.mwPreferences.if_Port, m.server.TcpPort.ToString());
             }
             Group("Group1");
-            Assert.True(m.WaitFor(() => AlrotecUnity.allSharedTasks.Count == 2 && AlrotecUnity.allSharedVars.ContainsKey("Group1/Volume")), "not registered");
+            Assert.True(m.WaitFor(() => AlrotecUnity.allSharedTasks.Count == 2 && AlrotecUnity.allSharedVars.ContainsKey("Volume")), "not registered");
             return m;
         }
 
@@ -339,12 +327,6 @@ public class ManagerLinkTests
 
         public static void Group(string name) =>
             Enter(PanelManager.menu.mwPreferences.l_sharedGroups.transform.Find("Scroll Area").Find("List").GetChild(0).GetComponent<TMP_InputField>(), name);
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
 
         public void Dispose()
         {

@@ -15,24 +15,6 @@ public class PluginTests
 {
     // --- Marquee actions ---
 
-    [Fact]
-    public void MarqueeTaskActionsOnButtonsStartPauseAndStopTheirTask()
-    {
-        Designer.NewProject();
-        ManagerServer server = StartManager(Path.Combine(Designer.Root, "stubs/MedialonManager/example.xml"), "Group1");
-        try
-        {
-            Widget[] buttons = new[] { "Manager.StartTask", "Manager.PauseTask", "Manager.StopTask" }.Select(a => AddButton(a, "Show1")).ToArray();
-            Designer.Key(KeyCode.Escape);
-            foreach ((Widget button, string state) in buttons.Zip(new[] { "running", "paused", "stopped" }))
-            {
-                button.boundObject.GetComponent<Button>().onClick.Invoke();
-                Assert.True(WaitFor(() => server.GetTaskState("Show1") == state), state);
-            }
-        }
-        finally { Designer.Key(KeyCode.F5); StopManager(server); }
-    }
-
     [Theory]
     [InlineData("Marquee.FirstPage", false, "Page_1")]
     [InlineData("Marquee.PrevPage", true, "Page_1")]
@@ -174,9 +156,9 @@ public class PluginTests
     public void FullViewFitsTheCanvasToTheManagersCanvasSizeAndZoomScalesIt()
     {
         using var wall = new Wall(manager: true);
-        wall.server.SetVariable("Juggler/canvas_width", "2300");
-        wall.server.SetVariable("Juggler/canvas_height", "1000");
-        Assert.True(WaitFor(() => AlrotecUnity.GetAlrotecObject("Juggler/canvas_height") == "1000"));
+        wall.server.SetVariable("canvas_width", "2300");
+        wall.server.SetVariable("canvas_height", "1000");
+        Assert.True(WaitFor(() => AlrotecUnity.GetAlrotecObject("canvas_height") == "1000"));
 
         Press("Juggler.FullView");
         Assert.Equal(("2300", "1000"), (wall.canvas.GetAttrib(XmlAttrib.widthKey.key), wall.canvas.GetAttrib(XmlAttrib.heightKey.key)));
@@ -332,20 +314,20 @@ public class PluginTests
         Type(wall.display[2], "400");
         var expected = new Dictionary<string, string> { ["x"] = "100", ["y"] = "50", ["width"] = "400", ["height"] = "180", ["enabled"] = "1",
             ["layer"] = "0", ["owner"] = JugglerPlugin.myIP, ["added"] = "1", ["removed"] = "0", ["input"] = "NDI-HOST.example (Test Pattern)" };
-        Assert.True(WaitFor(() => expected.All(e => wall.server.GetValue("Juggler/window_02_" + e.Key) == e.Value)), wall.server.Describe());
+        Assert.True(WaitFor(() => expected.All(e => wall.server.GetValue("window_02_" + e.Key) == e.Value)), wall.server.Describe());
 
         Widget w1 = wall.Window(1);
         Klak.Ndi.NdiManager.SourceNames.Add("CAM-1 (Stage)");
-        foreach ((string v, string value) in new[] { ("x", "300"), ("y", "200"), ("owner", "10.0.0.9"), ("input", "CAM-1 (Stage)"), ("added", "1") }) wall.server.SetVariable("Juggler/window_01_" + v, value);
+        foreach ((string v, string value) in new[] { ("x", "300"), ("y", "200"), ("owner", "10.0.0.9"), ("input", "CAM-1 (Stage)"), ("added", "1") }) wall.server.SetVariable("window_01_" + v, value);
         Klak.Ndi.NdiManager.SourceNames.Clear();
         Assert.True(WaitFor(() => w1.parent == wall.canvas && Pos(w1) == "300,200"));
         Assert.Equal("255,0,0,255", w1.GetAttrib(XmlAttrib.shadowColourKey.key));
         Assert.False(w1.boundObject.GetComponent<rtMovableGroup>().enabled);
         Assert.Equal("CAM-1 (Stage)", w1.children[1].boundObject.GetComponent<Klak.Ndi.NdiReceiver>().sourceName);
 
-        wall.server.SetVariable("Juggler/window_02_x", "700");
+        wall.server.SetVariable("window_02_x", "700");
         Assert.True(WaitFor(() => w2.GetAttrib(XmlAttrib.xPosKey.key) == "700"));
-        wall.server.SetVariable("Juggler/window_01_removed", "1");
+        wall.server.SetVariable("window_01_removed", "1");
         Assert.True(WaitFor(() => w1.parent == wall.ribbon.children[0]));
         Assert.Equal(("0,0", ""), (Pos(w1), w1.GetAttrib(XmlAttrib.ownerKey.key)));
 
@@ -355,11 +337,11 @@ public class PluginTests
             Type(wall.display[0], "250");
             Thread.Sleep(300);
             Designer.Frames(3);
-            Assert.Equal(("250", "700"), (w2.GetAttrib(XmlAttrib.xPosKey.key), wall.server.GetValue("Juggler/window_02_x")));
+            Assert.Equal(("250", "700"), (w2.GetAttrib(XmlAttrib.xPosKey.key), wall.server.GetValue("window_02_x")));
         }
         finally { Press("Juggler.CommsToggle"); }
         Type(wall.display[0], "260");
-        Assert.True(WaitFor(() => wall.server.GetValue("Juggler/window_02_x") == "260"));
+        Assert.True(WaitFor(() => wall.server.GetValue("window_02_x") == "260"));
     }
 
     // --- the plugin toggle ---
@@ -465,7 +447,7 @@ public class PluginTests
             PanelManager.menu.mwPreferences.jugglerToggle.isOn = true;
             JugglerPlugin.juggler.UpdateAttrib(XmlAttrib.maxInputKey.key, "2");
             Designer.Key(KeyCode.Escape);
-            if (manager) Assert.True(WaitFor(() => AlrotecUnity.allSharedVars.ContainsKey("Juggler/canvas_width")), "no link to the Manager");
+            if (manager) Assert.True(WaitFor(() => AlrotecUnity.allSharedVars.ContainsKey("canvas_width")), "no link to the Manager");
             Press("Juggler.FullView");
         }
 

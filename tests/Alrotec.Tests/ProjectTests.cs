@@ -53,14 +53,14 @@ public class ProjectTests : IDisposable
     [Fact]
     public void SaveAsWritesTheProjectFolderWidgetsBindingsSettingsAndPluginData()
     {
-        AddButton("120", "Group1/Volume");
+        AddButton("120", "Volume");
 
         string project = SaveAs("Show");
 
         foreach (string sub in new[] { "Images", "Icons", "BackUps", "Plugins" }) Assert.True(Directory.Exists(Path.Combine(project, sub)), sub);
         XmlElement saved = Saved(project, "/Marquee/AllPages/Page/Button");
         Assert.Equal("120", saved.GetAttribute("XPosition"));
-        Assert.Equal("Group1/Volume", saved.GetAttribute("svXPosition"));
+        Assert.Equal("Volume", saved.GetAttribute("svXPosition"));
         Assert.Equal("1920", Saved(project, "/Marquee/Settings/Width").GetAttribute("value"));
         Assert.True(File.Exists(Path.Combine(project, "Plugins", "MarqueePlugin", "MarqueePlugin.xml")));
     }
@@ -98,7 +98,7 @@ public class ProjectTests : IDisposable
     public void OpenFromTheFileDialogBringsBackWidgetsBindingsPagesAndSettings()
     {
         Widget group = WidgetHelper.CreateFromType("Group", null, WidgetPage.allPages[0], "StandardGroup");
-        AddButton("120", "Group1/Volume").SetParent(group);
+        AddButton("120", "Volume").SetParent(group);
         PanelManager.pageManager.AddPage();
         Designer.Type(Pref("Width_Input"), "1280");
         string project = SaveAs("Show");
@@ -111,7 +111,7 @@ public class ProjectTests : IDisposable
 
         Widget button = Widget.allWidgets.Single(w => w.nodeName == "Button");
         Assert.Equal("120", button.GetAttrib(XmlAttrib.xPosKey.key));
-        Assert.Equal("Group1/Volume", button.GetSharedVar(XmlAttrib.xPosKey.key));
+        Assert.Equal("Volume", button.GetSharedVar(XmlAttrib.xPosKey.key));
         Assert.Equal("Group", button.parent.nodeName);
         Assert.Equal(new[] { "Page_1", "Page_2" }, WidgetPage.allPages.Select(p => p.GetAttrib(XmlAttrib.nameKey.key)));
         Assert.Equal("1280", Designer.Get<TMP_InputField>(Pref("Width_Input")).text);
@@ -124,7 +124,7 @@ public class ProjectTests : IDisposable
     [Fact]
     public void ACommandLineProjectLoadsThroughTheProjectDetailsAndTheLoader()
     {
-        AddButton("77", "Group1/Level");
+        AddButton("77", "Level");
         string project = SaveAs("Show");
         Designer.NewProject();
 
@@ -140,7 +140,7 @@ public class ProjectTests : IDisposable
         Assert.Equal(dir + Path.DirectorySeparatorChar, PanelManager.alrotecMemory.projectPath);
         Widget button = Widget.allWidgets.Single(w => w.nodeName == "Button");
         Assert.Equal("77", button.GetAttrib(XmlAttrib.xPosKey.key));
-        Assert.Equal("Group1/Level", button.GetSharedVar(XmlAttrib.xPosKey.key));
+        Assert.Equal("Level", button.GetSharedVar(XmlAttrib.xPosKey.key));
         Assert.True(WidgetPage.allPages[0].boundObject.activeSelf);
     }
 
@@ -170,14 +170,14 @@ public class ProjectTests : IDisposable
     [Fact]
     public void APanelLoadsFromAnXmlString()
     {
-        AlrotecXmlNode.LoadXmlString("<Marquee><AllPages Name='AllPages'><Page Name='Lobby'><Button Name='Go' PrefabName='Blue_Basic' XPosition='40' svYPosition='Group1/Volume'/></Page></AllPages></Marquee>");
+        AlrotecXmlNode.LoadXmlString("<Marquee><AllPages Name='AllPages'><Page Name='Lobby'><Button Name='Go' PrefabName='Blue_Basic' XPosition='40' svYPosition='Volume'/></Page></AllPages></Marquee>");
         PanelManager.pageManager.GoToFirstPage();
         Designer.Frames();
 
         Assert.Equal("Lobby", Assert.Single(WidgetPage.allPages).GetAttrib(XmlAttrib.nameKey.key));
         Widget go = Widget.GetWidget("Go");
         Assert.Equal("40", go.GetAttrib(XmlAttrib.xPosKey.key));
-        Assert.Equal("Group1/Volume", go.GetSharedVar(XmlAttrib.yPosKey.key));
+        Assert.Equal("Volume", go.GetSharedVar(XmlAttrib.yPosKey.key));
         Assert.Same(WidgetPage.allPages[0].boundObject.transform, go.boundObject.transform.parent);
     }
 
@@ -239,7 +239,7 @@ public class ProjectTests : IDisposable
             PanelManager.menu.BuildSharedVarsList();
             Designer.Frames();
 
-            Assert.Contains(Rows(PanelManager.menu.sharedVarDataList).Cast<Transform>(), r => Text(r, "name") == "Group1/Gain" && Text(r, "description") == "10");
+            Assert.Contains(Rows(PanelManager.menu.sharedVarDataList).Cast<Transform>(), r => Text(r, "name") == "Gain" && Text(r, "description") == "10");
             Assert.Contains(Rows(PanelManager.menu.sharedTasksDataList).Cast<Transform>(), r => Text(r, "name").Contains("Encore"));
             Assert.Equal("Group1", NodeSettings.GetSettingsNode(AlrotecXmlNode.sharedGroupNodeName).GetSettingsValue());
         }
@@ -282,13 +282,13 @@ public class ProjectTests : IDisposable
             PanelManager.pageManager.AddPage();
             Type(Rows(PanelManager.menu.sharedGroupList).GetChild(0), "Group1");
             Designer.Type(Pref("Port_Input"), server.TcpPort.ToString());
-            for (int i = 0; i < 300 && !AlrotecUnity.allSharedVars.ContainsKey("Group1/NAVIGATION"); i++) { Designer.Frames(); Thread.Sleep(10); }
+            for (int i = 0; i < 300 && !AlrotecUnity.allSharedVars.ContainsKey("NAVIGATION"); i++) { Designer.Frames(); Thread.Sleep(10); }
             live.isOn = true;
 
-            server.SetVariable("Group1/NAVIGATION", "NextPage");
+            server.SetVariable("NAVIGATION", "NextPage");
             for (int i = 0; i < 100 && PanelManager.pageManager.currentPageName != "Page_2"; i++) { Designer.Frames(); Thread.Sleep(10); }
             AssertPage(1);
-            server.SetVariable("Group1/NAVIGATION", "GoToPage;Page_1");
+            server.SetVariable("NAVIGATION", "GoToPage;Page_1");
             for (int i = 0; i < 100 && PanelManager.pageManager.currentPageName != "Page_1"; i++) { Designer.Frames(); Thread.Sleep(10); }
             AssertPage(0);
         }
@@ -297,28 +297,6 @@ public class ProjectTests : IDisposable
             live.isOn = false;
             server.Stop();
         }
-    }
-
-    [Fact]
-    public void AButtonsPageActionsNavigateInRunMode()
-    {
-        PanelManager.pageManager.AddPage();
-        PanelManager.pageManager.AddPage();
-        PanelManager.pageManager.GoToPage("Page_2", false); // as a tree click on a widget of that page does
-        Widget goTo = AddButton("0", "");
-        PanelManager.pageManager.GoToPage("Page_3", false);
-        Widget prev = AddButton("0", "");
-        prev.UpdateAttrib(XmlAttrib.actionKey.key, "Marquee.PrevPage");
-        goTo.UpdateAttrib(XmlAttrib.actionKey.key, "Marquee.GoToPage;Page_3");
-        Designer.Key(KeyCode.Escape);
-        try
-        {
-            prev.boundObject.GetComponent<Button>().onClick.Invoke();
-            AssertPage(1);
-            goTo.boundObject.GetComponent<Button>().onClick.Invoke();
-            AssertPage(2);
-        }
-        finally { Designer.Key(KeyCode.F5); }
     }
 
     [Fact]

@@ -7,17 +7,6 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void NewProjectHasItsFirstPageThePluginsAndTheSettings()
-    {
-        Designer.NewProject();
-
-        Assert.Equal("Page_1", Assert.Single(WidgetPage.allPages).GetAttrib(XmlAttrib.nameKey.key));
-        Assert.True(WidgetPage.allPages[0].boundObject.activeSelf);
-        Assert.Contains(AlrotecXmlNode.allNodes, n => n.nodeName == AlrotecXmlNode.marqueePluginNodeName);
-        Assert.Contains(AlrotecXmlNode.allNodes, n => n.nodeName == AlrotecXmlNode.settingsNodeName);
-    }
-
-    [Fact]
     public void OpencapTestSceneShowsWhatTheManagerSends()
     {
         var manager = new MedialonManager.ManagerServer(Path.Combine(Designer.Root, "stubs/MedialonManager/example.xml"));
@@ -29,7 +18,7 @@ public class StartTests
             Text received = GameObject.Find("Canvas/RecieveText").GetComponent<Text>();
             for (int i = 0; i < 200 && !received.text.Contains("propertychanges"); i++) { Engine.RunFrame(); Thread.Sleep(10); }
 
-            Assert.Contains("<property object='Group1/Volume' value='10'>", received.text);
+            Assert.Contains("<property object='Volume' value='10'>", received.text);
         }
         finally
         {

@@ -48,15 +48,15 @@ public class WidgetTests
     public void OnOffFlipSendsStateAndAVariableFlipsIt(string prefab)
     {
         using var manager = new Manager();
-        manager.Set("Group1/Volume", "0");
-        GameObject o = Add(wtONOFF, prefab, (XmlAttrib.stateKey, "Group1/Volume")).boundObject;
+        manager.Set("Volume", "0");
+        GameObject o = Add(wtONOFF, prefab, (XmlAttrib.stateKey, "Volume")).boundObject;
         Func<bool> isOn = () => o.GetComponent<Toggle>() ? o.GetComponent<Toggle>().isOn : o.GetComponent<SwitchManager>().isOn;
         Run(() =>
         {
             if (o.GetComponent<Toggle>()) o.GetComponent<Toggle>().isOn = true; else Click(o);
-            Assert.True(manager.WaitFor(() => manager.server.GetValue("Group1/Volume") == "1"));
+            Assert.True(manager.WaitFor(() => manager.server.GetValue("Volume") == "1"));
             Assert.True(isOn());
-            manager.Set("Group1/Volume", "0");
+            manager.Set("Volume", "0");
             Assert.False(isOn());
         });
     }
@@ -67,14 +67,14 @@ public class WidgetTests
     public void SliderDragSendsCurrentValueAndFollowsTheVariable(string prefab)
     {
         using var manager = new Manager();
-        var slider = Add(wtSLIDER, prefab, (XmlAttrib.currentValueKey, "Group1/Volume"));
+        var slider = Add(wtSLIDER, prefab, (XmlAttrib.currentValueKey, "Volume"));
         var radial = slider.boundObject.GetComponent<RadialSlider>();
         Run(() =>
         {
             if (radial) { radial.SliderAngle = 180; radial.onValueChanged.Invoke(radial.currentValue); }
             else slider.boundObject.GetComponent<Slider>().value = 50;
-            Assert.True(manager.WaitFor(() => manager.server.GetValue("Group1/Volume") == "50"));
-            manager.Set("Group1/Volume", "25");
+            Assert.True(manager.WaitFor(() => manager.server.GetValue("Volume") == "50"));
+            manager.Set("Volume", "25");
             Assert.Equal(25, radial ? radial.currentValue : slider.boundObject.GetComponent<Slider>().value);
         });
     }
@@ -86,11 +86,11 @@ public class WidgetTests
         var level = Add(wtSLIDER, "Slider");
         level.UpdateAttrib(XmlAttrib.maxValueKey.key, "1");
         level.UpdateAttrib(XmlAttrib.textColourKey.key, "0,255,0,255");
-        Bind(level, XmlAttrib.currentValueKey.key, "Group1/Level");
+        Bind(level, XmlAttrib.currentValueKey.key, "Level");
         var time = Add(wtSLIDER, "Slider", false);
         time.UpdateAttrib(XmlAttrib.minValueKey.key, "00:00:30/000");
         time.UpdateAttrib(XmlAttrib.maxValueKey.key, "00:05:00/000");
-        Bind(time, XmlAttrib.currentValueKey.key, "Group1/Duration");
+        Bind(time, XmlAttrib.currentValueKey.key, "Duration");
         Designer.Frames();
         var value = level.boundObject.transform.Find("Value").GetComponent<TextMeshProUGUI>();
         Assert.Equal(("0.50", Green), (value.text, (Color32)value.color));
@@ -104,15 +104,15 @@ public class WidgetTests
     public void SliderColoursFollowTheAttributesAndTheirVariables(string prefab, string on, string off, string handle)
     {
         using var manager = new Manager();
-        var slider = Add(wtSLIDER, prefab, (XmlAttrib.onColourKey, "Group1/Title"), (XmlAttrib.offColourKey, "Group1/Volume"));
+        var slider = Add(wtSLIDER, prefab, (XmlAttrib.onColourKey, "Title"), (XmlAttrib.offColourKey, "Volume"));
         Func<string, Color32> colour = path => slider.boundObject.transform.Find(path).GetComponent<Image>().color;
         slider.UpdateAttrib(XmlAttrib.handleColourKey.key, "0,0,255,255");
         Assert.Equal(Blue, colour(handle));
-        Bind(slider, XmlAttrib.handleColourKey.key, "Group1/Title");
+        Bind(slider, XmlAttrib.handleColourKey.key, "Title");
         Run(() =>
         {
-            manager.Set("Group1/Title", "255,0,0,255");
-            manager.Set("Group1/Volume", "100");
+            manager.Set("Title", "255,0,0,255");
+            manager.Set("Volume", "100");
             Assert.Equal(new[] { Red, new Color32(100, 100, 100, 255), Red }, new[] { colour(on), colour(off), colour(handle) });
         });
     }
@@ -121,12 +121,12 @@ public class WidgetTests
     public void HorizontalSelectorTakesItsItemsFromAnEnumAndSendsTheChosenOne()
     {
         using var manager = new Manager();
-        var selector = Add(wtHORIZONTALSELECTOR, "HorizontalSelector", (XmlAttrib.currentSelectionKey, "Group1/Mode"));
+        var selector = Add(wtHORIZONTALSELECTOR, "HorizontalSelector", (XmlAttrib.currentSelectionKey, "Mode"));
         Assert.Equal(new[] { "Off", "On", "Auto" }, selector.boundObject.GetComponent<HorizontalSelector>().itemList.Select(i => i.itemTitle));
         Run(() =>
         {
             Click(selector.boundObject.transform.Find("Next").gameObject);
-            Assert.True(manager.WaitFor(() => manager.server.GetValue("Group1/Mode") == "1"));
+            Assert.True(manager.WaitFor(() => manager.server.GetValue("Mode") == "1"));
             Assert.Equal("On", selector.boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().text);
         });
     }
@@ -145,10 +145,10 @@ public class WidgetTests
         led.UpdateAttrib(XmlAttrib.flashAnimateKey.key, "True");
         Assert.True(seen().Length > 10);
         led.UpdateAttrib(XmlAttrib.flashTimeKey.key, "0");
-        Bind(led, XmlAttrib.stateKey.key, "Group1/Volume");
+        Bind(led, XmlAttrib.stateKey.key, "Volume");
         Run(() =>
         {
-            manager.Set("Group1/Volume", "4");
+            manager.Set("Volume", "4");
             Assert.Equal(Green, (Color32)image.color);
             Assert.Equal("0,255,0,255", led.GetAttrib(XmlAttrib.colour4Key.key));
         });
@@ -212,7 +212,7 @@ public class WidgetTests
     public void InputFieldSendsTypedTextAndAppliesItsColours()
     {
         using var manager = new Manager();
-        var field = Add(wtINPUT_FIELD, "InputField", (XmlAttrib.textKey, "Group1/Title"));
+        var field = Add(wtINPUT_FIELD, "InputField", (XmlAttrib.textKey, "Title"));
         field.UpdateAttrib(XmlAttrib.textColourKey.key, "0,255,0,255");
         var input = field.boundObject.GetComponent<TMP_InputField>();
         Assert.Equal("Hello & welcome", input.text);
@@ -221,16 +221,16 @@ public class WidgetTests
         {
             input.text = "Doors open";
             input.onEndEdit.Invoke(input.text);
-            Assert.True(manager.WaitFor(() => manager.server.GetValue("Group1/Title") == "Doors open"));
+            Assert.True(manager.WaitFor(() => manager.server.GetValue("Title") == "Doors open"));
         });
     }
 
     [Theory]
-    [InlineData("Group1/Title", "Show time")]
-    [InlineData("Group1/Volume", "42")]
-    [InlineData("Group1/Level", "0.75")]
-    [InlineData("Group1/Duration", "00:02:00/000")]
-    [InlineData("Group1/ShowDate", "20/02/2024")]
+    [InlineData("Title", "Show time")]
+    [InlineData("Volume", "42")]
+    [InlineData("Level", "0.75")]
+    [InlineData("Duration", "00:02:00/000")]
+    [InlineData("ShowDate", "20/02/2024")]
     public void InputFieldShowsAVariableOfEachType(string variable, string value)
     {
         using var manager = new Manager();
@@ -246,12 +246,12 @@ public class WidgetTests
     public void ListTakesItsItemsFromAnEnumAndAPickedRowIsHighlightedAndSent()
     {
         using var manager = new Manager();
-        var list = Add(wtLIST, "List View", (XmlAttrib.currentSelectionKey, "Group1/Mode"));
+        var list = Add(wtLIST, "List View", (XmlAttrib.currentSelectionKey, "Mode"));
         Assert.Equal(new[] { "Off", "On", "Auto" }, Rows(list).Select(r => r.GetComponentInChildren<TextMeshProUGUI>().text));
         Run(() =>
         {
             Click(Rows(list)[2].gameObject);
-            Assert.True(manager.WaitFor(() => manager.server.GetValue("Group1/Mode") == "2"));
+            Assert.True(manager.WaitFor(() => manager.server.GetValue("Mode") == "2"));
             Color32 highlight = list.boundObject.GetComponent<ListCallBack>().highlightedColour;
             Assert.Equal(new[] { false, false, true }, Rows(list).Select(r => highlight.Equals((Color32)r.GetComponent<Image>().color)));
         });
@@ -263,15 +263,15 @@ public class WidgetTests
     public void ListTakesItsItemsFromTheInspectorOrAStringVariableAndSendsThePickedIndex(bool fromVariable)
     {
         using var manager = new Manager();
-        manager.Set("Group1/Volume", "0");
-        var list = Add(wtLIST, "List View", (XmlAttrib.currentSelectionKey, "Group1/Volume"));
-        if (fromVariable) Bind(list, XmlAttrib.dropdownItemsKey.key, "Group1/Title"); else list.UpdateAttrib(XmlAttrib.dropdownItemsKey.key, "Red;Green;Blue");
+        manager.Set("Volume", "0");
+        var list = Add(wtLIST, "List View", (XmlAttrib.currentSelectionKey, "Volume"));
+        if (fromVariable) Bind(list, XmlAttrib.dropdownItemsKey.key, "Title"); else list.UpdateAttrib(XmlAttrib.dropdownItemsKey.key, "Red;Green;Blue");
         Run(() =>
         {
-            if (fromVariable) manager.Set("Group1/Title", "Red;Green;Blue");
+            if (fromVariable) manager.Set("Title", "Red;Green;Blue");
             Assert.Equal(new[] { "Red", "Green", "Blue" }, Rows(list).Select(r => r.GetComponentInChildren<TextMeshProUGUI>().text));
             Click(Rows(list)[2].gameObject);
-            Assert.True(manager.WaitFor(() => manager.server.GetValue("Group1/Volume") == "2"));
+            Assert.True(manager.WaitFor(() => manager.server.GetValue("Volume") == "2"));
         });
     }
 
@@ -306,14 +306,14 @@ public class WidgetTests
     public void NotificationPopsUpWithTheVariablesTextInItsDirection()
     {
         using var manager = new Manager();
-        var note = Add(wtNOTIFICATION, "Notification", (XmlAttrib.textKey, "Group1/Title"));
+        var note = Add(wtNOTIFICATION, "Notification", (XmlAttrib.textKey, "Title"));
         note.UpdateAttrib(XmlAttrib.titleKey.key, "Front of house");
         note.UpdateAttrib(XmlAttrib.directionKey.key, "1;left;right");
         var popup = note.boundObject.GetComponent<NotificationManager>();
         popup.CloseNotification();
         Run(() =>
         {
-            manager.Set("Group1/Title", "Show starts");
+            manager.Set("Title", "Show starts");
             Assert.True(popup.isOn);
             Assert.Equal(("Front of house", "Show starts"), (popup.titleObj.text, popup.descriptionObj.text));
             Assert.Equal(-1, note.boundObject.transform.localScale.x);
@@ -324,13 +324,13 @@ public class WidgetTests
     public void ProgressBarAndGaugeShowTheVariableBetweenMinAndMax()
     {
         using var manager = new Manager();
-        var bar = Add(wtPROGRESS_BAR, "ProgressBar", (XmlAttrib.currentValueKey, "Group1/Volume"));
+        var bar = Add(wtPROGRESS_BAR, "ProgressBar", (XmlAttrib.currentValueKey, "Volume"));
         var gauge = Add(wtPROGRESS_BAR, "Speedometer", false);
         gauge.UpdateAttrib(XmlAttrib.maxValueKey.key, "200");
-        Bind(gauge, XmlAttrib.currentValueKey.key, "Group1/Volume");
+        Bind(gauge, XmlAttrib.currentValueKey.key, "Volume");
         Run(() =>
         {
-            manager.Set("Group1/Volume", "50");
+            manager.Set("Volume", "50");
             Assert.Equal("50%", bar.boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().text);
             Assert.InRange(gauge.boundObject.transform.Find("Content/Needle").localEulerAngles.z, 149, 151); // a quarter of the dial
             Assert.Equal("200", gauge.boundObject.GetComponentsInChildren<TextMeshProUGUI>().Last().text);
@@ -344,14 +344,14 @@ public class WidgetTests
         NdiManager.SourceNames.AddRange(new[] { "CAM A", "CAM B" });
         try
         {
-            var rx = Add(wtNDIRx, "NDIRx", (XmlAttrib.NDISourceKey, "Group1/Volume"));
+            var rx = Add(wtNDIRx, "NDIRx", (XmlAttrib.NDISourceKey, "Volume"));
             var receiver = rx.boundObject.GetComponent<NdiReceiver>();
             Run(() =>
             {
-                manager.Set("Group1/Volume", "1");
+                manager.Set("Volume", "1");
                 Assert.Equal("CAM B", receiver.sourceName);
-                Bind(rx, XmlAttrib.NDISourceKey.key, "Group1/Title");
-                manager.Set("Group1/Title", "CAM A");
+                Bind(rx, XmlAttrib.NDISourceKey.key, "Title");
+                manager.Set("Title", "CAM A");
                 Assert.Equal("CAM A", receiver.sourceName);
             });
         }
@@ -500,7 +500,7 @@ public class WidgetTests
             server.Start(0, -1);
             oldPort = Port(server.TcpPort.ToString());
             group = AddListItem(PanelManager.menu.mwPreferences.l_sharedGroups, "Group1");
-            Assert.True(WaitFor(() => server.Describe().Contains("groups Group1") && AlrotecUnity.allSharedVars.ContainsKey("Group1/Volume")), "no link");
+            Assert.True(WaitFor(() => server.Describe().Contains("groups Group1") && AlrotecUnity.allSharedVars.ContainsKey("Volume")), "no link");
         }
 
         public bool WaitFor(Func<bool> done)

@@ -257,7 +257,7 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
 
     public void AlrotecMessage(Widget _widget, AlrotecMsg _msg)
     {
-		if (_msg.name.Substring (_msg.name.LastIndexOf ('/') + 1).IndexOf (marqueeCmdName) == 0)
+		if (_msg.name.IndexOf (marqueeCmdName) == 0)
 		{
 			int mid = _msg.value.IndexOf (".");
 			if (mid > 0)

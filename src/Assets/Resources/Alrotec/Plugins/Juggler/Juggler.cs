@@ -2204,20 +2204,6 @@ public class JugglerPlugin : PluginAPI
     }
 
 
-    // Manager names each shared var "<shared group>/<name>": the full name of one of ours once Manager has sent it //
-    private static string SharedVarName(string _name)
-    {
-        foreach (string fullName in AlrotecUnity.allSharedVars.Keys)
-        {
-            if (fullName.EndsWith("/" + _name))
-            {
-                return fullName;
-            }
-        }
-
-        return _name;
-    }
-
     private Widget GetWindow(string _inputNumber)
     {
         foreach (AlrotecXmlNode mn in canvas.children)
@@ -2306,15 +2292,15 @@ public class JugglerPlugin : PluginAPI
 
 
                 string numForShare = (i + 1) < 10 ? "0" + (i + 1).ToString() : (i + 1).ToString();                
-                child.UpdateAttribSharedVar(XmlAttrib.enabledToggleKey.key, SharedVarName("window_" + numForShare + "_enabled"));
-                child.UpdateAttribSharedVar(XmlAttrib.xPosKey.key, SharedVarName("window_" + numForShare + "_x"));
-                child.UpdateAttribSharedVar(XmlAttrib.yPosKey.key, SharedVarName("window_" + numForShare + "_y"));
-                child.UpdateAttribSharedVar(XmlAttrib.widthKey.key, SharedVarName("window_" + numForShare + "_width"));
-                child.UpdateAttribSharedVar(XmlAttrib.heightKey.key, SharedVarName("window_" + numForShare + "_height"));
-                child.UpdateAttribSharedVar(XmlAttrib.layerKey.key, SharedVarName("window_" + numForShare + "_layer"));
-                child.UpdateAttribSharedVar(XmlAttrib.ownerKey.key, SharedVarName("window_" + numForShare + "_owner"));
-                child.UpdateAttribSharedVar(XmlAttrib.addedWindowKey.key, SharedVarName("window_" + numForShare + "_added"));
-                child.UpdateAttribSharedVar(XmlAttrib.removedWindowKey.key, SharedVarName("window_" + numForShare + "_removed"));
+                child.UpdateAttribSharedVar(XmlAttrib.enabledToggleKey.key, "window_" + numForShare + "_enabled");
+                child.UpdateAttribSharedVar(XmlAttrib.xPosKey.key, "window_" + numForShare + "_x");
+                child.UpdateAttribSharedVar(XmlAttrib.yPosKey.key, "window_" + numForShare + "_y");
+                child.UpdateAttribSharedVar(XmlAttrib.widthKey.key, "window_" + numForShare + "_width");
+                child.UpdateAttribSharedVar(XmlAttrib.heightKey.key, "window_" + numForShare + "_height");
+                child.UpdateAttribSharedVar(XmlAttrib.layerKey.key, "window_" + numForShare + "_layer");
+                child.UpdateAttribSharedVar(XmlAttrib.ownerKey.key, "window_" + numForShare + "_owner");
+                child.UpdateAttribSharedVar(XmlAttrib.addedWindowKey.key, "window_" + numForShare + "_added");
+                child.UpdateAttribSharedVar(XmlAttrib.removedWindowKey.key, "window_" + numForShare + "_removed");
                 child.ApplyAttrib(XmlAttrib.addedWindowKey.key);
                 child.ApplyAttrib(XmlAttrib.removedWindowKey.key);
 
@@ -2330,7 +2316,7 @@ public class JugglerPlugin : PluginAPI
                 ndi.UpdateAttrib(XmlAttrib.xPosKey.key, "0");
                 ndi.UpdateAttrib(XmlAttrib.yPosKey.key, "0");
                 ndi.UpdateAttrib(XmlAttrib.lockedKey.key, true.ToString());
-                ndi.UpdateAttribSharedVar(XmlAttrib.NDISourceKey.key, SharedVarName("window_" + numForShare + "_input"));
+                ndi.UpdateAttribSharedVar(XmlAttrib.NDISourceKey.key, "window_" + numForShare + "_input");
                 ndi.UpdateAttrib(XmlAttrib.NDISourceKey.key, "NDI-HOST.example (Test Pattern)", true);
                 ndi.UpdateAttrib(XmlAttrib.keepParentSizeKey.key, true.ToString());
 
@@ -2795,8 +2781,8 @@ public class JugglerPlugin : PluginAPI
                 canvas.boundObject.GetComponent<rtMovableGroup>().enabled = false;
                 canvas.UpdateAttrib(XmlAttrib.moveableKey.key, false.ToString(), true);
 
-                canvas.UpdateAttribSharedVar(XmlAttrib.widthKey.key, SharedVarName("canvas_width"));
-                canvas.UpdateAttribSharedVar(XmlAttrib.heightKey.key, SharedVarName("canvas_height"));
+                canvas.UpdateAttribSharedVar(XmlAttrib.widthKey.key, "canvas_width");
+                canvas.UpdateAttribSharedVar(XmlAttrib.heightKey.key, "canvas_height");
 
                 canvas.pluginAssociated.Add(XmlAttrib.widthKey.key);
                 canvas.pluginAssociated.Add(XmlAttrib.heightKey.key);
@@ -2891,20 +2877,20 @@ public class JugglerPlugin : PluginAPI
         {
             canvas = w;
 
-            if (AlrotecUnity.allSharedVars.ContainsKey(SharedVarName("canvas_width")) && AlrotecUnity.allSharedVars.ContainsKey(SharedVarName("canvas_height")))
+            if (AlrotecUnity.allSharedVars.ContainsKey("canvas_width") && AlrotecUnity.allSharedVars.ContainsKey("canvas_height"))
             {
                 if (w.pluginAssociated.Count == 2)
                 {
                     w.pluginAssociated.Remove(XmlAttrib.widthKey.key);
                     w.pluginAssociated.Remove(XmlAttrib.heightKey.key);
 
-                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_width")].GetValue());
+                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_width"].GetValue());
                     float attribScaleW = 1150 / (float)shareW;
 
                     canvas.UpdateAttrib(XmlAttrib.widthKey.key, shareW.ToString(), true);
                     canvas.UpdateAttrib(XmlAttrib.xScaleKey.key, attribScaleW.ToString(), true);
 
-                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_height")].GetValue());
+                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_height"].GetValue());
                     float attribScaleH = attribScaleW;
                     canvas.UpdateAttrib(XmlAttrib.heightKey.key, shareH.ToString(), true);
                     canvas.UpdateAttrib(XmlAttrib.yScaleKey.key, attribScaleH.ToString(), true);
@@ -2914,7 +2900,7 @@ public class JugglerPlugin : PluginAPI
                 }
                 else if (w.pluginAssociated.Count > 0)
                 {
-                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_width")].GetValue());
+                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_width"].GetValue());
                     float attribScaleW = 1150 / (float)shareW;
 
                     canvas.UpdateAttrib(XmlAttrib.widthKey.key, shareW.ToString(), true);
@@ -2922,8 +2908,8 @@ public class JugglerPlugin : PluginAPI
                 }
                 else
                 {
-                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_width")].GetValue());
-                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars[SharedVarName("canvas_height")].GetValue());
+                    int shareW = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_width"].GetValue());
+                    int shareH = WidgetHelper.StringToInt(AlrotecUnity.allSharedVars["canvas_height"].GetValue());
 
                     float attribScaleW = 1150 / (float)shareW;
 
