@@ -247,12 +247,14 @@ public class AlrotecCommunicator : MonoBehaviour {
                 {
                     try
                     {
-                        lock (m_Client)
+                        TcpClient client = m_Client; // taken once: the listener thread may close it meanwhile
+                        lock (client)
                         {
-                            m_NetStream = m_Client.GetStream();
+                            m_NetStream = client.GetStream();
                         }
 
                         connectToOpenCap();
+                        txMsgLastSent = tNow; // the retry below waits from this connect, not from the last frame's send
                     }
                     catch
                     {
@@ -457,6 +459,7 @@ public class AlrotecCommunicator : MonoBehaviour {
     // from a model hierarchy or it can explicitly specify a list of shared variables.
     public void connectToOpenCap() {
         AlrotecUnity.allSharedVars.Clear();
+        AlrotecUnity.allSharedTasks.Clear();
         // Connect to OpenCap. Register to the objects root, a shared variable group, and a task
         // sharedgroup must be unique to this client, because the server assigns a unique name to it, which it sends us
 
@@ -618,12 +621,13 @@ public class AlrotecCommunicator : MonoBehaviour {
                 {
                     try
                     {
-                        if (m_Client == null)
+                        TcpClient client = m_Client; // taken once: the main thread may close it meanwhile
+                        if (client == null)
                             throw new SocketException();
 
-                        lock (m_Client)
+                        lock (client)
                         {
-                            m_Client.Connect(ipAddress, port);
+                            client.Connect(ipAddress, port);
                         }
                         Debug.Log("Client Started");
                         connectedToSocket = true;
@@ -965,13 +969,14 @@ public class AlrotecCommunicator : MonoBehaviour {
 
         m_NetStream = null;
 
-        if (m_Client != null)
+        TcpClient client = m_Client; // taken once: the other thread may close it and set null meanwhile
+        if (client != null)
         {
-            lock (m_Client)
+            lock (client)
             {
-                m_Client.Close();
+                client.Close();
 
-                if (m_Client != null)
+                if (m_Client == client)
                 {
                     m_Client = null;
                 }
@@ -1086,6 +1091,7 @@ public class AlrotecCommunicator : MonoBehaviour {
                         if(!findMatch) {
                             string[] taskByReply = new string[] {name, value, description };
                             AlrotecUnity.allSharedTasks.Add(taskByReply);
+                            PanelManager.menu.updateSharedList = true;
                         }
                     }
 

@@ -719,6 +719,10 @@ public class AlrotecXmlNode
             ParseNode(child, null);
         }        
         
+        // Refresh menu, and show the first page as the first load does.
+        PanelManager.menu.UpdateSettingsData(true, "");
+        PanelManager.pageManager.GoToFirstPage();
+
         PanelManager.isExternal = false;                
     }
     

@@ -206,6 +206,7 @@ public class AlrotecUnity : MonoBehaviour
             else
             {
                 allSharedVars.Add(shareName, sharedVarObj);
+                PanelManager.menu.updateSharedList = true;
             }
         }
     }
@@ -306,6 +307,11 @@ public class AlrotecUnity : MonoBehaviour
         }
         lastMsgSent = newMsg;
 
+        if (GetComponent<WebSocketFromJava>()) // a WebGL build: the browser's link sends it
+        {
+            GetComponent<WebSocketFromJava>().txMsgQueueWebsockets.Add(newMsg);
+            return;
+        }
         base.gameObject.GetComponent<AlrotecCommunicator>().setMessage(newMsg);
     }
 
@@ -336,6 +342,11 @@ public class AlrotecUnity : MonoBehaviour
     {
         // Look out for icoming data = should just be control messages.
         List<AlrotecMsg> msg = gameObject.GetComponent<AlrotecCommunicator>().getMessage();
+        if (GetComponent<WebSocketFromJava>()) // a WebGL build: and what the browser's link received
+        {
+            msg.AddRange(GetComponent<WebSocketFromJava>().rxMsgQueueWebsockets);
+            GetComponent<WebSocketFromJava>().rxMsgQueueWebsockets.Clear();
+        }
         for (int i = 0; i < msg.Count; i++)
         {
             if(msg[i].type == AlrotecMsgType.NAVIGATION){

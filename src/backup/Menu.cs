@@ -591,6 +591,7 @@ public class Menu : MonoBehaviour
             //Update the game object
             userLevelsList.transform.Find("Scroll Area").Find("List").GetChild(usindex + 1).GetComponent<Image>().color = new Color32(244, 146, 0, 255);
             settingsFieldToDelete = userLevelsList.transform.Find("Scroll Area").Find("List").GetChild(usindex + 1).gameObject;
+            userLevelsList.GetComponent<SettingsCallBack>().UpdateSetings(); // the new order is the setting
 
         }
 
@@ -624,6 +625,7 @@ public class Menu : MonoBehaviour
             //Update the game object
             userLevelsList.transform.Find("Scroll Area").Find("List").GetChild(usindex - 1).GetComponent<Image>().color = new Color32(244, 146, 0, 255);
             settingsFieldToDelete = userLevelsList.transform.Find("Scroll Area").Find("List").GetChild(usindex - 1).gameObject;
+            userLevelsList.GetComponent<SettingsCallBack>().UpdateSetings(); // the new order is the setting
         }
 
     }

@@ -194,6 +194,7 @@ public class ManagerLinkTests
         Link.Group("Group2");
         Assert.True(m.WaitFor(() => AlrotecUnity.allSharedVars.ContainsKey("Brightness")));
         Assert.DoesNotContain("Volume", AlrotecUnity.GetAllAlrotecObjectNames());
+        Assert.Empty(AlrotecUnity.allSharedTasks);   // Group2 has none: Group1's went with it
         Assert.Equal(2, m.Log.Count(l => l.Contains("] connect ")));
         if (via == WEBSOCKET) return;   // the WebSocket address is fixed in the code: no IP or port applies to it
 
@@ -281,7 +282,6 @@ public class ManagerLinkTests
         public static Link Open(AlrotecCommunicator.ConnectionType via)
         {
             Designer.NewProject();
-            AlrotecUnity.allSharedTasks.Clear();
             var m = new Link();
             if (via == WEBSOCKET)
             {
@@ -294,7 +294,7 @@ public class ManagerLinkTests
                 Enter(PanelManager.menu.mwPreferences.if_Port, m.server.TcpPort.ToString());
             }
             Group("Group1");
-            Assert.True(m.WaitFor(() => AlrotecUnity.allSharedTasks.Count == 2 && AlrotecUnity.allSharedVars.ContainsKey("Volume")), "not registered");
+            Assert.True(m.WaitFor(() => m.Log.Any(l => l.Contains("getobjectlist parentobject='Group1'")) && AlrotecUnity.allSharedTasks.Count == 2 && AlrotecUnity.allSharedVars.ContainsKey("Volume")), "not registered");
             return m;
         }
 
@@ -337,7 +337,6 @@ public class ManagerLinkTests
             Enter(PanelManager.menu.mwPreferences.if_IpAddress.GetComponent<TMP_InputField>(), "127.0.0.1");
             Enter(PanelManager.menu.mwPreferences.if_Port, "9255");
             AlrotecUnity.allSharedVars.Clear();      // as a designer that never reached a Manager
-            AlrotecUnity.allSharedTasks.Clear();
         }
     }
 

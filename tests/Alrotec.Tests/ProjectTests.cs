@@ -170,11 +170,12 @@ public class ProjectTests : IDisposable
     [Fact]
     public void APanelLoadsFromAnXmlString()
     {
-        AlrotecXmlNode.LoadXmlString("<Marquee><AllPages Name='AllPages'><Page Name='Lobby'><Button Name='Go' PrefabName='Blue_Basic' XPosition='40' svYPosition='Volume'/></Page></AllPages></Marquee>");
-        PanelManager.pageManager.GoToFirstPage();
+        AlrotecXmlNode.LoadXmlString("<Marquee><AllPages Name='AllPages'><Page Name='Lobby'><Button Name='Go' PrefabName='Blue_Basic' XPosition='40' svYPosition='Volume'/></Page><Page Name='Stalls'/></AllPages>"
+            + "<Settings value=''><Width value='1024'/></Settings></Marquee>");
         Designer.Frames();
 
-        Assert.Equal("Lobby", Assert.Single(WidgetPage.allPages).GetAttrib(XmlAttrib.nameKey.key));
+        Assert.Equal(new[] { ("Lobby", true), ("Stalls", false) }, WidgetPage.allPages.Select(p => (p.GetAttrib(XmlAttrib.nameKey.key), p.boundObject.activeSelf)));
+        Assert.Equal(1024, WidgetPagesRoot.pages.boundObject.GetComponent<RectTransform>().sizeDelta.x);
         Widget go = Widget.GetWidget("Go");
         Assert.Equal("40", go.GetAttrib(XmlAttrib.xPosKey.key));
         Assert.Equal("Volume", go.GetSharedVar(XmlAttrib.yPosKey.key));
@@ -217,6 +218,7 @@ public class ProjectTests : IDisposable
         menu.settingsFieldToDelete = Rows(menu.userLevelsList).GetChild(2).gameObject;
         menu.MoveUserLevelUp();
         Assert.Equal(new[] { "All", "Admin", "Operator" }, Widget.allUserLevels);
+        Assert.Equal("All;Admin;Operator", NodeSettings.GetSettingsNode(AlrotecXmlNode.userLevel).GetSettingsValue());
         menu.MoveUserLevelDown();
         Assert.Equal(new[] { "All", "Operator", "Admin" }, Widget.allUserLevels);
         RemoveRow(menu.userLevelsList, 1);
@@ -236,7 +238,6 @@ public class ProjectTests : IDisposable
             Type(Rows(PanelManager.menu.sharedGroupList).GetChild(0), "Group1");
             Designer.Type(Pref("Port_Input"), server.TcpPort.ToString());
             for (int i = 0; i < 300 && !AlrotecUnity.allSharedTasks.Exists(t => t[0].Contains("Encore")); i++) { Designer.Frames(); Thread.Sleep(10); }
-            PanelManager.menu.BuildSharedVarsList();
             Designer.Frames();
 
             Assert.Contains(Rows(PanelManager.menu.sharedVarDataList).Cast<Transform>(), r => Text(r, "name") == "Gain" && Text(r, "description") == "10");
