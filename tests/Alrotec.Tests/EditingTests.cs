@@ -163,17 +163,21 @@ public class EditingTests
     public void CtrlDDuplicatesAndTheUndoAndRedoButtonsTakeTheCopyAwayAndBack(string item)
     {
         Designer.NewProject();
-        Widget original = Place(Add(item), 200, 100);
+        Widget other = Place(Add(item), 600, 300), original = Place(Add(item), 200, 100);
         Click(On(original));
         Designer.Key(KeyCode.D, KeyCode.LeftControl);
         Widget copy = Widget.allWidgets.Last();
         Assert.NotSame(original, copy);
         Assert.Equal((original.nodeName, ("200", "100")), (copy.nodeName, Position(copy)));
+        Click(On(other));
+        int rows = AlrotecInspector.fields.Count;
         Button("Panel-Top-Menu/EditTools/Undo");
         Assert.DoesNotContain(copy, Widget.allWidgets);
         Assert.Contains(original, Widget.allWidgets);
         Button("Panel-Top-Menu/EditTools/Redo");
         Assert.Contains(copy, Widget.allWidgets);
+        Assert.Equal(new[] { other }, Widget.selectedWidgets);
+        Assert.Equal(rows, AlrotecInspector.fields.Count(f => f)); // the other's inspector stays
     }
 
     [Fact]
@@ -319,21 +323,27 @@ public class EditingTests
     }
 
     [Fact]
-    public void ThePickerSetsAButtonsOffImageFromTheProjectsIcons()
+    public void ThePickerSetsTheTickedImageOfAButtonFromTheProjectsIcons()
     {
-        Png(Path.Combine(NewSavedProject(), "Icons", "Star.png"), 32, 32);
+        string icons = Path.Combine(NewSavedProject(), "Icons");
+        Png(Path.Combine(icons, "Star.png"), 32, 32);
+        Png(Path.Combine(icons, "Moon.png"), 32, 32);
         Widget button = Add("Button");
         Click(On(button));
-        Toggle off = Field(XmlAttrib.upStateKey.key).transform.GetChild(1).GetComponent<Toggle>();
-        off.isOn = !off.isOn;
-        Designer.Frames(2);
         GameObject panel = PanelManager.inspector.panelManager.iconPanel;
-        Assert.True(panel.activeSelf);
-        Button("IconPanel/Refresh");
-        Click(panel.transform.Find("Grid/Star.png").position);
-        Assert.Equal("Star.png", button.GetAttrib(XmlAttrib.upStateKey.key));
-        Click(new Vector3(1000, 300));
-        Assert.False(panel.activeSelf);
+        foreach ((XmlAttrib.XmlAttribKey key, string icon) in new[] { (XmlAttrib.upStateKey, "Star.png"), (XmlAttrib.highlightImage, "Moon.png") })
+        {
+            Toggle tick = Field(key.key).transform.GetChild(1).GetComponent<Toggle>();
+            tick.isOn = !tick.isOn;
+            Designer.Frames(2);
+            Assert.True(panel.activeSelf);
+            Button("IconPanel/Refresh");
+            Click(panel.transform.Find("Grid/" + icon).position);
+            Click(new Vector3(1000, 300));
+            Assert.False(panel.activeSelf);
+        }
+        Assert.Equal(("Star.png", "Moon.png"), (button.GetAttrib(XmlAttrib.upStateKey.key), button.GetAttrib(XmlAttrib.highlightImage.key)));
+        Designer.Key(KeyCode.Z, KeyCode.LeftControl);
         Designer.Key(KeyCode.Z, KeyCode.LeftControl);
         Assert.Equal("failedImage", button.GetAttrib(XmlAttrib.upStateKey.key));
     }
@@ -354,7 +364,7 @@ public class EditingTests
     public void TheColourPickerOpensOnItsSwatchSetsTheColourAndMovesByItsHandle()
     {
         Designer.NewProject();
-        Widget button = Add("Button");
+        Widget other = Place(Add("Button"), 600, 400), button = Add("Button");
         Click(On(button));
         Transform picker = Field(XmlAttrib.offColourKey.key).transform.GetChild(1);
         Click(Field(XmlAttrib.offColourKey.key).transform.Find("ColourButton").position);
@@ -362,8 +372,10 @@ public class EditingTests
         picker.GetComponent<FlexibleColorPicker>().color = Color.red;
         Designer.Frames(2);
         Assert.Equal("255,0,0,255", button.GetAttrib(XmlAttrib.offColourKey.key));
-        Drag(0, picker.Find("ColourPickerHandle").position + new Vector3(0, 10), new Vector3(900, 600));
+        Drag(0, picker.Find("ColourPickerHandle").position - new Vector3(0, 10), On(other) + new Vector3(65, 10)); // the handle over the other widget
+        Drag(0, On(other), new Vector3(900, 600));
         Assert.Equal(new Vector3(900, 600), picker.position);
+        Assert.Equal(new[] { button }, Widget.selectedWidgets);
         Click(new Vector3(1000, 300));
         Assert.False(picker.gameObject.activeSelf);
     }
@@ -389,6 +401,7 @@ public class EditingTests
             Designer.Key(KeyCode.F11);
             Assert.True(Screen.fullScreen);
             Designer.Key(KeyCode.F11);
+            Assert.False(Screen.fullScreen);
         }
         finally
         {

@@ -227,6 +227,8 @@ public class PluginTests
         Assert.Equal(new[] { "Show A=1", "Show B=2" }, JugglerPlugin.allPresets.Select(p => p.name + "=" + p.template.windows.Count));
         a = (Widget)Assert.Single(wall.canvas.children, c => c.boundObject.activeSelf);
         Assert.Equal("100,50", Pos(a));
+        Pick(wall.presets, "Show B"); // each preset has its row again
+        Assert.Equal(2, wall.canvas.children.Count(c => c.boundObject.activeSelf));
 
         Pick(wall.presets, "Show A");
         Press("Juggler.RemovePreset");
@@ -244,19 +246,21 @@ public class PluginTests
         modal.Find("Content/Bttns/Yes").GetComponent<Button>().onClick.Invoke(); // no preset yet: nothing to erase
         Assert.False(modal.gameObject.activeSelf);
         NewPreset("Show A");
+        Widget kept = wall.Drop(1, 100, 50);
+        NewPreset("Show B");
         wall.Drop(1, 100, 50);
         wall.Drop(2, 300, 50);
 
         Press("Juggler.EraseAllWindows");
         Assert.True(modal.gameObject.activeSelf);
         modal.Find("Content/Bttns/No").GetComponent<Button>().onClick.Invoke();
-        Assert.Equal(2, wall.canvas.children.Count);
+        Assert.Equal(3, wall.canvas.children.Count);
         Press("Juggler.EraseAllWindows");
         modal.Find("Content/Bttns/Yes").GetComponent<Button>().onClick.Invoke();
         Designer.Frames();
 
         Assert.False(modal.gameObject.activeSelf);
-        Assert.Empty(wall.canvas.children);
+        Assert.Equal(new[] { kept }, wall.canvas.children); // Show A's window stays, hidden
         Assert.Empty(JugglerData.Preset.current.template.windows);
         Assert.Equal(new[] { "Input_-_1", "Input_-_2" }, wall.ribbon.children.Select(s => ((Widget)s.children[0]).GetAttrib(XmlAttrib.nameKey.key)));
     }
@@ -310,6 +314,8 @@ public class PluginTests
     {
         using var wall = new Wall(manager: true);
         NewPreset("Show A");
+        wall.server.SetVariable("window_02_layer", "7"); // a stale layer: the drop sets and sends its own
+        Assert.True(WaitFor(() => wall.Window(2).GetAttrib(XmlAttrib.layerKey.key) == "7"));
         Widget w2 = wall.Drop(2, 100, 50);
         Type(wall.display[2], "400");
         var expected = new Dictionary<string, string> { ["x"] = "100", ["y"] = "50", ["width"] = "400", ["height"] = "180", ["enabled"] = "1",

@@ -280,7 +280,7 @@ public class WidgetTests
     {
         string dir = TempDir();
         File.WriteAllText(Path.Combine(dir, "Show.mrq"), "<Marquee><AllPages Name='AllPages'><Page Name='Page_1'><Menu Name='Menu_1' PrefabName='Menu'>" +
-            "<MenuOption Name='Pages'><MenuOption Name='Next' Action='Marquee.NextPage' /></MenuOption></Menu></Page><Page Name='Page_2' /></AllPages></Marquee>");
+            "<MenuOption Name='Pages'><MenuOption Name='Next' Action='Marquee.NextPage' /></MenuOption></Menu></Page><Page Name='Page_2' /><Page Name='Page_3' /></AllPages></Marquee>"); // Next runs once: Page_2, not Page_3
         Designer.NewProject();
         try
         {

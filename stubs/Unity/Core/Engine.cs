@@ -41,6 +41,7 @@ namespace UnityEngine
             foreach (var d in toDestroy.ToList())
                 if (d.at <= Time.time) { toDestroy.Remove(d); DestroyNow(d.obj); }
             Input.EndFrame();
+            Screen.EndFrame();
         }
 
         // Builds the scene from a scene view (the host's part in Unity's scene file), then wakes its objects.

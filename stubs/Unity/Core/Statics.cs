@@ -74,8 +74,12 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static float dpi { get; set; } = 96;
-        public static bool fullScreen { get; set; }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        static bool full;
+        static bool? pendingFull;
+        // a full-screen change, by either call, takes effect at the end of the frame, the last one made winning
+        public static bool fullScreen { get => full; set => pendingFull = value; }
+        public static void SetResolution(int w, int h, bool fullScreenMode) { width = w; height = h; pendingFull = fullScreenMode; }
+        internal static void EndFrame() { full = pendingFull ?? full; pendingFull = null; }
     }
 
     public static class Application

@@ -139,7 +139,7 @@ public abstract class Widget : AlrotecXmlNode {
     public override void Remove() {
         treeView.RemoveChild(parent, this, false);
 
-        alrotecInspector.DeleteInspector();
+        if (selectedWidgets.Contains(this)) alrotecInspector.DeleteInspector(); // another selection keeps its inspector
         if (selectedWidgets.Contains(this)) selectedWidgets.Remove(this);
         AlrotecUserInputReader.widgetClickedToFlash = null;
         allWidgets.Remove(this);

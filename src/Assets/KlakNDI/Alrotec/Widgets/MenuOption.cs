@@ -5,6 +5,7 @@ using UnityEngine.UI;
 public class MenuOption : AlrotecXmlNode
 {
     AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_MENUOPTION;
+    UnityEngine.Events.UnityAction menuAction; // the listener of the current action, replaced when it is applied again
     public MenuOption(AlrotecXmlNode _parent, GameObject _prefabName) : base(AlrotecXmlNode.menuOptionNodeName, _prefabName, _parent)
     {
         Color32 defaultNormalColor = new Color32(200, 200, 200, 125);
@@ -109,11 +110,13 @@ public class MenuOption : AlrotecXmlNode
         }
         else if (_key == XmlAttrib.menuActionKey.key)
         {
+            boundObject.GetComponent<Button>().onClick.RemoveListener(menuAction);
             foreach (KeyValuePair<string, System.Func<List<string>, bool>> action in PluginAPI.allAddedActions)
             {
                 if (action.Key == _value)
                 {
-                    boundObject.GetComponent<Button>().onClick.AddListener(() => { action.Value.Invoke(null); });
+                    menuAction = () => { action.Value.Invoke(null); };
+                    boundObject.GetComponent<Button>().onClick.AddListener(menuAction);
                 }
             }
         }

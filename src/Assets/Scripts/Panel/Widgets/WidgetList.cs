@@ -351,6 +351,7 @@ public class WidgetList : Widget
                         for (int i = 1; i < itemCount - items.Length; i++)
                         {
                             Object.Destroy(boundObject.transform.Find("Scroll Area").Find("List").GetChild(itemCount - i).gameObject);
+                            boundObject.transform.Find("Scroll Area").Find("List").GetChild(itemCount - i).SetParent(null); // out of the list now: Destroy waits for the end of the frame
                         }
                     }
                     // update text to matched appropriate dropdown value

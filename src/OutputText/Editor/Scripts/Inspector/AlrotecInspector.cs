@@ -624,6 +624,11 @@ public class AlrotecInspector : MonoBehaviour {
                                 }
                             }
 
+                            // only the ticked row's image takes the next pick //
+                            panelManager.GetComponent<LoadInIcons>().upSpriteChange = false;
+                            panelManager.GetComponent<LoadInIcons>().downSpriteChange = false;
+                            panelManager.GetComponent<LoadInIcons>().highlightImageChange = false;
+
                             if (fields[fieldIndex].transform.Find("Text (TMP)").gameObject.GetComponent<TextMeshProUGUI>().text == XmlAttrib.upStateKey.key)
                             {
                                 panelManager.GetComponent<LoadInIcons>().upSpriteChange = true;
@@ -632,6 +637,11 @@ public class AlrotecInspector : MonoBehaviour {
                             else if (fields[fieldIndex].transform.Find("Text (TMP)").gameObject.GetComponent<TextMeshProUGUI>().text == XmlAttrib.downStateKey.key)
                             {
                                 panelManager.GetComponent<LoadInIcons>().downSpriteChange = true;
+                            }
+
+                            else if (attrib.name.key == XmlAttrib.highlightImage.key)
+                            {
+                                panelManager.GetComponent<LoadInIcons>().highlightImageChange = true;
                             }
 
                             else if (attrib.name.key == XmlAttrib.shadowImageKey.key)

@@ -1086,7 +1086,7 @@ public class JugglerPlugin : PluginAPI
         int i = 0;
         while (JugglerData.Preset.current.template.windows.Count > 0)
         {
-            toDel.Add((canvas.children[0] as Widget).Clone() as Widget);
+            toDel.Add(JugglerData.Preset.current.template.windows[0].Clone() as Widget); // the window removed below
             JugglerData.Preset.current.template.windows[0].Destroy();
             JugglerData.Preset.current.template.windows.RemoveAt(0);
             i++;
@@ -2573,6 +2573,7 @@ public class JugglerPlugin : PluginAPI
                 // update position //
                 toDrop.UpdateAttrib(XmlAttrib.xPosKey.key, posX.ToString(), true);
                 toDrop.UpdateAttrib(XmlAttrib.yPosKey.key, posY.ToString(), true);
+                toDrop.UpdateAttrib(XmlAttrib.layerKey.key, toDrop.boundObject.transform.GetSiblingIndex().ToString(), true);
 
                 // this needs to break ties with shared vars becuase each window is unique within presets //
                 toDrop.UpdateIgnoreSharedVar(XmlAttrib.widthKey.key, false);
