@@ -110,7 +110,7 @@ public class MenuOption : AlrotecXmlNode
         }
         else if (_key == XmlAttrib.menuActionKey.key)
         {
-            boundObject.GetComponent<Button>().onClick.RemoveListener(menuAction);
+            if (menuAction != null) boundObject.GetComponent<Button>().onClick.RemoveListener(menuAction);
             foreach (KeyValuePair<string, System.Func<List<string>, bool>> action in PluginAPI.allAddedActions)
             {
                 if (action.Key == _value)
