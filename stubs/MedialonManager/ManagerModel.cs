@@ -96,15 +96,11 @@ namespace MedialonManager
             return null;
         }
 
-        /// <summary>Finds a task given as "Task" (in any group) or as "Group/Task".</summary>
-        public ManagerTask FindTask(string objectName)
+        /// <summary>Finds a task by its own name, in the first group that holds it.</summary>
+        public ManagerTask FindTask(string name)
         {
-            int slash = objectName.IndexOf('/');
-            string name = objectName.Substring(slash + 1);
             foreach (SharedGroup g in Groups)
             {
-                if (slash >= 0 && !Same(g.Name, objectName.Substring(0, slash)))
-                    continue;
                 ManagerTask task = g.Tasks.Find(t => Same(t.Name, name));
                 if (task != null)
                     return task;

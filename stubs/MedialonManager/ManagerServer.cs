@@ -101,7 +101,7 @@ namespace MedialonManager
                 return model.FindVariable(objectName, out _)?.Value;
         }
 
-        /// <summary>The state (stopped/running/paused) of a task given as "Task" or "Group/Task", or null.</summary>
+        /// <summary>The state (stopped/running/paused) of a task, by its own name, or null.</summary>
         public string GetTaskState(string taskName)
         {
             lock (stateLock)

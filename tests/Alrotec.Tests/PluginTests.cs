@@ -521,11 +521,10 @@ public class PluginTests
 
     static TMP_InputField SharedGroup => PanelManager.menu.mwPreferences.l_sharedGroups.transform.Find("Scroll Area/List").GetChild(0).GetComponent<TMP_InputField>();
 
-    static Widget AddButton(string action, string sharedVar = "")
+    static Widget AddButton(string action)
     {
         Widget button = WidgetHelper.CreateFromType("Button", null, PanelManager.pageManager.GetCurrentPage(), "Blue_Basic");
         button.UpdateAttrib(XmlAttrib.actionKey.key, action);
-        if (sharedVar != "") button.UpdateAttribSharedVar(XmlAttrib.actionKey.key, sharedVar);
         Designer.Frames(2);
         return button;
     }

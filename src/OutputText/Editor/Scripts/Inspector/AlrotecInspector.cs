@@ -624,7 +624,7 @@ public class AlrotecInspector : MonoBehaviour {
                                 }
                             }
 
-                            // only the ticked row's image takes the next pick //
+                            // only the ticked row's image takes the next pick
                             panelManager.GetComponent<LoadInIcons>().upSpriteChange = false;
                             panelManager.GetComponent<LoadInIcons>().downSpriteChange = false;
                             panelManager.GetComponent<LoadInIcons>().highlightImageChange = false;
