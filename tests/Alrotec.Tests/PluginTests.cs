@@ -90,6 +90,24 @@ public class PluginTests
     }
 
     [Fact]
+    public void AWallWithoutTheSelectedWindowsFieldsSelectsAndMovesItsWindowsWithoutErrors()
+    {
+        using var wall = new Wall(fields: false);
+        var errors = new List<string>();
+        Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+        Application.logMessageReceived += log;
+        try
+        {
+            NewPreset("Show A");
+            Widget input = wall.Drop(1, 100, 50);
+            Drag(wall.At(input, 50, 30), wall.At(input, 150, 60));
+            Assert.Equal("200,80", Pos(input));
+        }
+        finally { Application.logMessageReceived -= log; }
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public void TypedValuesPlaceAndSizeTheSelectedWindowAndItsCornerHandleResizesItKeepingItsAspect()
     {
         using var wall = new Wall();
@@ -215,6 +233,9 @@ public class PluginTests
         DateTime unsaved = File.GetLastWriteTimeUtc("/Plugins/JugglerPlugin/JugglerPlugin.xml"); // the path without a project
         Press("Juggler.Save");
         Assert.Equal(unsaved, File.GetLastWriteTimeUtc("/Plugins/JugglerPlugin/JugglerPlugin.xml"));
+        Press("Juggler.Load"); // nothing there to load: the presets stay
+        Assert.Equal(new[] { "Show A=1", "Show B=2" }, JugglerPlugin.allPresets.Select(p => p.name + "=" + p.template.windows.Count));
+        Assert.Equal(new[] { a }, wall.canvas.children.Where(c => c.boundObject.activeSelf));
         string dir = SaveAs("Wall");
         Press("Juggler.Save");
         Designer.Key(KeyCode.S, KeyCode.LeftControl); // the project save keeps them
@@ -419,8 +440,8 @@ public class PluginTests
     // --- helpers ---
 
     // A Juggler panel on a new project's page: a view group holding the canvas, the input ribbon, the presets and
-    // templates lists, the state label and the selected window's X/Y/width/height fields (their "juggler.*"
-    // behaviours); then Juggler switched on in the preferences (MaxInputs 2), run mode and Full view. With the Manager
+    // templates lists, the state label and (unless left out) the selected window's X/Y/width/height fields (their
+    // "juggler.*" behaviours); then Juggler switched on in the preferences (MaxInputs 2), run mode and Full view. With the Manager
     // stand-in in this process: its shared group "Juggler" holds canvas_width/height and the window_01/02 variables.
     sealed class Wall : IDisposable
     {
@@ -428,7 +449,7 @@ public class PluginTests
         public readonly Widget canvas, ribbon, presets, templates, state;
         public readonly Widget[] display;
 
-        public Wall(bool manager = false)
+        public Wall(bool manager = false, bool fields = true)
         {
             Designer.NewProject();
             if (manager)
@@ -449,7 +470,7 @@ public class PluginTests
             presets = Add("List", "presets", 1250, 100);
             templates = Add("List", "templates", 1250, 400);
             state = Add("InputField", "state", 1250, 700);
-            display = new[] { "x-pos", "y-pos", "width", "height" }.Select((b, i) => Add("InputField", "selected-" + b, 1250, 750 + 45 * i)).ToArray();
+            display = (fields ? new[] { "x-pos", "y-pos", "width", "height" } : new string[0]).Select((b, i) => Add("InputField", "selected-" + b, 1250, 750 + 45 * i)).ToArray();
             PanelManager.menu.mwPreferences.jugglerToggle.isOn = true;
             JugglerPlugin.juggler.UpdateAttrib(XmlAttrib.maxInputKey.key, "2");
             Designer.Key(KeyCode.Escape);

@@ -242,6 +242,10 @@ public class JugglerPlugin : PluginAPI
         allPresets.Clear();
         JugglerData.Template.current = null;
         JugglerData.Preset.current = null;
+        selectedXPosDisplay = null;
+        selectedYPosDisplay = null;
+        selectedWidthDisplay = null;
+        selectedHeightDisplay = null;
 
         base.Destroy();
     }
@@ -755,6 +759,7 @@ public class JugglerPlugin : PluginAPI
             if (((Widget)child).GetSiblingIndex() == (currIndex + 1))
             {
                 ((Widget)child).SetSiblingIndex(currIndex);
+                ((Widget)child).UpdateAttrib(XmlAttrib.layerKey.key, currIndex.ToString(), true);
                 break;
             }
         }
@@ -780,6 +785,7 @@ public class JugglerPlugin : PluginAPI
             if (((Widget)child).GetSiblingIndex() == (currIndex - 1))
             {
                 ((Widget)child).SetSiblingIndex(currIndex);
+                ((Widget)child).UpdateAttrib(XmlAttrib.layerKey.key, currIndex.ToString(), true);
                 break;
             }
         }
@@ -1238,6 +1244,11 @@ public class JugglerPlugin : PluginAPI
     {
         try
         {
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.XmlResolver = null;
+            string path = PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
+            xmlDoc.Load(path);
+
             // initialization stuff //
             allPresets.Clear();            
             JugglerData.Preset.current = null;
@@ -1245,11 +1256,6 @@ public class JugglerPlugin : PluginAPI
             {
                 canvas.children[0].Destroy();
             }
-
-            XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.XmlResolver = null;
-            string path = PanelManager.alrotecMemory.projectPath + PanelManager.alrotecMemory.projectName + "/Plugins/" + AlrotecXmlNode.jugglerPluginNodeName + "/" + AlrotecXmlNode.jugglerPluginNodeName + ".xml";
-            xmlDoc.Load(path);
 
             XmlElement rootNode = xmlDoc.DocumentElement;
 
@@ -1806,6 +1812,7 @@ public class JugglerPlugin : PluginAPI
 
         JugglerData.Template.current.windows.Remove(selected[0]);
         selected[0].Destroy();
+        selected[0] = null;
         return true;
     }
 
@@ -2143,22 +2150,22 @@ public class JugglerPlugin : PluginAPI
         if (selected.Count > 0 && selected[0] != null)
         {
 
-            if (selectedXPosDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
+            if (selectedXPosDisplay != null && selectedXPosDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
             {
                 selectedXPosDisplay.UpdateAttrib(XmlAttrib.textKey.key, selected[0].GetAttrib(XmlAttrib.xPosKey.key), true);
             }
 
-            if (selectedYPosDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
+            if (selectedYPosDisplay != null && selectedYPosDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
             {
                 selectedYPosDisplay.UpdateAttrib(XmlAttrib.textKey.key, selected[0].GetAttrib(XmlAttrib.yPosKey.key), true);
             }
 
-            if (selectedWidthDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
+            if (selectedWidthDisplay != null && selectedWidthDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
             {
                 selectedWidthDisplay.UpdateAttrib(XmlAttrib.textKey.key, ((int)WidgetHelper.StringToFloat(selected[0].GetAttrib(XmlAttrib.widthKey.key))).ToString(), true);
             }
 
-            if (selectedHeightDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
+            if (selectedHeightDisplay != null && selectedHeightDisplay.boundObject.GetComponent<TMP_InputField>().isFocused == false)
             {
                 selectedHeightDisplay.UpdateAttrib(XmlAttrib.textKey.key, ((int)WidgetHelper.StringToFloat(selected[0].GetAttrib(XmlAttrib.heightKey.key))).ToString(), true);
             }
