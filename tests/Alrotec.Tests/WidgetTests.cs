@@ -325,7 +325,9 @@ public class WidgetTests
     {
         using var manager = new Manager();
         var bar = Add(wtPROGRESS_BAR, "ProgressBar", (XmlAttrib.currentValueKey, "Volume"));
+        bar.UpdateAttrib(XmlAttrib.maxValueKey.key, "50");
         var gauge = Add(wtPROGRESS_BAR, "Speedometer", false);
+        Assert.Equal("100", gauge.GetAttrib(XmlAttrib.maxValueKey.key)); // the other bar's limit is its own
         gauge.UpdateAttrib(XmlAttrib.maxValueKey.key, "200");
         Bind(gauge, XmlAttrib.currentValueKey.key, "Volume");
         Run(() =>
@@ -334,6 +336,10 @@ public class WidgetTests
             Assert.Equal("50%", bar.boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().text);
             Assert.InRange(gauge.boundObject.transform.Find("Content/Needle").localEulerAngles.z, 149, 151); // a quarter of the dial
             Assert.Equal("200", gauge.boundObject.GetComponentsInChildren<TextMeshProUGUI>().Last().text);
+            Bind(gauge, XmlAttrib.maxValueKey.key, "Level");
+            manager.Set("Level", "400");
+            Assert.InRange(gauge.boundObject.transform.Find("Content/Needle").localEulerAngles.z, 179, 181); // an eighth
+            Assert.Equal("400", gauge.boundObject.GetComponentsInChildren<TextMeshProUGUI>().Last().text);
         });
     }
 

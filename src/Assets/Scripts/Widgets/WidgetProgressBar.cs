@@ -11,8 +11,8 @@ public class WidgetProgressBar : Widget
 {
     private static List<WidgetProgressBar> allProgressbars = new List<WidgetProgressBar>();
     private AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_PROGRESS_BAR;
-    public static float minValue = 0;
-    public static float maxValue = 100;
+    public float minValue = 0;
+    public float maxValue = 100;
 
     public WidgetProgressBar(AlrotecXmlNode _parent, string _prefabName)
         : base(AlrotecXmlNode.progressBarNodeName, _parent, _prefabName)
@@ -266,6 +266,12 @@ public class WidgetProgressBar : Widget
                     UnityEngine.Debug.LogWarning("WidgetProgressBar::SmartUpdateAttrib()-> un-supported shared var type for key = " + _key);
                     return;
             }
+
+            if (boundObject.GetComponent<Speedometer>())
+            {
+                boundObject.GetComponent<Speedometer>().speedMin = minValue;
+                boundObject.GetComponent<Speedometer>().CreateSpeedLabels();
+            }
         }
         else if (_key == XmlAttrib.maxValueKey.key)
         {
@@ -290,6 +296,12 @@ public class WidgetProgressBar : Widget
                 default:
                     UnityEngine.Debug.LogWarning("WidgetProgressBar::SmartUpdateAttrib()-> un-supported shared var type for key = " + _key);
                     return;
+            }
+
+            if (boundObject.GetComponent<Speedometer>())
+            {
+                boundObject.GetComponent<Speedometer>().speedMax = maxValue;
+                boundObject.GetComponent<Speedometer>().CreateSpeedLabels();
             }
         }
         else if (_key == XmlAttrib.currentValueKey.key)
@@ -512,6 +524,6 @@ public class WidgetProgressBar : Widget
 
     public void updateProgressBar(int _value)
     {
-        boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().loadingBar.fillAmount = (_value) / (maxValue - minValue);
+        boundObject.GetComponent<Michsky.UI.ModernUIPack.ProgressBar>().loadingBar.fillAmount = (_value - minValue) / (maxValue - minValue);
     }
 }
