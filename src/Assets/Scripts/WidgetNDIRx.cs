@@ -93,7 +93,7 @@ public class WidgetNDIRx : Widget
 
                     string[] names = NdiManager.GetSourceNames();
 
-                    if (WidgetHelper.StringToInt(_varDesc.GetValue()) <= names.Length-1)
+                    if (WidgetHelper.StringToInt(_varDesc.GetValue()) >= 0 && WidgetHelper.StringToInt(_varDesc.GetValue()) <= names.Length-1)
                     {
                         this.boundObject.GetComponent<NdiReceiver>().sourceName = names[WidgetHelper.StringToInt(_varDesc.GetValue())];
                     }

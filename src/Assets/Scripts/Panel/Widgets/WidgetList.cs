@@ -636,6 +636,11 @@ public class WidgetList : Widget
                     if (GetFullAttrib(XmlAttrib.dropdownItemsKey.key).inspect)
                     {
                         SmartUpdateAttrib(XmlAttrib.dropdownItemsKey.key, _varDesc);
+                        if (boundObject.GetComponent<ListCallBack>() && _varDesc.GetItems().Count > 0)
+                        {
+                            // the items were rebuilt: set current selection again
+                            boundObject.GetComponent<ListCallBack>().OnValueChanged(this, boundObject.transform.Find("Scroll Area").Find("List").GetChild(i + 1).gameObject, false);
+                        }
                         UpdateAttribInspect(XmlAttrib.dropdownItemsKey.key, false);
                         AlrotecInspector.rebuildInspector = true;
                     }
