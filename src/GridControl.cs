@@ -15,7 +15,7 @@ public class GridControl : MonoBehaviour
     {
         if (grid == null)
         {
-            grid = new GameObject("Grid");
+            grid = new GameObject("Grid", typeof(RectTransform));
             grid.transform.SetParent(transform, false);
         }
     }

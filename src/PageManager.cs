@@ -220,8 +220,8 @@ public class PageManager : MonoBehaviour
     {
         if (WidgetPage.allPages.Count > 0)
         {
-            currentPageName = WidgetPage.allPages[WidgetPage.allPages.Count - 1].GetAttrib(XmlAttrib.nameKey.key);
             alrotecUserInputReader.SetTreeViewItemSelected(GetCurrentPage(), false, false);
+            currentPageName = WidgetPage.allPages[WidgetPage.allPages.Count - 1].GetAttrib(XmlAttrib.nameKey.key);
             UpdatePages(true);
         }
     }

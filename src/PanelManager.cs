@@ -101,7 +101,7 @@ public class PanelManager : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        iconScrollPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(iconScrollPanel.GetComponent<RectTransform>().rect.width, (LoadInIcons.amountOfIcons / 6) * 100);
+        iconScrollPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(iconScrollPanel.GetComponent<RectTransform>().rect.width, ((LoadInIcons.amountOfIcons + 5) / 6) * 100);
     }
 
     // Update is called once per frame
@@ -136,7 +136,8 @@ public class PanelManager : MonoBehaviour
         float screenHeight = editCanvas.GetComponent<RectTransform>().rect.height;
 
         this.GetComponent<RectTransform>().sizeDelta = new Vector2(screenWidth, screenHeight);
-        editCanvas.GetComponent<CanvasScaler>().scaleFactor = Screen.dpi / 96;
+        float dpi = Screen.dpi > 0 ? Screen.dpi : 96; // 0 where the platform can't tell
+        editCanvas.GetComponent<CanvasScaler>().scaleFactor = dpi / 96;
         if (stateManager.viewMode == StateManager.eViewMode.vmEditor)
         {
             viewPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(allPagesObj.GetComponent<RectTransform>().rect.width, allPagesObj.GetComponent<RectTransform>().rect.height);
@@ -154,14 +155,14 @@ public class PanelManager : MonoBehaviour
             viewPanel.GetComponent<RectTransform>().localPosition = new Vector2(treePanelWidth + viewPanelBorder, -menuPanelHeight - viewPanelBorder);
             viewPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(screenWidth - treePanelWidth - inspectorPanelWidth - (viewPanelBorder * 2), screenHeight - menuPanelHeight - statusPanelHeight - (viewPanelBorder * 2));
 
-            iconPanel.GetComponent<RectTransform>().localScale = new Vector2(96 / Screen.dpi, 96 / Screen.dpi);
+            iconPanel.GetComponent<RectTransform>().localScale = new Vector2(96 / dpi, 96 / dpi);
             float newX = ((Screen.width - iconPanel.GetComponent<RectTransform>().rect.width - inspectorPanel.GetComponent<RectTransform>().rect.width) * iconPanel.GetComponent<RectTransform>().localScale.x);
             float newY = ((Screen.height - iconPanel.GetComponent<RectTransform>().rect.height - inspectorPanel.GetComponent<RectTransform>().rect.height + 200) * iconPanel.GetComponent<RectTransform>().localScale.y);
 
             iconPanel.GetComponent<RectTransform>().localPosition = new Vector2(newX, newY);
             if(iconsCount != LoadInIcons.amountOfIcons)
             {
-                iconPanel.transform.GetChild(0).GetComponent<RectTransform>().sizeDelta = new Vector2(iconPanel.transform.GetChild(0).GetComponent<RectTransform>().rect.width, (LoadInIcons.amountOfIcons / 8) * 50);
+                iconPanel.transform.GetChild(0).GetComponent<RectTransform>().sizeDelta = new Vector2(iconPanel.transform.GetChild(0).GetComponent<RectTransform>().rect.width, ((LoadInIcons.amountOfIcons + 7) / 8) * 50);
                 iconsCount = LoadInIcons.amountOfIcons;
             }
             

@@ -329,15 +329,16 @@ public class Menu : MonoBehaviour
                 string ipinput = mwPreferences.if_IpAddress.GetComponent<TMP_InputField>().text.Trim();
                 if (PanelManager.communicator.ipAddress != ipinput)
                 {
-                    PanelManager.communicator.ipAddress = mwPreferences.if_IpAddress.GetComponent<TMP_InputField>().text;
+                    PanelManager.communicator.ipAddress = ipinput;
                     PanelManager.communicator.CloseClient();
-                    NodeSettings.GetSettingsNode(mwPreferences.if_IpAddress).UpdateAttrib("value", mwPreferences.if_IpAddress.GetComponent<TMP_InputField>().text);
+                    NodeSettings.GetSettingsNode(mwPreferences.if_IpAddress).UpdateAttrib("value", ipinput);
                 }
             }
 
 
             if (_key == AlrotecXmlNode.sharedGroupNodeName || _all)
             {
+                List<string> oldSharedGroups = new List<string>(PanelManager.communicator.sharedGroups);
                 PanelManager.communicator.sharedGroups.Clear();
                 foreach (Transform child in mwPreferences.l_sharedGroups.transform.Find("Scroll Area").Find("List"))
                 {
@@ -348,15 +349,18 @@ public class Menu : MonoBehaviour
 
                 }
 
-                switch (PanelManager.communicator.choosenConnection)
+                if (!oldSharedGroups.SequenceEqual(PanelManager.communicator.sharedGroups))
                 {
-                    case AlrotecCommunicator.ConnectionType.TCP:
-                        PanelManager.communicator.CloseClient();
-                        break;
-                    case AlrotecCommunicator.ConnectionType.WEBSOCKET:
-                        PanelManager.communicator.CLoseWebsockset();
-                        break;
+                    switch (PanelManager.communicator.choosenConnection)
+                    {
+                        case AlrotecCommunicator.ConnectionType.TCP:
+                            PanelManager.communicator.CloseClient();
+                            break;
+                        case AlrotecCommunicator.ConnectionType.WEBSOCKET:
+                            PanelManager.communicator.CLoseWebsockset();
+                            break;
 
+                    }
                 }
 
                 NodeSettings ns = NodeSettings.GetSettingsNode(mwPreferences.l_sharedGroups);

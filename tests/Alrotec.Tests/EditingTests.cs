@@ -81,6 +81,20 @@ public class EditingTests
     }
 
     [Fact]
+    public void ANewStepAfterAnUndoLeavesNothingToRedo()
+    {
+        Designer.NewProject();
+        Designer.Key(KeyCode.N, KeyCode.LeftControl);
+        Designer.Key(KeyCode.N, KeyCode.LeftControl);
+        Designer.Key(KeyCode.N, KeyCode.LeftControl);
+        Designer.Key(KeyCode.Z, KeyCode.LeftControl);
+        Designer.Key(KeyCode.Z, KeyCode.LeftControl);
+        Designer.Key(KeyCode.N, KeyCode.LeftControl);
+        Designer.Key(KeyCode.Y, KeyCode.LeftControl);
+        Assert.Equal(new[] { "Page_1", "Page_2", "Page_3" }, WidgetPage.allPages.Select(p => p.GetAttrib(XmlAttrib.nameKey.key)));
+    }
+
+    [Fact]
     public void TheImageItemAddsThePngPickedInTheFileDialog()
     {
         string png = Png(Path.Combine(NewSavedProject(), "Images", "Stage.png"), 200, 100);
@@ -328,6 +342,7 @@ public class EditingTests
         string icons = Path.Combine(NewSavedProject(), "Icons");
         Png(Path.Combine(icons, "Star.png"), 32, 32);
         Png(Path.Combine(icons, "Moon.png"), 32, 32);
+        Png(Path.Combine(icons, "Sun.png"), 32, 32);
         Widget button = Add("Button");
         Click(On(button));
         GameObject panel = PanelManager.inspector.panelManager.iconPanel;
@@ -343,6 +358,7 @@ public class EditingTests
             Assert.False(panel.activeSelf);
         }
         Assert.Equal(("Star.png", "Moon.png"), (button.GetAttrib(XmlAttrib.upStateKey.key), button.GetAttrib(XmlAttrib.highlightImage.key)));
+        Assert.Equal(100, ((RectTransform)panel.transform.Find("Grid")).sizeDelta.y); // nine icons: two rows of eight
         Designer.Key(KeyCode.Z, KeyCode.LeftControl);
         Designer.Key(KeyCode.Z, KeyCode.LeftControl);
         Assert.Equal("failedImage", button.GetAttrib(XmlAttrib.upStateKey.key));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -336,6 +337,23 @@ public class ProjectTests : IDisposable
     }
 
     [Fact]
+    public void AScreenOfUnknownDensityKeepsTheEditorAtItsOwnScale()
+    {
+        try
+        {
+            Screen.dpi = 0; // a platform that can't tell
+            Designer.Frames();
+            Vector3 icons = PanelManager.communicator.panelManager.iconPanel.transform.localScale;
+            Assert.Equal((1f, 1f, 1f), (Designer.Get<CanvasScaler>("EditCanvas").scaleFactor, icons.x, icons.y));
+        }
+        finally
+        {
+            Screen.dpi = 96;
+            Designer.Frames();
+        }
+    }
+
+    [Fact]
     public void TheLegacyLoaderRebuildsAWidgetFromOldXml()
     {
         var doc = new XmlDocument();
@@ -351,6 +369,26 @@ public class ProjectTests : IDisposable
         Assert.True(old.GetComponent<XMLData>().isStatic);
         Assert.Equal(new Vector2(200, 50), old.transform.Find("AlrotecOverlayImage").GetComponent<RectTransform>().sizeDelta);
         UnityEngine.Object.Destroy(old);
+    }
+
+    [Fact]
+    public void TheLegacyLoaderReadsDecimalsAlikeInEveryLocale()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma for the decimal separator
+        try
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<Widget Name='Old' Type='Button' PrefabName='Blue_Basic' XPos='30' YPos='-40' Width='200' Height='50' XScale='1.5' YScale='1.5' MedialonObject='' BOOL_isStatic='False'/>");
+            Designer.Get<WidgetMemoryManager>("Save/Load").addWidgetComponents(doc.DocumentElement, WidgetPage.allPages[0], true);
+            GameObject old = WidgetPage.allPages[0].boundObject.transform.Find("Old").gameObject;
+            Assert.Equal(new Vector3(1.5f, 1.5f, 1), old.transform.localScale);
+            UnityEngine.Object.Destroy(old);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     // --- helpers ---

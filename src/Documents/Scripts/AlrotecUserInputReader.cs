@@ -231,6 +231,7 @@ public class AlrotecUserInputReader : MonoBehaviour
                         if (hit.collider.gameObject.tag == MarqueeTags.scalerHandler)
                         {
                             Cursor.SetCursor(curserHover, new Vector2(10, -5), CursorMode.ForceSoftware);
+                            isHoveringScaler = true;
                             break;
                         }
                         else
@@ -295,6 +296,8 @@ public class AlrotecUserInputReader : MonoBehaviour
                     {
                         Dictionary<Widget, string> startStr = new Dictionary<Widget, string>();
                         Dictionary<Widget, string> startStr1 = new Dictionary<Widget, string>();
+                        Dictionary<Widget, string> ledStartStr = new Dictionary<Widget, string>();
+                        Dictionary<Widget, string> ledStartStr1 = new Dictionary<Widget, string>();
 
 
                         string currentAttrib = loadInIcons.upSpriteChange ? XmlAttrib.upStateKey.key : XmlAttrib.downStateKey.key;
@@ -309,7 +312,10 @@ public class AlrotecUserInputReader : MonoBehaviour
                             { 
                             if (widget.boundObject.GetComponent<AlrotecTypeLED>())
                             {
-                                currentAttrib = XmlAttrib.spriteImageKey.key;
+                                ledStartStr.Add(widget, widget.GetAttrib(XmlAttrib.spriteImageKey.key));
+                                loadInIcons.ChangeSprite(widget, uiWidget);
+                                ledStartStr1.Add(widget, widget.GetAttrib(XmlAttrib.spriteImageKey.key));
+                                continue;
                             }
                             startStr.Add(widget, widget.GetAttrib(currentAttrib));
                             loadInIcons.ChangeSprite(widget, uiWidget);
@@ -319,7 +325,8 @@ public class AlrotecUserInputReader : MonoBehaviour
 
 
                             StackContainer.StackItem attrb = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, currentAttrib, startStr, startStr1);
-                            PanelManager.alrotecStack.AddItem(attrb);
+                            StackContainer.StackItem ledAttrb = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, XmlAttrib.spriteImageKey.key, ledStartStr, ledStartStr1);
+                            PanelManager.alrotecStack.AddMultipleItem(new List<StackContainer.StackItem> { attrb, ledAttrb });
                     }
             }
                 else if (Input.mousePosition.x > 300 && Input.mousePosition.x < Screen.width - 300 && Input.mousePosition.y < Screen.height - 100 && Input.mousePosition.y > 100) // inside the app on the dynamic part of the UI
@@ -551,7 +558,7 @@ public class AlrotecUserInputReader : MonoBehaviour
                 }
             
 
-            if (Input.GetAxis("Mouse ScrollWheel") != 0 && !(SimpleFileBrowser.FileBrowser.IsVisible()) && !modalWindow || PanelManager.is3D)
+            if ((Input.GetAxis("Mouse ScrollWheel") != 0 || PanelManager.is3D) && !(SimpleFileBrowser.FileBrowser.IsVisible()) && !modalWindow)
             {
                 if (Input.mousePosition.x > 300 && Input.mousePosition.x < Screen.width - 300 && Input.mousePosition.y < Screen.height - 100 && Input.mousePosition.y > 100)
                 { // inside the app on the dynamic part of the UI

@@ -26,7 +26,7 @@ public class ControlOverlayImage : MonoBehaviour
 
     void Update()
     {
-        GameObject temp = gameObject.transform.Find(objName).gameObject;
+        GameObject temp = gameObject.transform.Find(objName)?.gameObject;
         if (temp)
         {
             if ((!(bool)gameObject.GetComponent<AlrotecTypeNotification>()))

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
 using System.Linq;
+using System.Globalization;
 using SimpleFileBrowser;
 
 public class WidgetMemoryManager : MonoBehaviour
@@ -35,12 +36,12 @@ public class WidgetMemoryManager : MonoBehaviour
             notification.GetComponent<Michsky.UI.ModernUIPack.NotificationManager>().OpenNotification();
         }
 
-        float xPos = float.Parse(xmlAttribs["XPos"]);
-        float yPos = float.Parse(xmlAttribs["YPos"]);
-        float xScale = float.Parse(xmlAttribs["XScale"]);
-        float yScale = float.Parse(xmlAttribs["YScale"]);
-        float width = float.Parse(xmlAttribs["Width"]);
-        float height = float.Parse(xmlAttribs["Height"]);
+        float xPos = float.Parse(xmlAttribs["XPos"], CultureInfo.InvariantCulture);
+        float yPos = float.Parse(xmlAttribs["YPos"], CultureInfo.InvariantCulture);
+        float xScale = float.Parse(xmlAttribs["XScale"], CultureInfo.InvariantCulture);
+        float yScale = float.Parse(xmlAttribs["YScale"], CultureInfo.InvariantCulture);
+        float width = float.Parse(xmlAttribs["Width"], CultureInfo.InvariantCulture);
+        float height = float.Parse(xmlAttribs["Height"], CultureInfo.InvariantCulture);
         bool isStatic = bool.Parse(xmlAttribs["BOOL_isStatic"]);
 
         #region XML AND PLACING OBJECT     
@@ -105,8 +106,10 @@ public class WidgetMemoryManager : MonoBehaviour
 
             newWidget.GetComponent<XMLData>().isStatic = isStatic;
 
-            GameObject extraImage = Instantiate(new GameObject("AlrotecOverlayImage", typeof(UnityEngine.UI.Image)),
+            GameObject overlayTemplate = new GameObject("AlrotecOverlayImage", typeof(UnityEngine.UI.Image));
+            GameObject extraImage = Instantiate(overlayTemplate,
                 new Vector3(newWidget.transform.position.x, newWidget.transform.position.y), Quaternion.identity);
+            Destroy(overlayTemplate);
             extraImage.name = "AlrotecOverlayImage";
             extraImage.transform.SetParent(newWidget.transform);
 

@@ -90,7 +90,7 @@ public class StackContainer
     public void AddItem(StackItem _item)
     {
         firstUndo = true;
-        passedFirstRedo = false;
+        passedFirstRedo = true; // nothing after a new item to redo
         if (tail == currentIndex)
         {
             tail = tail == 49 ? tail = 0 : tail += 1;
@@ -119,7 +119,7 @@ public class StackContainer
     {
         Debug.Log(_items.Count + " items Added To Stack");
         firstUndo = true;
-        passedFirstRedo = false;
+        passedFirstRedo = true; // nothing after a new item to redo
         if (tail == currentIndex)
         {
             tail = tail == 49 ? tail = 0 : tail += 1;
@@ -280,6 +280,7 @@ public class StackContainer
                         }
 
                     }
+                    AlrotecInspector.rebuildInspector = true;
                     break;
                 case ItemType.itCREATED_WIDGET:
                     foreach (Widget widget in ctrlZList[i].affectedWidgets)
