@@ -8,6 +8,7 @@ using Michsky.UI.ModernUIPack;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.UI.Michsky.UI.ModernUIPack;
 using Xunit;
 using static WidgetHelper.WidgetTypes;
 
@@ -114,6 +115,43 @@ public class WidgetTests
             manager.Set("Title", "255,0,0,255");
             manager.Set("Volume", "100");
             Assert.Equal(new[] { Red, new Color32(100, 100, 100, 255), Red }, new[] { colour(on), colour(off), colour(handle) });
+        });
+    }
+
+    [Fact]
+    public void SliderSecondColoursFromAMarqueeCommandGoToTheSecondGradientKeysAndKeepTheValue()
+    {
+        using var manager = new Manager();
+        var slider = Add(wtSLIDER, "GradientSlider");
+        slider.UpdateAttrib(XmlAttrib.maxValueKey.key, "1");
+        Bind(slider, XmlAttrib.currentValueKey.key, "Level");
+        string name = slider.GetAttrib(XmlAttrib.nameKey.key);
+        Func<string, Color32[]> keys = path => slider.boundObject.transform.Find(path).GetComponent<UIGradient>().EffectGradient.colorKeys.Select(k => (Color32)k.color).ToArray();
+        Color32 white = Color.white;
+        Run(() =>
+        {
+            manager.Set("MarqueeCommand", name + ".OffColour2=255,0,0,255");
+            manager.Set("MarqueeCommand", name + ".OnColour2=0,0,255,255");
+            Assert.Equal(new[] { white, Red, white, Blue }, keys("Background").Concat(keys("Fill Area/Fill")));
+            Assert.Equal(0.5f, slider.boundObject.GetComponent<Slider>().value);
+        });
+    }
+
+    [Theory]
+    [InlineData("Slider", "Value")]
+    [InlineData("RadialSlider", "Content/Slider Image/Text")]
+    public void SliderTextSizeFollowsTheAttributeAndItsVariable(string prefab, string text)
+    {
+        using var manager = new Manager();
+        var slider = Add(wtSLIDER, prefab);
+        var label = slider.boundObject.transform.Find(text).GetComponent<TextMeshProUGUI>();
+        slider.UpdateAttrib(XmlAttrib.textSizeKey.key, "12.5");
+        Assert.Equal(12.5f, label.fontSize);
+        Bind(slider, XmlAttrib.textSizeKey.key, "Volume");
+        Run(() =>
+        {
+            manager.Set("Volume", "40");
+            Assert.Equal(40f, label.fontSize);
         });
     }
 

@@ -77,6 +77,7 @@ public class WidgetImage : Widget
 		}
 		catch
 		{
+			if (boundObject) GameObject.Destroy(boundObject);
 			myImg = Resources.Load<Texture2D>(@"ExternalResources/Images/failedImage");
 			Debug.LogWarning("WidgetImage:: failed to create image game object (check path)");
 

@@ -150,7 +150,7 @@ public class WidgetLED : Widget
             }
             else if (_key == XmlAttrib.textSizeKey.key)
             {
-                boundObject.GetComponentInChildren<TextMeshProUGUI>().fontSize = int.Parse(_value);
+                boundObject.GetComponentInChildren<TextMeshProUGUI>().fontSize = WidgetHelper.StringToFloat(_value);
             }
         }
         base.UpdateAttrib(_key, _value, updateNode);

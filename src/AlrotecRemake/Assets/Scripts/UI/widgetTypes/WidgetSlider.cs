@@ -309,7 +309,7 @@ public class WidgetSlider : Widget  {
                 setColours[0].color = WidgetHelper.StringToColour(_value);
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[0].alpha = WidgetHelper.StringToColour(_value).a;
+                alphaKeys[0].alpha = ((Color)WidgetHelper.StringToColour(_value)).a;
 
                 boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Content") && boundObject.transform.Find("Content").Find("Slider Image").GetComponent<UIGradient>()) {
@@ -317,7 +317,7 @@ public class WidgetSlider : Widget  {
                 setColours[0].color = WidgetHelper.StringToColour(_value);
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Content").Find("Slider Image").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[0].alpha = WidgetHelper.StringToColour(_value).a;
+                alphaKeys[0].alpha = ((Color)WidgetHelper.StringToColour(_value)).a;
 
                 boundObject.transform.Find("Content").Find("Slider Image").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Fill Area") && boundObject.transform.Find("Fill Area").Find("Fill") && boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<Image>()) {
@@ -332,7 +332,7 @@ public class WidgetSlider : Widget  {
                 setColours[1].color = WidgetHelper.StringToColour(_value);
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[1].alpha = WidgetHelper.StringToColour(_value).a;
+                alphaKeys[1].alpha = ((Color)WidgetHelper.StringToColour(_value)).a;
 
                 boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Content") && boundObject.transform.Find("Content").Find("Slider Image").GetComponent<UIGradient>()) {
@@ -340,13 +340,13 @@ public class WidgetSlider : Widget  {
                 setColours[1].color = WidgetHelper.StringToColour(_value);
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Content").Find("Slider Image").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[1].alpha = WidgetHelper.StringToColour(_value).a;
+                alphaKeys[1].alpha = ((Color)WidgetHelper.StringToColour(_value)).a;
 
                 boundObject.transform.Find("Content").Find("Slider Image").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             }
 
-            int currentValue = WidgetHelper.StringToInt(GetAttrib(XmlAttrib.currentValueKey.key));
-            int maxValue = WidgetHelper.StringToInt(GetAttrib(XmlAttrib.maxValueKey.key));
+            float currentValue = WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.currentValueKey.key));
+            float maxValue = WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.maxValueKey.key));
 
             if (currentValue < maxValue) {
                 UpdateAttrib(XmlAttrib.currentValueKey.key, (currentValue + 1).ToString(), true);
@@ -365,10 +365,10 @@ public class WidgetSlider : Widget  {
         } else if (_key == XmlAttrib.off2ColourKey.key) {
             if (boundObject.transform.Find("Background") && boundObject.transform.Find("Background").GetComponent<UIGradient>()) {
                 GradientColorKey[] setColours = boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.colorKeys;
-                setColours[0].color = WidgetHelper.StringToColour(_value);
+                setColours[1].color = WidgetHelper.StringToColour(_value);
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[0].alpha = WidgetHelper.StringToColour(_value).a;
+                alphaKeys[1].alpha = ((Color)WidgetHelper.StringToColour(_value)).a;
 
                 boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             }
@@ -425,7 +425,7 @@ public class WidgetSlider : Widget  {
                 } else if (!textHolder.GetComponent<TextMeshProUGUI>()) {
                     Debug.LogWarning("WidgetSlider::UpdateAttrib -> no text component for sliders child");
                 } else {
-                    textHolder.GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToInt(_value);
+                    textHolder.GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToFloat(_value);
                 }
             }
             if (boundObject.GetComponent<RadialSlider>()) {
@@ -626,7 +626,7 @@ public class WidgetSlider : Widget  {
                 setColours[0].color = onColour;
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[0].alpha = onColour.a;
+                alphaKeys[0].alpha = ((Color)onColour).a;
 
                 boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Fill Area") && boundObject.transform.Find("Fill Area").Find("Fill") && boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<Image>()) {
@@ -642,7 +642,7 @@ public class WidgetSlider : Widget  {
                 setColours[1].color = on2Colour;
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[1].alpha = on2Colour.a;
+                alphaKeys[1].alpha = ((Color)on2Colour).a;
 
                 boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Fill Area") && boundObject.transform.Find("Fill Area").Find("Fill") && boundObject.transform.Find("Fill Area").Find("Fill").GetComponent<Image>()) {
@@ -658,7 +658,7 @@ public class WidgetSlider : Widget  {
                 setColours[0].color = offColour;
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[0].alpha = offColour.a;
+                alphaKeys[0].alpha = ((Color)offColour).a;
 
                 boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             } else if (boundObject.transform.Find("Background") && boundObject.transform.Find("Background").GetComponent<Image>()) {
@@ -671,10 +671,10 @@ public class WidgetSlider : Widget  {
 
             if (boundObject.transform.Find("Background") && boundObject.transform.Find("Background").GetComponent<UIGradient>()) {
                 GradientColorKey[] setColours = boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.colorKeys;
-                setColours[0].color = off2Colour;
+                setColours[1].color = off2Colour;
 
                 GradientAlphaKey[] alphaKeys = boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.alphaKeys;
-                alphaKeys[0].alpha = off2Colour.a;
+                alphaKeys[1].alpha = ((Color)off2Colour).a;
 
                 boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             }
@@ -785,8 +785,8 @@ public class WidgetSlider : Widget  {
             }
             
         } else if (_key == XmlAttrib.textSizeKey.key) {
-            if (boundObject.GetComponent<SliderManager>()) {
-                GameObject textHolder = boundObject.transform.Find("Value").gameObject;
+            if (boundObject.GetComponent<SliderManager>() || boundObject.GetComponent<RadialSlider>()) {
+                GameObject textHolder = boundObject.GetComponent<RadialSlider>() ? boundObject.transform.Find("Content").Find("Slider Image").Find("Text").gameObject : boundObject.transform.Find("Value").gameObject;
                 if (!textHolder) {
                     Debug.LogWarning("WidgetSlider::UpdateAttrib -> no textHolder for slider");
                 } else if (!textHolder.GetComponent<TextMeshProUGUI>()) {
