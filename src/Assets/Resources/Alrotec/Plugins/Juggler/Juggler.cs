@@ -806,6 +806,8 @@ public class JugglerPlugin : PluginAPI
 
         selected[1].SetSiblingIndex(selected[0].GetSiblingIndex());
         selected[0].SetSiblingIndex(currIndex);
+        selected[1].UpdateAttrib(XmlAttrib.layerKey.key, selected[1].GetSiblingIndex().ToString(), true);
+        selected[0].UpdateAttrib(XmlAttrib.layerKey.key, selected[0].GetSiblingIndex().ToString(), true);
 
         return true;
     }
