@@ -361,7 +361,7 @@ public class AlrotecXmlNode
         {
             return false;
         }
-        if (parent.children.Count < index)
+        if (parent.children.Count <= index)
         {
             return false;
         }
@@ -617,6 +617,7 @@ public class AlrotecXmlNode
                 default:
                     break;
             }
+            PanelManager.isLoadingFile = false;
             return;
         }
 
@@ -696,6 +697,10 @@ public class AlrotecXmlNode
             PanelManager.userInputReader.SetTreeViewItemSelected(widget, false, true);
         }
         Widget.selectedWidgets.Clear();
+
+        XmlDocument xmlDoc = new XmlDocument();
+        xmlDoc.XmlResolver = null;
+        xmlDoc.LoadXml(_xml);
                 
         RemoveAll();
                 
@@ -708,10 +713,6 @@ public class AlrotecXmlNode
         {
             Debug.Log("PanelManager::Awake() -> failed to load in Marquee plugin");
         }
-
-        XmlDocument xmlDoc = new XmlDocument();
-        xmlDoc.XmlResolver = null;
-        xmlDoc.LoadXml(_xml);
 
         // Spawn in widgets.
         foreach (XmlNode child in xmlDoc.DocumentElement)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,7 +57,7 @@ public class NodeSettings : AlrotecXmlNode
         {
             Transform list = boundObject.transform.Find("Scroll Area").Find("List");
             bool hasButtonItem = false;
-            foreach (Transform item in list)
+            foreach (Transform item in list.Cast<Transform>().ToList()) // a copy: each input field leaves the list
             {
                 if (item.GetComponent<TMP_InputField>())
                 {

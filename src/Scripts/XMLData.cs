@@ -33,7 +33,7 @@ public class XMLData : MonoBehaviour
 
     public Dictionary<string, string> sharedProp;
     public List<WidgetParam> widgetParams;
-    public Dictionary<string, string> uniqueProperties;
+    public Dictionary<string, string> uniqueProperties = new Dictionary<string, string>();
     public bool isStatic;
 
     // Start is called before the first frame update
@@ -148,11 +148,11 @@ public class XMLData : MonoBehaviour
         {
             if (child.GetComponent<UnityEngine.UI.Image>())
             {
-                uniqueProperties.Add("ColourText", ColourToString(child.GetComponent<UnityEngine.UI.Image>().color));
+                uniqueProperties["ColourText"] = ColourToString(child.GetComponent<UnityEngine.UI.Image>().color);
             }
             else if (child.GetComponent<TextMeshProUGUI>())
             {
-                uniqueProperties.Add("ColourText", ColourToString(child.GetComponent<TextMeshProUGUI>().color));
+                uniqueProperties["ColourText"] = ColourToString(child.GetComponent<TextMeshProUGUI>().color);
             }
         }
     }

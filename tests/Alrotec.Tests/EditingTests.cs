@@ -181,6 +181,18 @@ public class EditingTests
     }
 
     [Fact]
+    public void CtrlDNamesEachCopyOfARenamedWidgetAfterIt()
+    {
+        Designer.NewProject();
+        Widget original = Add("LED");
+        Click(On(original));
+        Rename("Play");
+        Designer.Key(KeyCode.D, KeyCode.LeftControl);
+        Designer.Key(KeyCode.D, KeyCode.LeftControl);
+        Assert.Equal(new[] { "Play", "Play_0", "Play_1" }, Widget.allWidgets.Where(w => w.nodeName == "LED").Select(w => w.GetAttrib(XmlAttrib.nameKey.key)));
+    }
+
+    [Fact]
     public void CtrlDeleteDeletesTheSelectionAndCtrlZCtrlYUndoAndRedoIt()
     {
         Designer.NewProject();
@@ -231,6 +243,24 @@ public class EditingTests
         pages.GetComponent<TMP_Dropdown>().value = 1;
         Designer.Frames(2);
         Assert.Equal("Marquee.GoToPage;Page_2", button.GetAttrib(XmlAttrib.actionKey.key));
+    }
+
+    [Fact]
+    public void RenamingAPageRewritesTheActionsThatGoToItAndNoOther()
+    {
+        Designer.NewProject();
+        Designer.Key(KeyCode.N, KeyCode.LeftControl);
+        Widget stage = WidgetPage.allPages[0], left = WidgetPage.allPages[1];
+        Widget toStage = Add("Button"), toLeft = Place(Add("Button"), 300, 0);
+        ExpandPage();
+        Tree.SelectedItems = new object[] { left };
+        Rename("Stage_Left");
+        Tree.SelectedItems = new object[] { stage };
+        Rename("Stage");
+        toStage.UpdateAttrib(XmlAttrib.actionKey.key, "Marquee.GoToPage;Stage");
+        toLeft.UpdateAttrib(XmlAttrib.actionKey.key, "Marquee.GoToPage;Stage_Left");
+        Rename("Main");
+        Assert.Equal(("Marquee.GoToPage;Main", "Marquee.GoToPage;Stage_Left"), (toStage.GetAttrib(XmlAttrib.actionKey.key), toLeft.GetAttrib(XmlAttrib.actionKey.key)));
     }
 
     [Fact]
@@ -433,6 +463,7 @@ public class EditingTests
     static GameObject Field(string key) => AlrotecInspector.fields.First(f => f && f.GetComponent<InspectorCallBack>().keyBinding == key);
     static TMP_InputField SharedVarField(string key) => Field(key).transform.Find("FilteredInputField").GetComponent<TMP_InputField>();
 
+    static void Rename(string name) { InputField field = Field(XmlAttrib.nameKey.key).transform.GetChild(1).GetComponent<InputField>(); field.text = name; field.onEndEdit.Invoke(name); Designer.Frames(2); }
     static Widget Place(Widget w, int x, int y) { w.UpdateAttrib(XmlAttrib.xPosKey.key, x.ToString()); w.UpdateAttrib(XmlAttrib.yPosKey.key, y.ToString()); return w; }
     static void Type(TMP_InputField field, string text) { field.Select(); field.text = text; field.DeactivateInputField(); Designer.Frames(2); }
 

@@ -57,6 +57,20 @@ public class ManagerLinkTests
         Assert.Equal("Auto", selector.boundObject.GetComponent<Selector>().label.text);
     }
 
+    [Fact]
+    public void ManagerChangeReachesEachAttributeOfAWidgetBoundToIt()
+    {
+        using Link m = Link.Open(TCP);
+        Widget slider = Bind(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.xPosKey.key, "Volume"), XmlAttrib.currentValueKey.key, "Volume");
+        m.Run();
+
+        SliderOf(slider).value = 50;
+        Assert.True(m.WaitFor(() => m.server.GetValue("Volume") == "50"));
+        m.server.SetVariable("Volume", "10");     // back to where the position already is
+
+        Assert.True(m.WaitFor(() => SliderOf(slider).value == 10));
+    }
+
     [Theory]
     [InlineData(TCP)]
     [InlineData(WEBSOCKET)]
@@ -251,10 +265,10 @@ public class ManagerLinkTests
         return w;
     }
 
-    // A widget with one attribute bound to a shared variable, as the inspector binds it (InspectorCallBack.OnUpdateSharedVar).
-    static Widget Bound(WidgetHelper.WidgetTypes type, string prefab, string key, string sharedVar)
+    // A widget with one attribute bound to a shared variable (Bind: one more of its attributes), as the inspector binds it (InspectorCallBack.OnUpdateSharedVar).
+    static Widget Bound(WidgetHelper.WidgetTypes type, string prefab, string key, string sharedVar) => Bind(Add(type, prefab), key, sharedVar);
+    static Widget Bind(Widget w, string key, string sharedVar)
     {
-        Widget w = Add(type, prefab);
         w.UpdateAttribSharedVar(key, sharedVar);
         w.UpdateSharedVarType(key, AlrotecUnity.allSharedVars[sharedVar].GetVarType());
         w.SmartUpdateAttrib(key, AlrotecUnity.allSharedVars[sharedVar]);

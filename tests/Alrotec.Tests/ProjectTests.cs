@@ -122,6 +122,28 @@ public class ProjectTests : IDisposable
     }
 
     [Fact]
+    public void AFileThatIsNoProjectOpensNothingAndTheDesignerCarriesOn()
+    {
+        string file = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "Show")).FullName, "Show.mrq");
+        File.WriteAllText(file, "not a project");
+        PanelManager.menu.OnClickFileOpen();
+        FileBrowser.Answer(file);
+        Designer.Frames(2);
+        PanelManager.menu.NewProject();
+        Toggle juggler = PanelManager.menu.mwPreferences.jugglerToggle;
+        juggler.isOn = true;
+        try
+        {
+            Assert.NotNull(JugglerPlugin.juggler);
+        }
+        finally
+        {
+            juggler.isOn = false;
+            Designer.Frames();
+        }
+    }
+
+    [Fact]
     public void ACommandLineProjectLoadsThroughTheProjectDetailsAndTheLoader()
     {
         AddButton("77", "Level");

@@ -288,6 +288,8 @@ public class WidgetTests
             Designer.Frames(2);
             Func<string, GameObject> option = name => WidgetMenu.allOptions.First(o => o.boundObject.transform.Find("Text").GetComponent<Text>().text == name).boundObject;
             GameObject pages = option("Pages"), next = option("Next");
+            WidgetMenu.allMenus[0].UpdateAttrib(XmlAttrib.backgroundColourKey.key, "0,0,255,255");
+            Assert.Equal((Blue, new Color32(120, 150, 170, 125)), ((Color32)pages.GetComponent<Button>().colors.normalColor, (Color32)pages.GetComponent<Button>().colors.highlightedColor));
             Run(() =>
             {
                 Assert.False(next.activeSelf);
@@ -363,19 +365,23 @@ public class WidgetTests
     {
         var group = Add(wtGROUP, "StandardGroup");
         foreach (var (key, value) in new[] { (XmlAttrib.textKey, "Lights"), (XmlAttrib.backgroundColourKey, "0,0,255,255"),
-            (XmlAttrib.shadowColourKey, "255,0,0,255"), (XmlAttrib.scrollableKey, "True"), (XmlAttrib.scrollableHeightKey, "600"), (XmlAttrib.moveableKey, "True") })
+            (XmlAttrib.shadowColourKey, "255,0,0,255"), (XmlAttrib.scrollableKey, "True"), (XmlAttrib.scrollableHeightKey, "600"), (XmlAttrib.moveableKey, "True"),
+            (XmlAttrib.arrowWidthKey, "30"), (XmlAttrib.arrowHeightKey, "60") })
             group.UpdateAttrib(key.key, value);
         Transform g = group.boundObject.transform;
         Assert.Equal("Lights", g.Find("Text").GetComponent<TextMeshProUGUI>().text);
         Assert.Equal(new[] { Blue, Red }, new[] { "Background", "Shadow" }.Select(c => (Color32)g.Find(c).GetComponent<Image>().color));
         Assert.True(g.Find("Arrows").gameObject.activeSelf);
         Assert.Equal(600, g.Find("Mask/Contents").GetComponent<RectTransform>().rect.height);
+        Assert.Equal(new Vector2(30, 60), g.Find("Arrows/Left").GetComponent<RectTransform>().rect.size);
 
         var grid = Add(wtGROUP, "GridGroup", false);
-        foreach (var (key, value) in new[] { (XmlAttrib.xPosKey, "600"), (XmlAttrib.widgetSpacingXKey, "5"), (XmlAttrib.paddingLeftKey, "7"), (XmlAttrib.childSizeXKey, "60") })
+        foreach (var (key, value) in new[] { (XmlAttrib.xPosKey, "600"), (XmlAttrib.widgetSpacingXKey, "5"), (XmlAttrib.paddingLeftKey, "7"), (XmlAttrib.childSizeXKey, "60"),
+            (XmlAttrib.scrollableKey, "True"), (XmlAttrib.heightKey, "400") })
             grid.UpdateAttrib(key.key, value);
         var layout = grid.boundObject.transform.Find("Mask/Contents").GetComponent<GridLayoutGroup>();
         Assert.Equal((5f, 7, 60f), (layout.spacing.x, layout.padding.left, layout.cellSize.x));
+        Assert.Equal(400, grid.boundObject.transform.Find("Mask").GetComponent<RectTransform>().rect.height);
 
         Run(() =>
         {

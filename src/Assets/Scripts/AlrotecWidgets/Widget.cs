@@ -175,9 +175,9 @@ public abstract class Widget : AlrotecXmlNode {
 
         foreach (XmlAttrib attrib in attributes) {
             if (attrib.sharedVar == _sharedVar) {
-                if (attrib.ignoreSharedVar) return;
-                // cancel if no change
-                if ((attrib.name.key == XmlAttrib.actionKey.key) || (attrib.value == _varDesc.GetValue() && attrib.sharedVarType != AlrotecUnity.SharedVarType.ENUM)) return;
+                if (attrib.ignoreSharedVar) continue;
+                // skip if no change
+                if ((attrib.name.key == XmlAttrib.actionKey.key) || (attrib.value == _varDesc.GetValue() && attrib.sharedVarType != AlrotecUnity.SharedVarType.ENUM)) continue;
                 // else update the node
                 SmartUpdateAttrib(attrib.name.key, _varDesc);
                 // Flag for update
@@ -291,10 +291,10 @@ public abstract class Widget : AlrotecXmlNode {
                 foreach (AlrotecXmlNode ob in children) {
                     if (WidgetHelper.StringToBool(((Widget)ob).GetAttrib(XmlAttrib.keepParentSizeKey.key))) {
                         ((Widget)ob).UpdateAttrib(XmlAttrib.widthKey.key, _value, true);
-                        //check update position if anchoring             
-                        if (((Widget)ob).GetAttrib(XmlAttrib.anchorKey.key).Split(';')[0] != "0") {
-                            ((Widget)ob).ApplyAttrib(XmlAttrib.anchorKey.key);
-                        }
+                    }
+                    //check update position if anchoring             
+                    if (((Widget)ob).GetAttrib(XmlAttrib.anchorKey.key).Split(';')[0] != "0") {
+                        ((Widget)ob).ApplyAttrib(XmlAttrib.anchorKey.key);
                     }
                 }
             } else if (_key == XmlAttrib.heightKey.key) {
@@ -650,7 +650,7 @@ public abstract class Widget : AlrotecXmlNode {
     public bool IsSharedVarOnAttrib(string _key) {
         foreach (XmlAttrib attrib in attributes) {
             if (attrib.name.key == _key) {
-                return true;
+                return attrib.sharedVar != "";
             }
         }
         return false;
@@ -795,7 +795,7 @@ public abstract class Widget : AlrotecXmlNode {
     public void SetButtonColourOfChildren(GameObject _parent, Color32 _col) {
 
         if (_parent.GetComponent<Button>()) {
-            ColorBlock cbr = new ColorBlock();
+            ColorBlock cbr = _parent.GetComponent<Button>().colors;
             cbr.normalColor = _col;
             cbr.colorMultiplier = 1;
             _parent.GetComponent<Button>().colors = cbr;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using TMPro;
 using Klak.Ndi;
@@ -152,7 +153,7 @@ public static class WidgetHelper
             {
                 foreach (System.Xml.XmlAttribute node in _node.Attributes)
                 {
-                    string first2Chars = node.Name[0].ToString() + node.Name[1].ToString();
+                    string first2Chars = node.Name.Substring(0, System.Math.Min(2, node.Name.Length));
                     if (first2Chars == "sv")
                     {
                         if (newWidget != null)
@@ -403,7 +404,7 @@ public static class WidgetHelper
         string secMillSec = token[2];
 
         string sec = secMillSec.Split('/')[0];
-        string milSec = secMillSec.Split('/')[1];
+        string milSec = secMillSec.Contains("/") ? secMillSec.Split('/')[1] : "";
 
         return ((WidgetHelper.StringToInt(hour) * 60) * 60) + (WidgetHelper.StringToInt(min) * 60) + WidgetHelper.StringToInt(sec);
 
@@ -558,6 +559,7 @@ public static class WidgetHelper
 
         bool nameNotAvailable = true;
         int postAppendNumber = 0;
+        string separator = name[name.Length - 1] == '_' ? "" : "_";
 
         if (number != "")
             postAppendNumber = WidgetHelper.StringToInt(number) + 1;
@@ -570,7 +572,7 @@ public static class WidgetHelper
             {
                 if (Widget.allWidgets[i].boundObject)
                 {
-                    if (Widget.allWidgets[i].boundObject.name == name + postAppendNumber.ToString())
+                    if (Widget.allWidgets[i].boundObject.name == name + separator + postAppendNumber.ToString())
                     {
                         postAppendNumber++;
                         nameNotAvailable = false;
@@ -613,9 +615,9 @@ public static class WidgetHelper
         {
             if (widget.CheckAttribExists(XmlAttrib.actionKey.key))
             {
-                if (widget.GetAttrib(XmlAttrib.actionKey.key).Contains(_name))
+                if (widget.GetAttrib(XmlAttrib.actionKey.key).Split(';').Contains(_name))
                 {
-                    string newAction = widget.GetAttrib(XmlAttrib.actionKey.key).Replace(_name, _newName);
+                    string newAction = string.Join(";", widget.GetAttrib(XmlAttrib.actionKey.key).Split(';').Select(item => item == _name ? _newName : item));
                     widget.UpdateAttrib(XmlAttrib.actionKey.key, newAction, true);
                 }
             }

@@ -85,8 +85,8 @@ public class WidgetGroup : Widget
         AddAttrib(XmlAttrib.eType.atString, XmlAttrib.scrollableWidthKey, GetAttrib(XmlAttrib.widthKey.key), false);
         AddAttrib(XmlAttrib.eType.atString, XmlAttrib.scrollableHeightKey, GetAttrib(XmlAttrib.heightKey.key), false);
         AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.arrowColourKey, WidgetHelper.ColourToString(boundObject.transform.Find("Arrows").GetComponentInChildren<UnityEngine.UI.Image>(true).color), false);
-        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowWidthKey, boundObject.transform.Find("Arrows").GetComponentInChildren<RectTransform>(true).rect.width.ToString(), false);
-        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowHeightKey, boundObject.transform.Find("Arrows").GetComponentInChildren<RectTransform>(true).rect.height.ToString(), false);
+        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowWidthKey, boundObject.transform.Find("Arrows").Find("Left").GetComponent<RectTransform>().rect.width.ToString(), false);
+        AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.arrowHeightKey, boundObject.transform.Find("Arrows").Find("Left").GetComponent<RectTransform>().rect.height.ToString(), false);
 
         AddAttrib(XmlAttrib.eType.atEmptySearchableDropDown, XmlAttrib.behaviourKey, "");
 
@@ -215,13 +215,13 @@ public class WidgetGroup : Widget
             boundObject.transform.Find("Arrows").Find("Right").GetComponent<UnityEngine.UI.Image>().color = WidgetHelper.StringToColour(_value);
         }
 
-        if (_key == XmlAttrib.arrowWidthKey.key)
+        if (_key == XmlAttrib.arrowHeightKey.key)
         {
             boundObject.transform.Find("Arrows").Find("Right").GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.transform.Find("Arrows").Find("Right").GetComponent<RectTransform>().rect.width, WidgetHelper.StringToFloat(_value));
             boundObject.transform.Find("Arrows").Find("Left").GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.transform.Find("Arrows").Find("Left").GetComponent<RectTransform>().rect.width, WidgetHelper.StringToFloat(_value));
         }
 
-        if (_key == XmlAttrib.arrowHeightKey.key)
+        if (_key == XmlAttrib.arrowWidthKey.key)
         {
             boundObject.transform.Find("Arrows").Find("Right").GetComponent<RectTransform>().sizeDelta = new Vector2(WidgetHelper.StringToFloat(_value), boundObject.transform.Find("Arrows").Find("Right").GetComponent<RectTransform>().rect.height);
             boundObject.transform.Find("Arrows").Find("Left").GetComponent<RectTransform>().sizeDelta = new Vector2(WidgetHelper.StringToFloat(_value), boundObject.transform.Find("Arrows").Find("Left").GetComponent<RectTransform>().rect.height);
@@ -334,7 +334,7 @@ public class WidgetGroup : Widget
             }
             else if (_key == XmlAttrib.heightKey.key)
             {
-                if (!WidgetHelper.StringToBool(GetAttrib(XmlAttrib.scrollableKey.key)) && boundObject.transform.Find("Mask"))
+                if (boundObject.transform.Find("Mask"))
                 {
                     float x = WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.widthKey.key));
                     if (WidgetHelper.StringToBool(GetAttrib(XmlAttrib.scrollableKey.key)))
