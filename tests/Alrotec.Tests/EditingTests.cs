@@ -234,6 +234,32 @@ public class EditingTests
     }
 
     [Fact]
+    public void UndoPutsBackAGoToPageActionThatNamesNoPage()
+    {
+        string mrq = Path.Combine(NewSavedProject(), "Show.mrq");
+        Add("Button");
+        Designer.Key(KeyCode.S, KeyCode.LeftControl);
+        File.WriteAllText(mrq, File.ReadAllText(mrq).Replace("ActionDown=\"\"", "ActionDown=\"Marquee.GoToPage\"")); // a go-to-page action naming no page
+        PanelManager.menu.OnClickFileOpen();
+        FileBrowser.Answer(mrq);
+        Designer.Frames(2);
+        Designer.Key(KeyCode.Escape); // the opened project runs; back to editing
+        Designer.Key(KeyCode.F5);
+        Designer.Key(KeyCode.N, KeyCode.LeftControl);
+        Widget button = Widget.allWidgets.Single(w => w.nodeName == "Button");
+        Tree.SelectedItems = new object[] { button };
+        Field(XmlAttrib.actionKey.key).transform.Find("PageDropdown").GetComponent<TMP_Dropdown>().value = 1;
+        Designer.Frames(2);
+        Assert.Equal("Marquee.GoToPage;Page_2", button.GetAttrib(XmlAttrib.actionKey.key));
+        string errors = "";
+        Application.LogCallback log = (text, stack, type) => errors += type == LogType.Exception ? text : "";
+        Application.logMessageReceived += log;
+        try { Designer.Key(KeyCode.Z, KeyCode.LeftControl); }
+        finally { Application.logMessageReceived -= log; }
+        Assert.Equal(("", "Marquee.GoToPage"), (errors, button.GetAttrib(XmlAttrib.actionKey.key)));
+    }
+
+    [Fact]
     public void TheSearchListBindsAManagerVariableAndMarksWhetherItsTypeFits()
     {
         using var manager = new Manager();
@@ -358,6 +384,8 @@ public class EditingTests
         CtrlClick(gallery.Cast<Transform>().Single(t => t.GetComponent<AlrotecTypeImage>()).position + new Vector3(10, -10));
         Widget image = Widget.allWidgets.Last();
         Assert.Equal(("Image", "Stage.png", "200"), (image.nodeName, image.GetAttrib(XmlAttrib.prefabNameKey.key), image.GetAttrib(XmlAttrib.widthKey.key)));
+        Button("Gallary/Refresh");
+        Assert.Single(gallery.Cast<Transform>(), t => t.GetComponent<AlrotecTypeImage>());
     }
 
     [Fact]

@@ -169,6 +169,8 @@ public class WidgetTests
             Run(() =>
             {
                 Assert.False(adminOnly.boundObject.activeSelf);
+                enter("4");
+                Assert.Equal("INCORRECT", keypad.boundObject.transform.Find("Panel-Pwd/Text").GetComponent<TextMeshProUGUI>().text);
                 enter("333");
                 Assert.Equal(2, PanelManager.userLevel);
                 Assert.True(adminOnly.boundObject.activeSelf);

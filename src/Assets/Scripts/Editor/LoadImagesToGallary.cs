@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -23,9 +24,11 @@ public class LoadImagesToGallary : MonoBehaviour
     {
         imagesInGallary = new List<string>();
         imageInfomation = new List<GameObject>();
+        w = Screen.width / 4;
+        h = Screen.height / 4;
     }
-    float w = Screen.width / 4;
-    float h = Screen.height / 4;
+    float w;
+    float h;
     int totalheight = -100;
     public void MyStart()
     {
@@ -65,8 +68,8 @@ public class LoadImagesToGallary : MonoBehaviour
     {
         foreach (string dir in _files)
         {
-            string lower = dir.ToLower();
-            if (lower.Contains(".png") || lower.Contains(".jpg") || lower.Contains(".jpeg"))
+            string lower = Path.GetExtension(dir).ToLower();
+            if (lower == ".png" || lower == ".jpg" || lower == ".jpeg")
             {
                 if (!imagesInGallary.Contains(dir))
                 {
@@ -140,7 +143,7 @@ public class LoadImagesToGallary : MonoBehaviour
     {
         foreach (string _name in imagesInGallary)
         {
-            Destroy(GameObject.Find(_name));
+            Destroy(gallary.transform.Cast<Transform>().First(t => t.name == _name).gameObject);
         }
 
         foreach (GameObject _object in imageInfomation)

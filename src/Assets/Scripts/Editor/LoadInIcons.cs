@@ -108,7 +108,8 @@ public class LoadInIcons : MonoBehaviour
         foreach (string dir in _files)
         {
 
-            if (dir.Contains("png") || dir.Contains("jpg") || dir.Contains("jpeg"))
+            string ext = Path.GetExtension(dir).ToLower();
+            if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
             {
                 FileInfo fi = new FileInfo(dir);
                 bool ss = true;
@@ -168,7 +169,7 @@ public class LoadInIcons : MonoBehaviour
 
         foreach (Sprite s in loadedImages)
         {
-            if (_sprite.name + ".img" == s.name)
+            if (_sprite.name + ".img" == s.texture.name)
             {
                 Icon.GetComponent<Image>().sprite = s;
                 Icon.GetComponent<Image>().sprite.name = _sprite.name;
@@ -195,6 +196,7 @@ public class LoadInIcons : MonoBehaviour
 
         currentIconsDir.Clear();
         IconObjs.Clear();
+        allSprites.Clear();
         amount = 0;
         amountOfIcons = 0;
 

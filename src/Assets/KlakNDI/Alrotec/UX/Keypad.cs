@@ -76,6 +76,12 @@ public class Keypad : MonoBehaviour
 
             i++;
         }
+
+        if (enteredPin != "")
+        {
+            enteredPin = "INCORRECT";
+            UpdatePinText("");
+        }
     }
 
 

@@ -563,7 +563,7 @@ public class AlrotecInspector : MonoBehaviour {
 
                                         for (int i = 0; i < fields[fieldIndex].transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options.Count; i++)
                                         {
-                                            if (fields[fieldIndex].transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options[i].text == split2[1])
+                                            if (split2.Length > 1 && fields[fieldIndex].transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options[i].text == split2[1])
                                             {
                                                 fields[fieldIndex].transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().SetValueWithoutNotify(i);
                                             }
@@ -672,7 +672,7 @@ public class AlrotecInspector : MonoBehaviour {
                                                         newValue = resourceSprite.name;
                                                     }
                                                 }
-                                                return;
+                                                break;
                                             }
                                             fields[fieldIndex].transform.GetChild(1).Find("Background").gameObject.GetComponent<Image>().sprite = iconObj.GetComponent<UnityEngine.UI.Image>().sprite;
                                             newValue = iconObj.name;
@@ -711,7 +711,8 @@ public class AlrotecInspector : MonoBehaviour {
                             {
                                 if (attrib.name.key == XmlAttrib.nameKey.key && Widget.selectedWidgets.Count > 1)
                                 {
-                                    break;
+                                    fieldIndex++;
+                                    continue;
                                 }
 
                                 Dictionary<Widget, string> singleAttribUndo = new Dictionary<Widget, string>();
@@ -728,7 +729,6 @@ public class AlrotecInspector : MonoBehaviour {
 
                                 StackContainer.StackItem stackItem = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, attrib.name.key, singleAttribUndo, singleAttribRedo);
                                 PanelManager.alrotecStack.AddItem(stackItem);
-                                break;
                             }
                         }
                     }

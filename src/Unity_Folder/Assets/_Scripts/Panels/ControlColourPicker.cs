@@ -4,12 +4,16 @@ public class ControlColourPicker : MonoBehaviour
 {
     public GameObject colourPicker;
     private bool colourActive;
-    public static Vector3 lastPos = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+    public static Vector3 lastPos;
 
 
     // Start is called before the first frame update
     void Start()
     {
+        if (lastPos == Vector3.zero)
+        {
+            lastPos = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+        }
         colourActive = false;
         colourPicker.SetActive(false);
 

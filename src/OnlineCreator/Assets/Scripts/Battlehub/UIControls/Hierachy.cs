@@ -49,7 +49,7 @@ namespace Battlehub.UIControls
 
                 while (bin.transform.childCount > 0)
                 {
-                    GameObject.Destroy(bin.transform.GetChild(0).gameObject);
+                    GameObject.Destroy(bin.transform.GetChild(emptyBin - 1).gameObject);
                     emptyBin = emptyBin - 1;
 
                     if (emptyBin <= 0)
@@ -272,6 +272,11 @@ namespace Battlehub.UIControls
             {
                 for (int w = 0; w < Widget.selectedWidgets.Count; w++)
                 {
+                    if (!Widget.selectedWidgets[w].boundObject)
+                    {
+                        continue;
+                    }
+
                     GameObject handles = Instantiate(
                             Resources.Load("Alrotec/Prefabs/WidgetScalers/Handles")
                             as GameObject, Vector3.zero, Quaternion.identity);
