@@ -81,6 +81,7 @@ public class AlrotecCommunicator : MonoBehaviour {
 
     private bool                        tryConnect = false;
     private bool                        refreshGroups = false;
+    private volatile bool               listening = true;  // false once destroyed: the listener thread ends, no new connection is made
 
     private bool                        updateConnectionLED = true;
 
@@ -149,6 +150,14 @@ public class AlrotecCommunicator : MonoBehaviour {
         }
         
         tickbox.GetComponent<Toggle>().isOn = false;
+    }
+
+    private void OnDestroy() {
+        listening = false;  // the listener thread closes the TCP client as it ends
+        if (clientWebSocket != null)
+        {
+            clientWebSocket.Abort();
+        }
     }
 
     private bool httpFailed;
@@ -556,21 +565,24 @@ public class AlrotecCommunicator : MonoBehaviour {
 
     async void SetupWebClient()
     {
+        ClientWebSocket socket = clientWebSocket; // taken once: a group change replaces it meanwhile
         try
         {
             var server = new Uri("ws://localhost:8765");
-            await clientWebSocket.ConnectAsync(server, CancellationToken.None);
+            await socket.ConnectAsync(server, CancellationToken.None);
             connectedToSocket = true;
-            if (clientWebSocket.State == WebSocketState.Open)
+            if (socket.State == WebSocketState.Open)
             {
                 updateConnectionLED = true;
                 connectToOpenCap();
                 websocketConnected = true;
+                Decoder decoder = Encoding.UTF8.GetDecoder(); // keeps a character that two reads split
                 while (true)
                 {
                     var bytesReceived = new ArraySegment<byte>(new byte[1024]);
-                    var result = await clientWebSocket.ReceiveAsync(bytesReceived, CancellationToken.None);
-                    var msg = Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count);
+                    var result = await socket.ReceiveAsync(bytesReceived, CancellationToken.None);
+                    var chars = new char[Encoding.UTF8.GetMaxCharCount(result.Count)];
+                    var msg = new string(chars, 0, decoder.GetChars(bytesReceived.Array, 0, result.Count, chars, 0));
                     websocketReply = msg;
                     
                     if (websocketReply != "")
@@ -585,15 +597,29 @@ public class AlrotecCommunicator : MonoBehaviour {
         {
             Debug.LogError($"Failed" + ex.Message);
             websocketConnected = false;
+            if (socket == clientWebSocket && listening && choosenConnection == ConnectionType.WEBSOCKET) // the link in use is lost (not replaced by a group change): show it and connect again
+            {
+                connectedToSocket = false;
+                connectedToManager = false;
+                updateConnectionLED = true;
+                await Task.Delay(timeoutS * 1000);
+                if (socket == clientWebSocket && listening && choosenConnection == ConnectionType.WEBSOCKET)
+                {
+                    StartConnection();
+                }
+            }
         }
     }
 
+
+    SemaphoreSlim webSendLock = new SemaphoreSlim(1, 1); // a web socket takes one send at a time
 
     async void SendWebMessage(String _msg)
     {
         if (clientWebSocket.State == WebSocketState.Open)
         {
             var bytesToSend = new ArraySegment<byte>(Encoding.UTF8.GetBytes(_msg));
+            await webSendLock.WaitAsync(); // the next message waits for the one before it
             try
             {
                 await clientWebSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, CancellationToken.None);
@@ -602,6 +628,7 @@ public class AlrotecCommunicator : MonoBehaviour {
             {
                 Debug.LogWarning("Cannot send -> SendWebMessage()");
             }
+            webSendLock.Release();
         }
         else
         {
@@ -612,7 +639,7 @@ public class AlrotecCommunicator : MonoBehaviour {
 
     // this method should be called by threading
     public void ListenServerMessages() {
-        while (true)
+        while (listening)
         {
             try
             {
@@ -658,11 +685,16 @@ public class AlrotecCommunicator : MonoBehaviour {
                 // Longer poll time and non-busy polling at the same time
                 Thread.Sleep(10);
             }
+            catch (Exception ex) when (ex is System.IO.IOException || ex is SocketException)   // the connection failed: close it, Update connects again
+            {
+                CloseClient();
+            }
             catch
             {
 
             }
         }
+        CloseClient();
     }
 
     public void SendMessageToServer(string sendMsg) {
@@ -731,6 +763,11 @@ public class AlrotecCommunicator : MonoBehaviour {
         switch (choosenConnection)
         {
             case ConnectionType.TCP:
+                if (m_NetStream == null) // still connecting: nothing to write to, and the connecting client is left alone
+                {
+                    Debug.Log("Socket Error: Establish Server connection first");
+                    break;
+                }
                 try
                 {
                     m_NetStream.Write(txMsgBuf, 0, txMsgBuf.Length);

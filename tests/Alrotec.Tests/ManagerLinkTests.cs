@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -55,6 +56,18 @@ public class ManagerLinkTests
         Assert.True(m.WaitFor(() => SliderOf(b).value == 42 && selector.boundObject.GetComponent<Selector>().index == 2));
         Assert.Equal(42, SliderOf(a).value);
         Assert.Equal("Auto", selector.boundObject.GetComponent<Selector>().label.text);
+    }
+
+    [Fact]
+    public void ALongManagerTextArrivesWholeOverTheWebSocket()
+    {
+        using Link m = Link.Open(WEBSOCKET);
+        string title = new string('é', 1500);   // its event takes several reads, and a character falls across two of them
+
+        m.server.SetVariable("Title", title);
+
+        Assert.True(m.WaitFor(() => AlrotecUnity.GetAlrotecObject("Title") != "Hello & welcome"));
+        Assert.Equal(title, AlrotecUnity.GetAlrotecObject("Title"));
     }
 
     [Theory]
@@ -134,6 +147,27 @@ public class ManagerLinkTests
     }
 
     [Fact]
+    public void MarqueeWildcardSetsOnlyTheWidgetsWhoseNamesItSpells()
+    {
+        using Link m = Link.Open(TCP);
+        Widget a = Add(WidgetHelper.WidgetTypes.wtSLIDER, "Slider");
+        Widget b = Add(WidgetHelper.WidgetTypes.wtSLIDER, "Slider");
+        string name = a.GetAttrib(XmlAttrib.nameKey.key);
+        m.Run();
+
+        foreach (string command in new[] { name.Remove(name.Length - 1) + "?.CurrentValue=40",   // both names
+                                           name.Remove(name.Length - 2) + "?.CurrentValue=20",   // one letter short of them
+                                           name + "?.CurrentValue=30" })                         // one letter more than them
+        {
+            m.server.SetVariable("MarqueeCommand", command);
+            Assert.True(m.WaitFor(() => AlrotecUnity.GetAlrotecObject("MarqueeCommand") == command));
+            Designer.Frames(2);
+        }
+
+        Assert.Equal((40f, 40f), (SliderOf(a).value, SliderOf(b).value));
+    }
+
+    [Fact]
     public void LiveToggleGatesTheWidgetsAndTheTraffic()
     {
         using Link m = Link.Open(TCP);
@@ -182,6 +216,44 @@ public class ManagerLinkTests
         Assert.True(m.WaitFor(() => status.color == Red, 900));
         m.Restart(port);
         Assert.True(m.WaitFor(() => status.color == Green && m.Log.Count(l => l.Contains("registergroup sharedgroup='Group1'")) == 2, 900));
+    }
+
+    [Fact]
+    public void WebSocketLinkShowsTheManagerGoneAndConnectsAgain()
+    {
+        using Link m = Link.Open(WEBSOCKET);
+        Image status = C.connectionStatusLED.GetComponent<Image>();
+        Assert.True(m.WaitFor(() => status.color == Green));
+
+        m.server.Stop();
+        Assert.True(m.WaitFor(() => status.color == Red));
+        m.Restart(-1, 8765);
+        Assert.True(m.WaitFor(() => status.color == Green && m.Log.Count(l => l.Contains("registergroup sharedgroup='Group1'")) == 2, 900));
+    }
+
+    [Fact]
+    public void AValueChangedWhileTheLinkIsConnectingDoesNotHoldTheFrame()
+    {
+        using Link m = Link.Open(TCP);
+        Slider slider = SliderOf(Bound(WidgetHelper.WidgetTypes.wtSLIDER, "Slider", XmlAttrib.currentValueKey.key, "Volume"));
+        m.Run();
+        var busy = new TcpListener(IPAddress.Loopback, 0);   // a Manager host whose queue is full: connecting to it waits
+        busy.Start(0);
+        int port = ((IPEndPoint)busy.LocalEndpoint).Port;
+        using var first = new TcpClient();
+        first.Connect(IPAddress.Loopback, port);
+        using var givesUp = new Timer(_ => busy.Stop(), null, 5000, Timeout.Infinite);   // the host refuses in the end: a held frame ends too
+        Enter(PanelManager.menu.mwPreferences.if_Port, port.ToString());
+        Designer.Frames();
+        Thread.Sleep(200);
+
+        slider.value = 80;
+        var clock = Stopwatch.StartNew();
+        Designer.Frames();
+        long ms = clock.ElapsedMilliseconds;
+        busy.Stop();
+
+        Assert.True(ms < 2000, ms + " ms");
     }
 
     [Theory]

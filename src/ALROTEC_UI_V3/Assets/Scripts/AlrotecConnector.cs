@@ -151,7 +151,7 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
         bool exists = (alrotecObject != "");
 
 
-        extraObjects = new List<string>();
+        extraObjects = extraObjects ?? new List<string>(); // keeps the extra objects set in the inspector
 
 		alrotecObjects = new List<string>();
 		alrotecObjects.Add(alrotecObject);
@@ -291,6 +291,15 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
 										break;
 									}
 								}
+								else // their name ends before the pattern: only a '*' matches nothing
+								{
+									match = (objName [c] == '*');
+									break;
+								}
+							}
+							if (!objName.Contains ("*") && theirName.Length > objName.Length) // a name longer than a pattern without '*'
+							{
+								match = false;
 							}
 						}
 						else if (theirName != objName)
