@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 public class WebSocketCommunicator : MonoBehaviour
 {
-    public string domain = "ws://192.168.0.105:8775";
+    public string domain = "ws://127.0.0.1:8765";
 
     public ClientWebSocket clientWebSocket;
     private string websocketReply = "";
@@ -33,7 +33,13 @@ public class WebSocketCommunicator : MonoBehaviour
     private void Awake()
     {
         this.txMsgQueueWebsockets = new List<string>();
+        this.webTxMsg = new List<AlrotecMsg>();
         clientWebSocket = new ClientWebSocket();
+    }
+
+    private void OnDestroy()
+    {
+        clientWebSocket.Abort(); // the receive loop ends with the component
     }
 
     // Start is called before the first frame update
@@ -94,18 +100,31 @@ public class WebSocketCommunicator : MonoBehaviour
     {
         try
         {
-            Uri uri = new Uri("ws://127.0.0.1:8765");
+            Uri uri = new Uri(domain);
             await this.clientWebSocket.ConnectAsync(uri, System.Threading.CancellationToken.None);
             if (clientWebSocket.State == WebSocketState.Open)
             {
                 var bytesToSend = new System.ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes("<opencap type='command'> <connect netid='mopencapapi' timeout='50' user='' password='' sharedgroup='Group1' acceptevents='1' protocolversion='1.1' /> </opencap>"));
                 await this.clientWebSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, System.Threading.CancellationToken.None);
+                this.websocketConnected = true;
+                var message = new System.IO.MemoryStream(); // the parts of one message
                 while (true)
                 {
                     var bytesReceived = new System.ArraySegment<byte>(new byte[1024]);
                     WebSocketReceiveResult result = await this.clientWebSocket.ReceiveAsync(bytesReceived, System.Threading.CancellationToken.None);
-                    Debug.Log(System.Text.Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count));
-                    string responseMessage = System.Text.Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count);
+                    if (result.MessageType == WebSocketMessageType.Close) // the server closed the link: answer it and stop receiving
+                    {
+                        await this.clientWebSocket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, System.Threading.CancellationToken.None);
+                        return;
+                    }
+                    message.Write(bytesReceived.Array, 0, result.Count);
+                    if (!result.EndOfMessage)
+                    {
+                        continue;
+                    }
+                    Debug.Log(System.Text.Encoding.UTF8.GetString(message.ToArray()));
+                    string responseMessage = System.Text.Encoding.UTF8.GetString(message.ToArray());
+                    message.SetLength(0);
                 }
 
             }
@@ -130,7 +149,7 @@ public class WebSocketCommunicator : MonoBehaviour
             {
                 if (item[0] == sendMsg.value)
                 {
-                    sendMsg.value = item[0];
+                    sendMsg.value = item[1];
                     break;
                 }
             }
@@ -161,16 +180,19 @@ public class WebSocketCommunicator : MonoBehaviour
         txMsgQueueWebsockets.Add(txMsg);
         SendWebMessage(txMsg);
     }
+    private bool webSending;
     private async void SendWebMessage(string _msg)
     {
-        if (clientWebSocket.State != WebSocketState.Open) return;
+        if (clientWebSocket.State != WebSocketState.Open || webSending) return; // a running send loop sends this one too
 
+        webSending = true;
         while (txMsgQueueWebsockets.Count > 0)
         {
             System.ArraySegment<byte> bytesToSend = new System.ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes(txMsgQueueWebsockets[0]));
             await this.clientWebSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, System.Threading.CancellationToken.None);
             txMsgQueueWebsockets.RemoveAt(0);
         }
+        webSending = false;
     }
 
     public void QueueMessage(AlrotecMsg msg)
