@@ -493,7 +493,7 @@ public class WidgetTests
         return w;
     }
 
-    // As the inspector does: the attribute's value, then its shared variable (MedialonInspector.cs OnUpdateSharedVar).
+    // As the inspector does: the attribute's value, then its shared variable (InspectorCallBack.cs OnUpdateSharedVar).
     static void Bind(Widget w, string key, string sharedVar, string value = null)
     {
         if (value != null) w.UpdateAttrib(key, value, true);
