@@ -53,7 +53,7 @@ public class WidgetLED : Widget
         if (boundObject.transform.Find("Text (TMP)"))
         {
             AddAttrib(XmlAttrib.eType.atColour, XmlAttrib.textColourKey, WidgetHelper.ColourToString(boundObject.transform.GetComponentInChildren<TextMeshProUGUI>().color), true, "");
-            AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.textSizeKey, ((TMP_Text)boundObject.transform.GetComponentInChildren<TextMeshProUGUI>()).fontSize.ToString(), true, "");
+            AddAttrib(XmlAttrib.eType.atInt, XmlAttrib.textSizeKey, boundObject.transform.GetComponentInChildren<TextMeshProUGUI>().fontSize.ToString(), true, "");
         }
         AddAttrib(XmlAttrib.eType.atBool, XmlAttrib.keepParentSizeKey, "" + false, true, "");
         AddAttrib(XmlAttrib.eType.atEmptyDropDown, XmlAttrib.anchorKey, "0;none;top-left;top-right;bottom-right;bottom-left", true, "");

@@ -679,7 +679,7 @@ public class WidgetSlider : Widget  {
                 boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             }
         } else if (_key == XmlAttrib.handleColourKey.key) {
-            Color handleColour = (Color) DecodeColour(_varDesc);
+            Color handleColour = DecodeColour(_varDesc);
 
             if (boundObject.transform.Find("Handle Slide Area")) {
                 boundObject.transform.Find("Handle Slide Area").GetChild(0).gameObject.GetComponent<Image>().color = handleColour;

@@ -470,7 +470,7 @@ public class WidgetButton : Widget
             {
                 case SharedVarType.INT:
                     if (boundObject.transform.Find("Text"))
-                        boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().fontSize = (float)WidgetHelper.StringToInt(_varDesc.GetValue());
+                        boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToInt(_varDesc.GetValue());
                     else
                         checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
