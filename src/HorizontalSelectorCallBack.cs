@@ -10,7 +10,6 @@ public class HorizontalSelectorCallBack : MonoBehaviour {
         Widget w = Widget.GetWidget(gameObject);
         if (w != null)
         {
-            XmlAttrib attr = w.GetFullAttrib(XmlAttrib.currentSelectionKey.key);
             w.UpdateAttrib(XmlAttrib.currentSelectionKey.key, value.ToString());
         }
 

@@ -24,7 +24,6 @@ public class Keypad : MonoBehaviour
 
     void Update()
     {
-        float t = Time.timeSinceLevelLoad;
     }
 
     void UpdatePinText(string s)

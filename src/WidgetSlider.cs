@@ -384,7 +384,6 @@ public class WidgetSlider : Widget  {
             boundObject.transform.Find("Content").Find("Slider Image").Find("Indicator Pivot").Find("Icon").gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(WidgetHelper.StringToFloat(_value), WidgetHelper.StringToFloat(_value));
 
         } else if (_key == XmlAttrib.diameterKey.key) {
-            Vector3 scaleModifier = boundObject.transform.localScale;
             int diameter = (int) Mathf.Floor(WidgetHelper.StringToFloat(_value));
 
             float width = boundObject.GetComponent<RectTransform>().rect.width;
@@ -707,7 +706,6 @@ public class WidgetSlider : Widget  {
             AlrotecUnity.SharedVarType type = _varDesc.GetVarType();
             switch(type) {
                 case AlrotecUnity.SharedVarType.INT:
-                    Vector3 scaleModifier = boundObject.transform.localScale;
                     int diameter = WidgetHelper.StringToInt(_varDesc.GetValue());
                     
                     float width = boundObject.GetComponent<RectTransform>().rect.width;
@@ -721,7 +719,6 @@ public class WidgetSlider : Widget  {
 
                 case AlrotecUnity.SharedVarType.BOOL:
                 case AlrotecUnity.SharedVarType.FLOAT:
-                    Vector3 scaleModifier1 = boundObject.transform.localScale;
                     float diameter1 = WidgetHelper.StringToFloat(_varDesc.GetValue());
                     
                     float width1 = boundObject.GetComponent<RectTransform>().rect.width;
