@@ -274,8 +274,8 @@ public class WidgetHorizontolSelector : Widget
 
     public override Widget Copy(AlrotecXmlNode _parent, bool _keepName)
     {
-        Dictionary<string, string> shardVars = this.GetSharedVarToDictionary();
-        if (shardVars == null)
+        Dictionary<string, string> sharedVars = this.GetSharedVarToDictionary();
+        if (sharedVars == null)
             Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
 
         WidgetHorizontolSelector newNode = null;
@@ -300,7 +300,7 @@ public class WidgetHorizontolSelector : Widget
             else
             {
                 newNode.UpdateAttrib(attrib.name.key, attrib.value);
-                newNode.SetSharedVar(attrib.name.key, shardVars[attrib.name.key]);
+                newNode.SetSharedVar(attrib.name.key, sharedVars[attrib.name.key]);
             }
         }
 

@@ -262,8 +262,8 @@ public class WidgetImage : Widget
     }
     public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
     {
-        Dictionary<string, string> shardVars = this.GetSharedVarToDictionary();
-        if (shardVars == null)
+        Dictionary<string, string> sharedVars = this.GetSharedVarToDictionary();
+        if (sharedVars == null)
             Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
 
         WidgetImage newNode = null;
@@ -286,7 +286,7 @@ public class WidgetImage : Widget
             else
             {
                 newNode.UpdateAttrib(attrib.name.key, attrib.value);
-                newNode.SetSharedVar(attrib.name.key, shardVars[attrib.name.key]);
+                newNode.SetSharedVar(attrib.name.key, sharedVars[attrib.name.key]);
             }
         }
 

@@ -828,28 +828,28 @@ public class WidgetSlider : Widget  {
 			Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
 		}
 
-        WidgetSlider tempWidget = null;
+        WidgetSlider newWidget = null;
         if (_parent == null) {
-            tempWidget =  new WidgetSlider(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newWidget =  new WidgetSlider(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         } else {
-            tempWidget = new WidgetSlider(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newWidget = new WidgetSlider(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
-        PanelManager.communicator.AlterWidgetComponents(tempWidget.boundObject, AlrotecCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(newWidget.boundObject, AlrotecCommunicator.isLive);
 
-        foreach (XmlAttrib at in attributes) {
-            if (at.name.key == XmlAttrib.nameKey.key) {
-                tempWidget.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(boundObject.name));
+        foreach (XmlAttrib attrib in attributes) {
+            if (attrib.name.key == XmlAttrib.nameKey.key) {
+                newWidget.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(boundObject.name));
                 continue;
             }
-            tempWidget.UpdateAttrib(at.name.key, at.value);
-            tempWidget.SetSharedVar(at.name.key, sharedVarsCopy[at.name.key]);
+            newWidget.UpdateAttrib(attrib.name.key, attrib.value);
+            newWidget.SetSharedVar(attrib.name.key, sharedVarsCopy[attrib.name.key]);
         }
 
         if (_keepName) {
-            tempWidget.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key));
+            newWidget.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key));
         }
 
-        base.Copy(tempWidget, false);
-        return tempWidget;
+        base.Copy(newWidget, false);
+        return newWidget;
     }
 }

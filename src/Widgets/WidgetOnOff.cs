@@ -372,16 +372,16 @@ public class WidgetOnOff : Widget
         PanelManager.communicator.AlterWidgetComponents(copy.boundObject, AlrotecCommunicator.isLive);
 
         // Update attribute:
-        foreach (XmlAttrib a in attributes)
+        foreach (XmlAttrib attrib in attributes)
         {
-            if (a.name.key == XmlAttrib.nameKey.key) 
+            if (attrib.name.key == XmlAttrib.nameKey.key) 
             {
                 copy.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(boundObject.name), true);
             }
             else
             {
-                copy.UpdateAttrib(a.name.key, a.value, true);
-                copy.SetSharedVar(a.name.key, sharedVarDict[a.name.key]); // set the shared var dict
+                copy.UpdateAttrib(attrib.name.key, attrib.value, true);
+                copy.SetSharedVar(attrib.name.key, sharedVarDict[attrib.name.key]); // set the shared var dict
             }
         }
         // Force the name change for full copy

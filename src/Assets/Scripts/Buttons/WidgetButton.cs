@@ -693,17 +693,17 @@ public class WidgetButton : Widget
 
         PanelManager.communicator.AlterWidgetComponents(newNode.boundObject, AlrotecCommunicator.isLive);
 
-        foreach (XmlAttrib i in this.attributes)
+        foreach (XmlAttrib attrib in this.attributes)
         {
-            if (i.name.key == XmlAttrib.nameKey.key)
+            if (attrib.name.key == XmlAttrib.nameKey.key)
             {
                 newNode.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(GetAttrib(XmlAttrib.nameKey.key)), true);
             }
             else
             {
-                newNode.UpdateAttrib(i.name.key, i.value, true);
+                newNode.UpdateAttrib(attrib.name.key, attrib.value, true);
 
-                newNode.SetSharedVar(i.name.key, sharedVarDict[i.name.key]);
+                newNode.SetSharedVar(attrib.name.key, sharedVarDict[attrib.name.key]);
             }
         }
 
