@@ -73,14 +73,14 @@ public class WidgetOnOff : Widget
     {
         if (_key == XmlAttrib.diameterKey.key)
         {
-            float a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_value);
+            float sizeRatio = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_value);
             
             if (boundObject.GetComponent<Toggle>() != null)
             {
-                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / a, boundObject.GetComponent<RectTransform>().localScale.y / a);
+                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / sizeRatio, boundObject.GetComponent<RectTransform>().localScale.y / sizeRatio);
 
-                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
-                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
+                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
+                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
             }
         }
         else if (_key == XmlAttrib.textSizeKey.key)
@@ -182,14 +182,14 @@ public class WidgetOnOff : Widget
     {
         if (_key == XmlAttrib.diameterKey.key)
         {
-            float a = 1.0f;
+            float sizeRatio = 1.0f;
             switch (_varDesc.GetVarType())
             {
                 case SharedVarType.INT:
-                    a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToInt(_varDesc.GetValue());
+                    sizeRatio = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToInt(_varDesc.GetValue());
                     break;
                 case SharedVarType.FLOAT:
-                    a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_varDesc.GetValue());
+                    sizeRatio = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_varDesc.GetValue());
                     break;
                 default:
                     return;
@@ -197,10 +197,10 @@ public class WidgetOnOff : Widget
             
             if (boundObject.GetComponent<Toggle>() != null)
             {
-                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / a, boundObject.GetComponent<RectTransform>().localScale.y / a);
+                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / sizeRatio, boundObject.GetComponent<RectTransform>().localScale.y / sizeRatio);
 
-                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
-                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
+                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
+                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
             }
         }
         else if (_key == XmlAttrib.textSizeKey.key)
