@@ -205,19 +205,19 @@ public class WidgetButton : Widget
 
                 if (boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite == null)
                 {
-                    Texture2D texOn;
+                    Texture2D failedTexture;
                     Sprite newSprite;
-                    texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                    newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                    failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                    newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                     boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite = newSprite;
                 }
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
 
@@ -251,19 +251,19 @@ public class WidgetButton : Widget
 
                 if(boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite == null)
                 {
-                    Texture2D texOn;
+                    Texture2D failedTexture;
                     Sprite newSprite;
-                    texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                    newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                    failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                    newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                     boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite = newSprite;
                 }
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
             
@@ -523,10 +523,10 @@ public class WidgetButton : Widget
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
 
@@ -552,10 +552,10 @@ public class WidgetButton : Widget
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
 
