@@ -384,7 +384,6 @@ public class WidgetSlider : Widget  {
             boundObject.transform.Find("Content").Find("Slider Image").Find("Indicator Pivot").Find("Icon").gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(WidgetHelper.StringToFloat(_value), WidgetHelper.StringToFloat(_value));
 
         } else if (_key == XmlAttrib.diameterKey.key) {
-            Vector3 scaleModifier = boundObject.transform.localScale;
             int diameter = (int) Mathf.Floor(WidgetHelper.StringToFloat(_value));
 
             float width = boundObject.GetComponent<RectTransform>().rect.width;
@@ -679,7 +678,7 @@ public class WidgetSlider : Widget  {
                 boundObject.transform.Find("Background").GetComponent<UIGradient>().EffectGradient.SetKeys(setColours, alphaKeys);
             }
         } else if (_key == XmlAttrib.handleColourKey.key) {
-            Color handleColour = (Color) DecodeColour(_varDesc);
+            Color handleColour = DecodeColour(_varDesc);
 
             if (boundObject.transform.Find("Handle Slide Area")) {
                 boundObject.transform.Find("Handle Slide Area").GetChild(0).gameObject.GetComponent<Image>().color = handleColour;
@@ -707,7 +706,6 @@ public class WidgetSlider : Widget  {
             AlrotecUnity.SharedVarType type = _varDesc.GetVarType();
             switch(type) {
                 case AlrotecUnity.SharedVarType.INT:
-                    Vector3 scaleModifier = boundObject.transform.localScale;
                     int diameter = WidgetHelper.StringToInt(_varDesc.GetValue());
                     
                     float width = boundObject.GetComponent<RectTransform>().rect.width;
@@ -721,7 +719,6 @@ public class WidgetSlider : Widget  {
 
                 case AlrotecUnity.SharedVarType.BOOL:
                 case AlrotecUnity.SharedVarType.FLOAT:
-                    Vector3 scaleModifier1 = boundObject.transform.localScale;
                     float diameter1 = WidgetHelper.StringToFloat(_varDesc.GetValue());
                     
                     float width1 = boundObject.GetComponent<RectTransform>().rect.width;
@@ -831,28 +828,28 @@ public class WidgetSlider : Widget  {
 			Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
 		}
 
-        WidgetSlider tempWidget = null;
+        WidgetSlider newWidget = null;
         if (_parent == null) {
-            tempWidget =  new WidgetSlider(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newWidget =  new WidgetSlider(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         } else {
-            tempWidget = new WidgetSlider(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newWidget = new WidgetSlider(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
-        PanelManager.communicator.AlterWidgetComponents(tempWidget.boundObject, AlrotecCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(newWidget.boundObject, AlrotecCommunicator.isLive);
 
-        foreach (XmlAttrib at in attributes) {
-            if (at.name.key == XmlAttrib.nameKey.key) {
-                tempWidget.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(boundObject.name));
+        foreach (XmlAttrib attrib in attributes) {
+            if (attrib.name.key == XmlAttrib.nameKey.key) {
+                newWidget.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(boundObject.name));
                 continue;
             }
-            tempWidget.UpdateAttrib(at.name.key, at.value);
-            tempWidget.SetSharedVar(at.name.key, sharedVarsCopy[at.name.key]);
+            newWidget.UpdateAttrib(attrib.name.key, attrib.value);
+            newWidget.SetSharedVar(attrib.name.key, sharedVarsCopy[attrib.name.key]);
         }
 
         if (_keepName) {
-            tempWidget.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key));
+            newWidget.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key));
         }
 
-        base.Copy(tempWidget, false);
-        return tempWidget;
+        base.Copy(newWidget, false);
+        return newWidget;
     }
 }

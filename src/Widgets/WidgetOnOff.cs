@@ -73,14 +73,14 @@ public class WidgetOnOff : Widget
     {
         if (_key == XmlAttrib.diameterKey.key)
         {
-            float a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_value);
+            float sizeRatio = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_value);
             
             if (boundObject.GetComponent<Toggle>() != null)
             {
-                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / a, boundObject.GetComponent<RectTransform>().localScale.y / a);
+                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / sizeRatio, boundObject.GetComponent<RectTransform>().localScale.y / sizeRatio);
 
-                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
-                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
+                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
+                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
             }
         }
         else if (_key == XmlAttrib.textSizeKey.key)
@@ -182,14 +182,14 @@ public class WidgetOnOff : Widget
     {
         if (_key == XmlAttrib.diameterKey.key)
         {
-            float a = 1.0f;
+            float sizeRatio = 1.0f;
             switch (_varDesc.GetVarType())
             {
                 case SharedVarType.INT:
-                    a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToInt(_varDesc.GetValue());
+                    sizeRatio = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToInt(_varDesc.GetValue());
                     break;
                 case SharedVarType.FLOAT:
-                    a = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_varDesc.GetValue());
+                    sizeRatio = boundObject.GetComponent<RectTransform>().rect.width / WidgetHelper.StringToFloat(_varDesc.GetValue());
                     break;
                 default:
                     return;
@@ -197,10 +197,10 @@ public class WidgetOnOff : Widget
             
             if (boundObject.GetComponent<Toggle>() != null)
             {
-                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / a, boundObject.GetComponent<RectTransform>().localScale.y / a);
+                boundObject.transform.Find("Check").gameObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(boundObject.GetComponent<RectTransform>().localScale.x / sizeRatio, boundObject.GetComponent<RectTransform>().localScale.y / sizeRatio);
 
-                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
-                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / a, 0);
+                boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label Off").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
+                boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin = new UnityEngine.Vector2(boundObject.transform.Find("Label On").gameObject.GetComponent<RectTransform>().offsetMin.x / sizeRatio, 0);
             }
         }
         else if (_key == XmlAttrib.textSizeKey.key)
@@ -372,16 +372,16 @@ public class WidgetOnOff : Widget
         PanelManager.communicator.AlterWidgetComponents(copy.boundObject, AlrotecCommunicator.isLive);
 
         // Update attribute:
-        foreach (XmlAttrib a in attributes)
+        foreach (XmlAttrib attrib in attributes)
         {
-            if (a.name.key == XmlAttrib.nameKey.key) 
+            if (attrib.name.key == XmlAttrib.nameKey.key) 
             {
                 copy.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(boundObject.name), true);
             }
             else
             {
-                copy.UpdateAttrib(a.name.key, a.value, true);
-                copy.SetSharedVar(a.name.key, sharedVarDict[a.name.key]); // set the shared var dict
+                copy.UpdateAttrib(attrib.name.key, attrib.value, true);
+                copy.SetSharedVar(attrib.name.key, sharedVarDict[attrib.name.key]); // set the shared var dict
             }
         }
         // Force the name change for full copy

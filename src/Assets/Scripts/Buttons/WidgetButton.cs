@@ -205,19 +205,19 @@ public class WidgetButton : Widget
 
                 if (boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite == null)
                 {
-                    Texture2D texOn;
+                    Texture2D failedTexture;
                     Sprite newSprite;
-                    texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                    newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                    failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                    newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                     boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite = newSprite;
                 }
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
 
@@ -251,19 +251,19 @@ public class WidgetButton : Widget
 
                 if(boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite == null)
                 {
-                    Texture2D texOn;
+                    Texture2D failedTexture;
                     Sprite newSprite;
-                    texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                    newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                    failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                    newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                     boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite = newSprite;
                 }
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
             
@@ -470,7 +470,7 @@ public class WidgetButton : Widget
             {
                 case SharedVarType.INT:
                     if (boundObject.transform.Find("Text"))
-                        boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().fontSize = (float)WidgetHelper.StringToInt(_varDesc.GetValue());
+                        boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToInt(_varDesc.GetValue());
                     else
                         checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
@@ -523,10 +523,10 @@ public class WidgetButton : Widget
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OffImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
 
@@ -552,10 +552,10 @@ public class WidgetButton : Widget
             }
             catch
             {
-                Texture2D texOn;
+                Texture2D failedTexture;
                 Sprite newSprite;
-                texOn = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
-                newSprite = Sprite.Create(texOn, new Rect(0.0f, 0.0f, texOn.width, texOn.height), new Vector2(0, 0), 1f);
+                failedTexture = Resources.Load<Texture2D>("ExternalResources/Images/failedImage");
+                newSprite = Sprite.Create(failedTexture, new Rect(0.0f, 0.0f, failedTexture.width, failedTexture.height), new Vector2(0, 0), 1f);
                 boundObject.transform.Find("OnImage").gameObject.GetComponent<Image>().sprite = newSprite;
             }
 
@@ -693,17 +693,17 @@ public class WidgetButton : Widget
 
         PanelManager.communicator.AlterWidgetComponents(newNode.boundObject, AlrotecCommunicator.isLive);
 
-        foreach (XmlAttrib i in this.attributes)
+        foreach (XmlAttrib attrib in this.attributes)
         {
-            if (i.name.key == XmlAttrib.nameKey.key)
+            if (attrib.name.key == XmlAttrib.nameKey.key)
             {
                 newNode.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(GetAttrib(XmlAttrib.nameKey.key)), true);
             }
             else
             {
-                newNode.UpdateAttrib(i.name.key, i.value, true);
+                newNode.UpdateAttrib(attrib.name.key, attrib.value, true);
 
-                newNode.SetSharedVar(i.name.key, sharedVarDict[i.name.key]);
+                newNode.SetSharedVar(attrib.name.key, sharedVarDict[attrib.name.key]);
             }
         }
 
