@@ -458,8 +458,8 @@ public class WidgetInputField : Widget
     /// <returns>a copy of this widget</returns>
     public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
     {
-        Dictionary<string, string> oldByNewVarType = GetSharedVarToDictionary();
-        if (oldByNewVarType == null)
+        Dictionary<string, string> sharedVarDict = GetSharedVarToDictionary();
+        if (sharedVarDict == null)
         {
             Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
         }
@@ -481,7 +481,7 @@ public class WidgetInputField : Widget
             else
             {
                 wi.UpdateAttrib(attrib.name.key, attrib.value);
-                wi.SetSharedVar(attrib.name.key, oldByNewVarType[attrib.name.key]);
+                wi.SetSharedVar(attrib.name.key, sharedVarDict[attrib.name.key]);
             }
         }
 

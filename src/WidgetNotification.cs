@@ -252,10 +252,10 @@ public class WidgetNotification : Widget
     public override Widget Copy(AlrotecXmlNode _parent, bool _keepName = false)
     {
         // getDictionary
-        Dictionary<string, string> varWatch = GetSharedVarToDictionary();
+        Dictionary<string, string> sharedVarDict = GetSharedVarToDictionary();
 
 
-        if (varWatch == null)
+        if (sharedVarDict == null)
         {
             Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
         }
@@ -283,7 +283,7 @@ public class WidgetNotification : Widget
             {
                 // keep the initial values.
                 copyNotification.UpdateAttrib(attrib.name.key, attrib.value);
-                copyNotification.SetSharedVar(attrib.name.key, varWatch[attrib.name.key]);
+                copyNotification.SetSharedVar(attrib.name.key, sharedVarDict[attrib.name.key]);
             }
         }
 

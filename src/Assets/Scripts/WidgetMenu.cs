@@ -191,37 +191,37 @@ public class WidgetMenu : Widget
             Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
         }
 
-        WidgetMenu newSlider = null;
+        WidgetMenu newMenu = null;
 
         if (_parent == null)
         {
-            newSlider = new WidgetMenu(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newMenu = new WidgetMenu(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
         else
         {
-            newSlider = new WidgetMenu(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newMenu = new WidgetMenu(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
 
-        PanelManager.communicator.AlterWidgetComponents(newSlider.boundObject, AlrotecCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(newMenu.boundObject, AlrotecCommunicator.isLive);
 
-        foreach (XmlAttrib attributes in this.attributes)
+        foreach (XmlAttrib attrib in this.attributes)
         {
-            if (attributes.name.key == XmlAttrib.nameKey.key)
+            if (attrib.name.key == XmlAttrib.nameKey.key)
             {
-                newSlider.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(this.boundObject.name), true);
+                newMenu.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(this.boundObject.name), true);
             }
             else
             {
-                newSlider.UpdateAttrib(attributes.name.key, attributes.value);
-                newSlider.SetSharedVar(attributes.name.key, varMapping[attributes.name.key]);
+                newMenu.UpdateAttrib(attrib.name.key, attrib.value);
+                newMenu.SetSharedVar(attrib.name.key, varMapping[attrib.name.key]);
             }
         }
 
-        if (_keepName) { newSlider.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key)); }
+        if (_keepName) { newMenu.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key)); }
 
-        base.Copy(newSlider, false);
+        base.Copy(newMenu, false);
 
-        return newSlider;
+        return newMenu;
     }
 
     /// <summary>

@@ -128,34 +128,34 @@ public class WidgetNDIRx : Widget
             Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
         }
 
-        WidgetNDIRx newSlider = null;
+        WidgetNDIRx newNDIRx = null;
 
         if (_parent == null)
         {
-            newSlider = new WidgetNDIRx(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newNDIRx = new WidgetNDIRx(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
         else
         {
-            newSlider = new WidgetNDIRx(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newNDIRx = new WidgetNDIRx(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
 
-        foreach (XmlAttrib attributes in this.attributes)
+        foreach (XmlAttrib attrib in this.attributes)
         {
-            if (attributes.name.key == XmlAttrib.nameKey.key)
+            if (attrib.name.key == XmlAttrib.nameKey.key)
             {
-                newSlider.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(this.boundObject.name), true);
+                newNDIRx.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(this.boundObject.name), true);
             }
             else
             {
-                newSlider.UpdateAttrib(attributes.name.key, attributes.value);
-                newSlider.SetSharedVar(attributes.name.key, varMapping[attributes.name.key]);
+                newNDIRx.UpdateAttrib(attrib.name.key, attrib.value);
+                newNDIRx.SetSharedVar(attrib.name.key, varMapping[attrib.name.key]);
             }
         }
 
-        if (_keepName) { newSlider.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key)); }
+        if (_keepName) { newNDIRx.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key)); }
 
-        base.Copy(newSlider, false);
+        base.Copy(newNDIRx, false);
 
-        return newSlider;
+        return newNDIRx;
     }
 }
