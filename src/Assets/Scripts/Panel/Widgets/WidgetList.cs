@@ -333,15 +333,15 @@ public class WidgetList : Widget
                             clone.GetComponent<RectTransform>().sizeDelta = new Vector2(clone.GetComponent<RectTransform>().rect.width, 50);
 
                             // text
-                            GameObject testObject = new GameObject("Text (TMP)");
-                            testObject.transform.SetParent(clone.transform);
-                            testObject.AddComponent<TextMeshProUGUI>();
-                            testObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 50, 50);
-                            testObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
-                            testObject.GetComponent<TextMeshProUGUI>().fontSize = 22.5f;
-                            testObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
-                            testObject.GetComponent<TextMeshProUGUI>().enableWordWrapping = false;
-                            testObject.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
+                            GameObject textObject = new GameObject("Text (TMP)");
+                            textObject.transform.SetParent(clone.transform);
+                            textObject.AddComponent<TextMeshProUGUI>();
+                            textObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 50, 50);
+                            textObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
+                            textObject.GetComponent<TextMeshProUGUI>().fontSize = 22.5f;
+                            textObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
+                            textObject.GetComponent<TextMeshProUGUI>().enableWordWrapping = false;
+                            textObject.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
                         }
                         // update size
                         ApplyAttrib(XmlAttrib.textSizeKey.key);
@@ -575,10 +575,10 @@ public class WidgetList : Widget
                     {
                         List<CustomDropdown.Item> items = new List<CustomDropdown.Item>();
                         List<string[]> array = _varDesc.GetItems();
-                        foreach (string[] item_2 in array)
+                        foreach (string[] enumItem in array)
                         {
                             CustomDropdown.Item item = new CustomDropdown.Item();
-                            item.itemName = item_2[0];
+                            item.itemName = enumItem[0];
                             items.Add(item);
                         }
                         // update the items text
@@ -617,13 +617,13 @@ public class WidgetList : Widget
                                 clone.transform.SetParent(parentOfItems);
                                 clone.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
                                 // text
-                                GameObject testObject = new GameObject("Text (TMP)");
-                                testObject.transform.SetParent(clone.transform);
-                                testObject.AddComponent<TextMeshProUGUI>();
-                                testObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 50, 50);
-                                testObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
-                                testObject.GetComponent<TextMeshProUGUI>().text = _varDesc.GetItems()[j][0];
-                                testObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
+                                GameObject textObject = new GameObject("Text (TMP)");
+                                textObject.transform.SetParent(clone.transform);
+                                textObject.AddComponent<TextMeshProUGUI>();
+                                textObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 50, 50);
+                                textObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
+                                textObject.GetComponent<TextMeshProUGUI>().text = _varDesc.GetItems()[j][0];
+                                textObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
 
                             }
                             // set current selection
@@ -706,14 +706,14 @@ public class WidgetList : Widget
                                 clone.transform.SetParent(parentOfItems);
                                 clone.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
-                                GameObject testObject = new GameObject("Text (TMP)");
-                                testObject.transform.SetParent(clone.transform);
-                                testObject.AddComponent<TextMeshProUGUI>();
-                                testObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 55, 50);
-                                testObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
-                                testObject.GetComponent<TextMeshProUGUI>().text = items[i];
-                                testObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
-                                testObject.GetComponent<TextMeshProUGUI>().enableWordWrapping = false;
+                                GameObject textObject = new GameObject("Text (TMP)");
+                                textObject.transform.SetParent(clone.transform);
+                                textObject.AddComponent<TextMeshProUGUI>();
+                                textObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 55, 50);
+                                textObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
+                                textObject.GetComponent<TextMeshProUGUI>().text = items[i];
+                                textObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
+                                textObject.GetComponent<TextMeshProUGUI>().enableWordWrapping = false;
                             }
                             // update size
                             ApplyAttrib(XmlAttrib.textSizeKey.key);
@@ -740,10 +740,10 @@ public class WidgetList : Widget
                         string stringItems = "";
                         List<CustomDropdown.Item> items = new List<CustomDropdown.Item>();
                         List<string[]> array = _varDesc.GetItems();
-                        foreach (string[] item_2 in array)
+                        foreach (string[] enumItem in array)
                         {
                             CustomDropdown.Item item = new CustomDropdown.Item();
-                            item.itemName = item_2[0];
+                            item.itemName = enumItem[0];
                             items.Add(item);
 
                             // update the items text
@@ -751,7 +751,7 @@ public class WidgetList : Widget
                             {
                                 stringItems += ";";
                             }
-                            stringItems += item_2[0];
+                            stringItems += enumItem[0];
                         }
 
                         boundObject.GetComponent<CustomDropdown>().dropdownItems = items;
@@ -789,14 +789,14 @@ public class WidgetList : Widget
                                 clone.transform.SetParent(parentOfItems);
                                 clone.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
-                                GameObject testObject = new GameObject("Text (TMP)");
-                                testObject.transform.SetParent(clone.transform);
-                                testObject.AddComponent<TextMeshProUGUI>();
-                                testObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 55, 50);
-                                testObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
-                                testObject.GetComponent<TextMeshProUGUI>().text = item[0];
-                                testObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
-                                testObject.GetComponent<TextMeshProUGUI>().enableWordWrapping = false;
+                                GameObject textObject = new GameObject("Text (TMP)");
+                                textObject.transform.SetParent(clone.transform);
+                                textObject.AddComponent<TextMeshProUGUI>();
+                                textObject.GetComponent<RectTransform>().sizeDelta = new Vector2(boundObject.GetComponent<RectTransform>().rect.width - 55, 50);
+                                textObject.GetComponent<TextMeshProUGUI>().alignment = TextAlignmentOptions.MidlineLeft;
+                                textObject.GetComponent<TextMeshProUGUI>().text = item[0];
+                                textObject.GetComponent<TextMeshProUGUI>().overflowMode = TextOverflowModes.Ellipsis;
+                                textObject.GetComponent<TextMeshProUGUI>().enableWordWrapping = false;
 
                                 if (stringItems != "")
                                 {
@@ -813,10 +813,10 @@ public class WidgetList : Widget
                     {
                         List<DropdownMultiSelect.Item> items = new List<DropdownMultiSelect.Item>();
                         List<string[]> array = _varDesc.GetItems();
-                        foreach (string[] item_2 in array)
+                        foreach (string[] enumItem in array)
                         {
                             DropdownMultiSelect.Item item = new DropdownMultiSelect.Item();
-                            item.itemName = item_2[0];
+                            item.itemName = enumItem[0];
                             items.Add(item);
                         }
                         boundObject.GetComponent<DropdownMultiSelect>().dropdownItems = items;
