@@ -6,7 +6,7 @@ public class MenuOption : AlrotecXmlNode
 {
     AlrotecConnector.AlrotecType type = AlrotecConnector.AlrotecType.ALROTEC_MENUOPTION;
     UnityEngine.Events.UnityAction menuAction; // the listener of the current action, replaced when it is applied again
-    public MenuOption(AlrotecXmlNode _parent, GameObject _prefabName) : base(AlrotecXmlNode.menuOptionNodeName, _prefabName, _parent)
+    public MenuOption(AlrotecXmlNode _parent, GameObject _button) : base(AlrotecXmlNode.menuOptionNodeName, _button, _parent)
     {
         Color32 defaultNormalColor = new Color32(200, 200, 200, 125);
         Color32 defaultTextColor = new Color32(158, 170, 190, 255);
@@ -25,13 +25,13 @@ public class MenuOption : AlrotecXmlNode
         AddAttrib(XmlAttrib.eType.atFloat, XmlAttrib.widthKey, "100", false);
         AddAttrib(XmlAttrib.eType.atFloat, XmlAttrib.heightKey, "30", false);
         AddAttrib(XmlAttrib.eType.atString, XmlAttrib.menuActionKey, "", false);
-        if (_prefabName == null && WidgetMenu.allMenus[0].boundObject.GetComponent<AlrotecTypeMenu>())
+        if (_button == null && WidgetMenu.allMenus[0].boundObject.GetComponent<AlrotecTypeMenu>())
         {
-            _prefabName = UnityEngine.Resources.Load<UnityEngine.GameObject>("ExternalResources/TreeViewControl/Button");
-            _prefabName = UnityEngine.Object.Instantiate(_prefabName);
-            _prefabName.transform.SetParent(_parent.boundObject.transform);
+            _button = UnityEngine.Resources.Load<UnityEngine.GameObject>("ExternalResources/TreeViewControl/Button");
+            _button = UnityEngine.Object.Instantiate(_button);
+            _button.transform.SetParent(_parent.boundObject.transform);
             WidgetMenu.allOptions.Add(this);
-            this.boundObject = _prefabName;
+            this.boundObject = _button;
             boundObject.GetComponent<RectTransform>().localScale = new UnityEngine.Vector2(1, 1);
             boundObject.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { WidgetMenu.SetActiveState(this); });
         }
