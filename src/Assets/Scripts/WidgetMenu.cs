@@ -92,11 +92,11 @@ public class WidgetMenu : Widget
                         selectedMenuOption.boundObject.transform.Find("Text").GetComponent<Text>().text = _value;
                         selectedMenuOption.boundObject.name = _value;
 
-                        foreach (XmlAttrib attributesInSelectedMenu in selectedMenuOption.attributes)
+                        foreach (XmlAttrib optionAttrib in selectedMenuOption.attributes)
                         {
-                            if (attributesInSelectedMenu.name == XmlAttrib.nameKey)
+                            if (optionAttrib.name == XmlAttrib.nameKey)
                             {
-                                attributesInSelectedMenu.value = _value;
+                                optionAttrib.value = _value;
                             }
                         }
                     }
@@ -282,15 +282,15 @@ public class WidgetMenu : Widget
                 continue;
             }
 
-            MenuOption parentOption = null;
+            MenuOption grandparentOption = null;
 
             try
             {
-                parentOption = (MenuOption)option.parent;
+                grandparentOption = (MenuOption)option.parent;
 
-                if(parentOption != null)
+                if(grandparentOption != null)
                 {
-                    parentOption = (MenuOption)parentOption.parent;
+                    grandparentOption = (MenuOption)grandparentOption.parent;
                 }
             }
             catch
@@ -308,7 +308,7 @@ public class WidgetMenu : Widget
                 option.UpdateAttrib(XmlAttrib.xPosKey.key, xPos.ToString(), true);
                 option.UpdateAttrib(XmlAttrib.yPosKey.key, "0", true);
             }
-            else if(parentOption == null || option.parent.boundObject.GetComponent<RectTransform>().position.y == parentOption.boundObject.GetComponent<RectTransform>().position.y)
+            else if(grandparentOption == null || option.parent.boundObject.GetComponent<RectTransform>().position.y == grandparentOption.boundObject.GetComponent<RectTransform>().position.y)
             {
                 option.UpdateAttrib(XmlAttrib.xPosKey.key, "0", true);
                 option.UpdateAttrib(XmlAttrib.yPosKey.key, (-option.boundObject.transform.GetSiblingIndex() * WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.childSizeYKey.key))).ToString(), true);
