@@ -64,11 +64,11 @@ public class WidgetNotification : Widget
         {
             if (boundObject.transform.Find("Background"))
             {
-                boundObject.transform.Find("Background").GetComponent<Image>().color = (Color)WidgetHelper.StringToColour(_value);
+                boundObject.transform.Find("Background").GetComponent<Image>().color = WidgetHelper.StringToColour(_value);
             }
             else
             {
-                boundObject.transform.Find("Content").Find("Background").GetComponent<Image>().color = (Color)WidgetHelper.StringToColour(_value);
+                boundObject.transform.Find("Content").Find("Background").GetComponent<Image>().color = WidgetHelper.StringToColour(_value);
             }
 
         }
@@ -76,13 +76,13 @@ public class WidgetNotification : Widget
         {
             if (boundObject.transform.Find("Background"))
             {
-                boundObject.transform.Find("Description").GetComponent<TextMeshProUGUI>().color = (Color)WidgetHelper.StringToColour(_value);
-                boundObject.transform.Find("Title").GetComponent<TextMeshProUGUI>().color = (Color)WidgetHelper.StringToColour(_value);
+                boundObject.transform.Find("Description").GetComponent<TextMeshProUGUI>().color = WidgetHelper.StringToColour(_value);
+                boundObject.transform.Find("Title").GetComponent<TextMeshProUGUI>().color = WidgetHelper.StringToColour(_value);
             }
             else
             {
-                boundObject.transform.Find("Content").Find("Description").GetComponent<TextMeshProUGUI>().color = (Color)WidgetHelper.StringToColour(_value);
-                boundObject.transform.Find("Content").Find("Title").GetComponent<TextMeshProUGUI>().color = (Color)WidgetHelper.StringToColour(_value);
+                boundObject.transform.Find("Content").Find("Description").GetComponent<TextMeshProUGUI>().color = WidgetHelper.StringToColour(_value);
+                boundObject.transform.Find("Content").Find("Title").GetComponent<TextMeshProUGUI>().color = WidgetHelper.StringToColour(_value);
             }
 
         }
