@@ -92,11 +92,11 @@ public class WidgetMenu : Widget
                         selectedMenuOption.boundObject.transform.Find("Text").GetComponent<Text>().text = _value;
                         selectedMenuOption.boundObject.name = _value;
 
-                        foreach (XmlAttrib attributesInSelectedMenu in selectedMenuOption.attributes)
+                        foreach (XmlAttrib optionAttrib in selectedMenuOption.attributes)
                         {
-                            if (attributesInSelectedMenu.name == XmlAttrib.nameKey)
+                            if (optionAttrib.name == XmlAttrib.nameKey)
                             {
-                                attributesInSelectedMenu.value = _value;
+                                optionAttrib.value = _value;
                             }
                         }
                     }
@@ -191,37 +191,37 @@ public class WidgetMenu : Widget
             Debug.LogWarning("WidgetButton::Copy -> no shared var dictionary");
         }
 
-        WidgetMenu newSlider = null;
+        WidgetMenu newMenu = null;
 
         if (_parent == null)
         {
-            newSlider = new WidgetMenu(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newMenu = new WidgetMenu(parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
         else
         {
-            newSlider = new WidgetMenu(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
+            newMenu = new WidgetMenu(_parent, boundObject.GetComponent<ReferenceComponent>().prefabName);
         }
 
-        PanelManager.communicator.AlterWidgetComponents(newSlider.boundObject, AlrotecCommunicator.isLive);
+        PanelManager.communicator.AlterWidgetComponents(newMenu.boundObject, AlrotecCommunicator.isLive);
 
-        foreach (XmlAttrib attributes in this.attributes)
+        foreach (XmlAttrib attrib in this.attributes)
         {
-            if (attributes.name.key == XmlAttrib.nameKey.key)
+            if (attrib.name.key == XmlAttrib.nameKey.key)
             {
-                newSlider.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(this.boundObject.name), true);
+                newMenu.UpdateAttrib(XmlAttrib.nameKey.key, WidgetHelper.GenerateUniqueName(this.boundObject.name), true);
             }
             else
             {
-                newSlider.UpdateAttrib(attributes.name.key, attributes.value);
-                newSlider.SetSharedVar(attributes.name.key, varMapping[attributes.name.key]);
+                newMenu.UpdateAttrib(attrib.name.key, attrib.value);
+                newMenu.SetSharedVar(attrib.name.key, varMapping[attrib.name.key]);
             }
         }
 
-        if (_keepName) { newSlider.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key)); }
+        if (_keepName) { newMenu.ForceNameChange(GetAttrib(XmlAttrib.nameKey.key)); }
 
-        base.Copy(newSlider, false);
+        base.Copy(newMenu, false);
 
-        return newSlider;
+        return newMenu;
     }
 
     /// <summary>
@@ -282,15 +282,15 @@ public class WidgetMenu : Widget
                 continue;
             }
 
-            MenuOption parentOption = null;
+            MenuOption grandparentOption = null;
 
             try
             {
-                parentOption = (MenuOption)option.parent;
+                grandparentOption = (MenuOption)option.parent;
 
-                if(parentOption != null)
+                if(grandparentOption != null)
                 {
-                    parentOption = (MenuOption)parentOption.parent;
+                    grandparentOption = (MenuOption)grandparentOption.parent;
                 }
             }
             catch
@@ -308,7 +308,7 @@ public class WidgetMenu : Widget
                 option.UpdateAttrib(XmlAttrib.xPosKey.key, xPos.ToString(), true);
                 option.UpdateAttrib(XmlAttrib.yPosKey.key, "0", true);
             }
-            else if(parentOption == null || option.parent.boundObject.GetComponent<RectTransform>().position.y == parentOption.boundObject.GetComponent<RectTransform>().position.y)
+            else if(grandparentOption == null || option.parent.boundObject.GetComponent<RectTransform>().position.y == grandparentOption.boundObject.GetComponent<RectTransform>().position.y)
             {
                 option.UpdateAttrib(XmlAttrib.xPosKey.key, "0", true);
                 option.UpdateAttrib(XmlAttrib.yPosKey.key, (-option.boundObject.transform.GetSiblingIndex() * WidgetHelper.StringToFloat(GetAttrib(XmlAttrib.childSizeYKey.key))).ToString(), true);
