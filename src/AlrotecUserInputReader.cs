@@ -156,7 +156,7 @@ public class AlrotecUserInputReader : MonoBehaviour
                             }
                         }
 
-                        Widget createdWidget = WidgetHelper.CreateFromType(WidgetHelper.GetWidgeType(obj), null, currentPage, prefabName);
+                        Widget createdWidget = WidgetHelper.CreateFromType(WidgetHelper.GetWidgetType(obj), null, currentPage, prefabName);
 
                         if (createdWidget != null) // types that nothing creates, and an image still to be picked
                         {

@@ -51,7 +51,7 @@ public class XMLData : MonoBehaviour
     {
 
     }
-    public string GetWidgeType(GameObject _obj)
+    public string GetWidgetType(GameObject _obj)
     {
         return "";
     }

@@ -444,7 +444,7 @@ public static class WidgetHelper
 
     #region New Widget Generation
 
-    public static string GetWidgeType(GameObject _obj)
+    public static string GetWidgetType(GameObject _obj)
     {
         if(_obj.GetComponent<AlrotecTypeButton>())
             return AlrotecXmlNode.buttonNodeName;
