@@ -87,7 +87,7 @@ public class WidgetHorizontolSelector : Widget
         }
         else if(_key == XmlAttrib.textSizeKey.key)
         {
-            checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_value));
+            SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_value));
 
         }
         else if(_key == XmlAttrib.currentSelectionKey.key)
@@ -184,13 +184,13 @@ public class WidgetHorizontolSelector : Widget
                 case SharedVarType.INT:
                     {
                         newInt = WidgetHelper.StringToInt(_varDesc.GetValue());
-                        checkChildrenForText(boundObject, newInt);
+                        SetTextSizeOfChildren(boundObject, newInt);
                         break;
                     }
                 case SharedVarType.STRING:
                 case SharedVarType.FLOAT:
                     {
-                        checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                        SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                         break;
                     }
                 default:

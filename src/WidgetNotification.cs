@@ -58,7 +58,7 @@ public class WidgetNotification : Widget
         }
         if (_key == XmlAttrib.textSizeKey.key)
         {
-            checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_value));
+            SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_value));
         }
         if (_key == XmlAttrib.backgroundColourKey.key)
         {
@@ -190,12 +190,12 @@ public class WidgetNotification : Widget
             {
 
                 case AlrotecUnity.SharedVarType.INT:
-                    checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
+                    SetTextSizeOfChildren(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
 
                 case AlrotecUnity.SharedVarType.FLOAT:
                 case AlrotecUnity.SharedVarType.STRING:
-                    checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                    SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                     break;
 
                 default:

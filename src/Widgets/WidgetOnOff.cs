@@ -85,7 +85,7 @@ public class WidgetOnOff : Widget
         }
         else if (_key == XmlAttrib.textSizeKey.key)
         {
-            checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_value));
+            SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_value));
         }
         else if (_key == XmlAttrib.offColourKey.key)
         {
@@ -208,10 +208,10 @@ public class WidgetOnOff : Widget
             switch (_varDesc.GetVarType())
             {
                 case SharedVarType.INT:
-                    checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
+                    SetTextSizeOfChildren(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
                 case SharedVarType.FLOAT:
-                    checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                    SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                     break;
                 default:
                     return;

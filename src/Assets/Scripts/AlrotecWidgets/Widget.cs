@@ -759,7 +759,7 @@ public abstract class Widget : AlrotecXmlNode {
         return this;
     }
 
-    public void checkChildrenForText(GameObject obj, float val) {
+    public void SetTextSizeOfChildren(GameObject obj, float val) {
         foreach (Transform child in obj.transform) {
             if (child.GetComponent<TextMeshProUGUI>()) {
                 child.GetComponent<TextMeshProUGUI>().fontSize = val;
@@ -768,7 +768,7 @@ public abstract class Widget : AlrotecXmlNode {
                 child.GetComponent<Text>().fontSize = (int)val;
             }
             if (child.childCount > 0) {
-                checkChildrenForText(child.gameObject, val);
+                SetTextSizeOfChildren(child.gameObject, val);
             }
         }
     }

@@ -170,7 +170,7 @@ public class WidgetButton : Widget
             if (boundObject.transform.Find("Text"))
                 boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToFloat(_value);
             else
-                checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_value));
+                SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_value));
         }
         else if (_key == XmlAttrib.twoStateButtonKey.key)
         {
@@ -472,7 +472,7 @@ public class WidgetButton : Widget
                     if (boundObject.transform.Find("Text"))
                         boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().fontSize = (float)WidgetHelper.StringToInt(_varDesc.GetValue());
                     else
-                        checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
+                        SetTextSizeOfChildren(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
 
                 case SharedVarType.FLOAT:
@@ -480,7 +480,7 @@ public class WidgetButton : Widget
                     if (boundObject.transform.Find("Text"))
                         boundObject.transform.Find("Text").GetComponent<TextMeshProUGUI>().fontSize = WidgetHelper.StringToFloat(_varDesc.GetValue());
                     else
-                        checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                        SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                     break;
 
                 default:

@@ -211,7 +211,7 @@ public class WidgetProgressBar : Widget
         }
         else if (_key == XmlAttrib.textSizeKey.key)
         {
-            checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_value));
+            SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_value));
         }
         else if (_key == XmlAttrib.rotationKey.key)
         {
@@ -407,12 +407,12 @@ public class WidgetProgressBar : Widget
             switch (_varDesc.GetVarType())
             {
                 case SharedVarType.INT:
-                    checkChildrenForText(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
+                    SetTextSizeOfChildren(boundObject, WidgetHelper.StringToInt(_varDesc.GetValue()));
                     break;
 
                 case SharedVarType.STRING:
                 case SharedVarType.FLOAT:
-                    checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                    SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                     break;
                 default:
                     UnityEngine.Debug.LogWarning("WidgetProgressBar::SmartUpdateAttrib()-> un-supported shared var type for key = " + _key);

@@ -377,7 +377,7 @@ public class WidgetList : Widget
             }
             else if (_key == XmlAttrib.textSizeKey.key)
             {
-                checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_value));
+                SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_value));
             }
         }
         catch { }
@@ -836,7 +836,7 @@ public class WidgetList : Widget
                 case SharedVarType.BOOL:
                 case SharedVarType.INT:
                 case SharedVarType.STRING:
-                    checkChildrenForText(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
+                    SetTextSizeOfChildren(boundObject, WidgetHelper.StringToFloat(_varDesc.GetValue()));
                     break;
                 default:
                     return;
