@@ -40,9 +40,9 @@ public class AlrotecXmlNode
     public static string notificationNodeName = "Notification";
     public static string inputFieldNodeName = "InputField";
     public static string progressBarNodeName = "ProgressBar";
-    public static string toolTipBarNodeName = "ToolTip";
-    public static string modalWindowBarNodeName = "ModalWindow";
-    public static string moveableWindowBarNodeName = "MoveableWindow";
+    public static string toolTipNodeName = "ToolTip";
+    public static string modalWindowNodeName = "ModalWindow";
+    public static string moveableWindowNodeName = "MoveableWindow";
     public static string keypadNodeName = "Keypad";
     public static string NDIRxNodeName = "NDIRx";
     public static string DeviceNodeName = "Device";

@@ -456,9 +456,9 @@ public static class WidgetHelper
         if(_obj.GetComponent<AlrotecTypeLED>())
             return AlrotecXmlNode.ledNodeName;
         if (_obj.GetComponent<AlrotecTypeModalWindow>())
-            return AlrotecXmlNode.modalWindowBarNodeName;
+            return AlrotecXmlNode.modalWindowNodeName;
         if (_obj.GetComponent<AlrotecTypeMovableWindow>())
-            return AlrotecXmlNode.moveableWindowBarNodeName;
+            return AlrotecXmlNode.moveableWindowNodeName;
         if (_obj.GetComponent<AlrotecTypeNotification>())
             return AlrotecXmlNode.notificationNodeName;
         if (_obj.GetComponent<AlrotecTypeProgressBar>())
@@ -470,7 +470,7 @@ public static class WidgetHelper
         if (_obj.GetComponent<AlrotecTypeToggle>())
             return AlrotecXmlNode.onOffNodeName;
         if (_obj.GetComponent<AlrotecTypeTooltip>())
-            return AlrotecXmlNode.toolTipBarNodeName;
+            return AlrotecXmlNode.toolTipNodeName;
         if (_obj.GetComponent<AlrotecTypeHorizontalSelector>())
             return AlrotecXmlNode.horizontalSelectorNodeName;
         if (_obj.GetComponent<AlrotecTypeInputField>())
