@@ -79,7 +79,7 @@ public abstract class Widget : AlrotecXmlNode {
 
         string fp = prefabPath + _nodeName + "/" + prefabName;
 
-        GameObject obj = (GameObject)Resources.Load(fp) as GameObject;
+        GameObject obj = Resources.Load(fp) as GameObject;
         if (obj == null) Debug.LogError("Widget:Widget() -> Prefab is null " + fp);
 
         // Attach the instanciated prefab to the widget instance for inspection
