@@ -234,11 +234,11 @@ public class XmlAttrib
 
 	public void ApplyAttribType()
 	{
-		foreach(var i in AlrotecUnity.allSharedVars)
+		foreach(var entry in AlrotecUnity.allSharedVars)
 		{
-			if (i.Key == sharedVar)
+			if (entry.Key == sharedVar)
 			{
-				sharedVarType = i.Value.GetVarType();
+				sharedVarType = entry.Value.GetVarType();
 			}
 		}
 	}

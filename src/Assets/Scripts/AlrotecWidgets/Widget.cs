@@ -77,10 +77,10 @@ public abstract class Widget : AlrotecXmlNode {
 
         if (prefabName == "" || _nodeName == AlrotecXmlNode.imageNodeName) return;
 
-        string fp = prefabPath + _nodeName + "/" + prefabName;
+        string prefabFile = prefabPath + _nodeName + "/" + prefabName;
 
-        GameObject obj = Resources.Load(fp) as GameObject;
-        if (obj == null) Debug.LogError("Widget:Widget() -> Prefab is null " + fp);
+        GameObject obj = Resources.Load(prefabFile) as GameObject;
+        if (obj == null) Debug.LogError("Widget:Widget() -> Prefab is null " + prefabFile);
 
         // Attach the instanciated prefab to the widget instance for inspection
 
@@ -936,16 +936,16 @@ public abstract class Widget : AlrotecXmlNode {
     public void ApplyVisableUserLevel(int _level) {
         if (GetAttrib(XmlAttrib.visibleKey.key) == "") return;
 
-        string index = GetAttrib(XmlAttrib.visibleKey.key);
-        if (allUserLevels.IndexOf(index) <= _level) boundObject.SetActive(true);
+        string userLevel = GetAttrib(XmlAttrib.visibleKey.key);
+        if (allUserLevels.IndexOf(userLevel) <= _level) boundObject.SetActive(true);
         else boundObject.SetActive(false);
     }
 
     //Method to update widgets interactable state with the correct user level
     public void ApplyInteractableUserLevel(int _level) {
-        string index = GetAttrib(XmlAttrib.enabledKey.key);
-        if (index == "") return;
-        if (allUserLevels.IndexOf(index) <= _level) ChangeObjComponentsState(boundObject, true);
+        string userLevel = GetAttrib(XmlAttrib.enabledKey.key);
+        if (userLevel == "") return;
+        if (allUserLevels.IndexOf(userLevel) <= _level) ChangeObjComponentsState(boundObject, true);
         else ChangeObjComponentsState(boundObject, false);
     }
 

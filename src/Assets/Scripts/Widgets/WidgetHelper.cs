@@ -93,9 +93,9 @@ public static class WidgetHelper
             case WidgetTypes.wtIMAGE:
                 if (_prefabName == "")
                 {
-                    OpenFileBrowser fileBow;
-                    fileBow = GameObject.Find("OpenFileDir").GetComponent<OpenFileBrowser>();
-                    fileBow.OpenFileBrow("Load png", ".png");
+                    OpenFileBrowser fileBrowser;
+                    fileBrowser = GameObject.Find("OpenFileDir").GetComponent<OpenFileBrowser>();
+                    fileBrowser.OpenFileBrow("Load png", ".png");
                     return null;
                 }
                 else
@@ -132,9 +132,9 @@ public static class WidgetHelper
                 break;
             case WidgetTypes.wtMarqueePlugin:
                 // only one marquee plugin allowed
-                foreach (var widget in AlrotecXmlNode.allNodes)
+                foreach (var node in AlrotecXmlNode.allNodes)
                 {
-                    if (widget.nodeName == AlrotecXmlNode.marqueePluginNodeName)
+                    if (node.nodeName == AlrotecXmlNode.marqueePluginNodeName)
                         return null;
                 }
                 newWidget = new MarqueePlugin(_parent);
@@ -151,16 +151,16 @@ public static class WidgetHelper
         {
             try
             {
-                foreach (System.Xml.XmlAttribute node in _node.Attributes)
+                foreach (System.Xml.XmlAttribute attribute in _node.Attributes)
                 {
-                    string first2Chars = node.Name.Substring(0, System.Math.Min(2, node.Name.Length));
+                    string first2Chars = attribute.Name.Substring(0, System.Math.Min(2, attribute.Name.Length));
                     if (first2Chars == "sv")
                     {
                         if (newWidget != null)
                         {
                             // then remove the shared tag
-                            string name = node.Name.Remove(0, 2);
-                            newWidget.SetSharedVar(name, node.Value);
+                            string name = attribute.Name.Remove(0, 2);
+                            newWidget.SetSharedVar(name, attribute.Value);
                         }
                     }
 
@@ -179,20 +179,20 @@ public static class WidgetHelper
             // set available attribs even before connection
             if (_node != null)
             {
-                foreach (System.Xml.XmlAttribute node in _node.Attributes)
+                foreach (System.Xml.XmlAttribute attribute in _node.Attributes)
                 {
-                    if (newWidget.IsSharedVarOnAttrib(node.Name) && PanelManager.communicator.connectedToManager)
+                    if (newWidget.IsSharedVarOnAttrib(attribute.Name) && PanelManager.communicator.connectedToManager)
                     {
 
                         // SMART FEEDBACK -> shows variable until it receives an update
-                        string sharedName = newWidget.GetSharedVar(node.Name);
+                        string sharedName = newWidget.GetSharedVar(attribute.Name);
                         if (AlrotecUnity.allSharedVars.ContainsKey(sharedName))
-                            newWidget.SmartUpdateAttrib(node.Name, AlrotecUnity.allSharedVars[sharedName]);
+                            newWidget.SmartUpdateAttrib(attribute.Name, AlrotecUnity.allSharedVars[sharedName]);
                         else
-                            newWidget.UpdateAttrib(node.Name, node.Value, true);
+                            newWidget.UpdateAttrib(attribute.Name, attribute.Value, true);
                     }
                     else
-                        newWidget.UpdateAttrib(node.Name, node.Value, true);
+                        newWidget.UpdateAttrib(attribute.Name, attribute.Value, true);
 
                 }
             }
