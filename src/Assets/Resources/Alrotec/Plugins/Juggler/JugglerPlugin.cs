@@ -345,18 +345,18 @@ public class JugglerPlugin : PluginAPI
         // Update transparency of corresponding ndi water mark on input!!! //
         if (_setTransparency)
         {
-            foreach (AlrotecXmlNode mn in canvas.children)
+            foreach (AlrotecXmlNode window in canvas.children)
             {
-                if (mn != selected[0])
+                if (window != selected[0])
                 {
-                    mn.boundObject.GetComponent<BoxCollider2D>().enabled = !mn.boundObject.GetComponent<BoxCollider2D>().enabled;
+                    window.boundObject.GetComponent<BoxCollider2D>().enabled = !window.boundObject.GetComponent<BoxCollider2D>().enabled;
 
-                    foreach (AlrotecXmlNode childMn in mn.children)
+                    foreach (AlrotecXmlNode child in window.children)
                     {
-                        if (childMn.nodeName == AlrotecXmlNode.NDIRxNodeName)
+                        if (child.nodeName == AlrotecXmlNode.NDIRxNodeName)
                         {
-                            Color tempWatermarkColour = childMn.boundObject.GetComponent<RawImage>().color;
-                            if (mn.boundObject.GetComponent<BoxCollider2D>().enabled.ToString() == false.ToString())
+                            Color tempWatermarkColour = child.boundObject.GetComponent<RawImage>().color;
+                            if (window.boundObject.GetComponent<BoxCollider2D>().enabled.ToString() == false.ToString())
                             {
                                 tempWatermarkColour.a = 0.2f;
                             }
@@ -365,7 +365,7 @@ public class JugglerPlugin : PluginAPI
                                 tempWatermarkColour.a = 1;
                             }
 
-                            childMn.boundObject.GetComponent<RawImage>().color = tempWatermarkColour;
+                            child.boundObject.GetComponent<RawImage>().color = tempWatermarkColour;
                             break;
                         }
                     }
@@ -1563,11 +1563,11 @@ public class JugglerPlugin : PluginAPI
                 w.UpdateAttrib(XmlAttrib.widthKey.key, "100", true);
                 w.UpdateAttrib(XmlAttrib.heightKey.key, "75", true);
 
-                foreach (AlrotecXmlNode mn in w.children)
+                foreach (AlrotecXmlNode child in w.children)
                 {
-                    if (mn.nodeName != AlrotecXmlNode.NDIRxNodeName)
+                    if (child.nodeName != AlrotecXmlNode.NDIRxNodeName)
                     {
-                        mn.boundObject.SetActive(false);
+                        child.boundObject.SetActive(false);
                     }
                 }
             }
@@ -2042,9 +2042,9 @@ public class JugglerPlugin : PluginAPI
                 {
                     JugglerData.Preset.current.template.windows.Add(w);
 
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        mw.boundObject.SetActive(true);
+                        child.boundObject.SetActive(true);
                     }
                 }
                 return true;
@@ -2052,11 +2052,11 @@ public class JugglerPlugin : PluginAPI
             case PluginAPI.PluginStackTypes.JUGGLER_DROP_WINDOW_ON_CANVAS:
                 foreach (Widget w in _stackItem.affectedWidgets)
                 {
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        if (mw.nodeName != AlrotecXmlNode.NDIRxNodeName)
+                        if (child.nodeName != AlrotecXmlNode.NDIRxNodeName)
                         {
-                            mw.boundObject.SetActive(false);
+                            child.boundObject.SetActive(false);
                         }
                     }
                 }
@@ -2075,11 +2075,11 @@ public class JugglerPlugin : PluginAPI
                 {
                     JugglerData.Preset.current.template.windows.Remove(w);
 
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        if (mw.nodeName != AlrotecXmlNode.NDIRxNodeName)
+                        if (child.nodeName != AlrotecXmlNode.NDIRxNodeName)
                         {
-                            mw.boundObject.SetActive(false);
+                            child.boundObject.SetActive(false);
                         }
                     }
                 }
@@ -2088,9 +2088,9 @@ public class JugglerPlugin : PluginAPI
             case PluginAPI.PluginStackTypes.JUGGLER_DROP_WINDOW_ON_CANVAS:
                 foreach (Widget w in _stackItem.affectedWidgets)
                 {
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        mw.boundObject.SetActive(true);
+                        child.boundObject.SetActive(true);
                     }
                 }
                 return true;
@@ -2215,12 +2215,12 @@ public class JugglerPlugin : PluginAPI
 
     private Widget GetWindow(string _inputNumber)
     {
-        foreach (AlrotecXmlNode mn in canvas.children)
+        foreach (AlrotecXmlNode window in canvas.children)
         {
             // make sure to only focus on valid windows and not the first windows of the canvas //
-            if (((Widget)mn).GetAttrib(XmlAttrib.nameKey.key).Replace("Input_-_", "") == _inputNumber)
+            if (((Widget)window).GetAttrib(XmlAttrib.nameKey.key).Replace("Input_-_", "") == _inputNumber)
             {
-                return mn as Widget;
+                return window as Widget;
             }
         }
 
@@ -2238,9 +2238,9 @@ public class JugglerPlugin : PluginAPI
 
         List<Widget> destroyWindows = new List<Widget>();
         // clear all windows available if possible //
-        foreach (AlrotecXmlNode mn in availableWindowMenu.children)
+        foreach (AlrotecXmlNode window in availableWindowMenu.children)
         {
-            destroyWindows.Add(mn as Widget);
+            destroyWindows.Add(window as Widget);
         }
 
         while (destroyWindows.Count > 0)
@@ -2370,9 +2370,9 @@ public class JugglerPlugin : PluginAPI
 
         List<Widget> destroyWindows = new List<Widget>();
         // clear all windows available if possible //
-        foreach (AlrotecXmlNode mn in availableWindowMenu.children)
+        foreach (AlrotecXmlNode window in availableWindowMenu.children)
         {
-            destroyWindows.Add(mn as Widget);
+            destroyWindows.Add(window as Widget);
         }
 
         while (destroyWindows.Count > 0)
@@ -2469,9 +2469,9 @@ public class JugglerPlugin : PluginAPI
                     state = JugglerState.jsDROPPING_NDI_ON_CANVAS;
                     UpdateState(state);
 
-                    foreach (AlrotecXmlNode mn in widgetClicked.parent.children)
+                    foreach (AlrotecXmlNode child in widgetClicked.parent.children)
                     {
-                        mn.boundObject.SetActive(true);
+                        child.boundObject.SetActive(true);
                     }
 
                     toDropCloned = widgetClicked.Clone() as Widget;
@@ -2603,13 +2603,13 @@ public class JugglerPlugin : PluginAPI
                 UpdateSelected(toDrop);
 
                 // show all VISUAL elements //
-                foreach (AlrotecXmlNode mn in toDrop.children)
+                foreach (AlrotecXmlNode child in toDrop.children)
                 {
-                    mn.boundObject.SetActive(true);
+                    child.boundObject.SetActive(true);
 
-                    if (mn.nodeName == AlrotecXmlNode.ledNodeName)
+                    if (child.nodeName == AlrotecXmlNode.ledNodeName)
                     {
-                        ((Widget)mn).ApplyAttrib(XmlAttrib.anchorKey.key);
+                        ((Widget)child).ApplyAttrib(XmlAttrib.anchorKey.key);
                     }
                 }
             }
@@ -2752,17 +2752,17 @@ public class JugglerPlugin : PluginAPI
 
     public void AddNDIOnToWindow(Widget _group, string _ndiSource)
     {
-        foreach (AlrotecXmlNode mn in _group.children)
+        foreach (AlrotecXmlNode child in _group.children)
         {
             // turn on window drop group, NDIRx is preset at water mark //
-            if (mn.nodeName == AlrotecXmlNode.windowNodeName)
+            if (child.nodeName == AlrotecXmlNode.windowNodeName)
             {
-                mn.boundObject.SetActive(false);
+                child.boundObject.SetActive(false);
             }
-            else if (mn.nodeName == AlrotecXmlNode.NDIRxNodeName)
+            else if (child.nodeName == AlrotecXmlNode.NDIRxNodeName)
             {
-                mn.boundObject.SetActive(true);
-                ((WidgetNDIRx)mn).UpdateAttrib(XmlAttrib.NDISourceKey.key, _ndiSource, true);
+                child.boundObject.SetActive(true);
+                ((WidgetNDIRx)child).UpdateAttrib(XmlAttrib.NDISourceKey.key, _ndiSource, true);
             }
         }
     }
