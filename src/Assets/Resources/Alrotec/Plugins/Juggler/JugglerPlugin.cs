@@ -1406,7 +1406,7 @@ public class JugglerPlugin : PluginAPI
 
         TMP_Dropdown d = createTemplatePresetWindow.transform.Find("Content").Find("Templates").Find("Dropdown").GetComponent<TMP_Dropdown>();
 
-        JugglerData.Template temploadedFrom = null;
+        JugglerData.Template templateLoadedFrom = null;
         string name = "";
 
         if (_name == "")
@@ -1417,19 +1417,19 @@ public class JugglerPlugin : PluginAPI
             {
                 if (tp.name == name)
                 {
-                    temploadedFrom = tp;
+                    templateLoadedFrom = tp;
                     break;
                 }
             }
         }
 
-        if (temploadedFrom == null)
+        if (templateLoadedFrom == null)
         {
             createTemplatePresetWindow.SetActive(false);
         }
 
-        string m_name = _name == "" ? createTemplatePresetWindow.transform.Find("Content").Find("Name").Find("InputField (TMP)").GetComponent<TMP_InputField>().text : _name;
-        JugglerData.Preset p = new JugglerData.Preset(m_name, temploadedFrom);
+        string presetName = _name == "" ? createTemplatePresetWindow.transform.Find("Content").Find("Name").Find("InputField (TMP)").GetComponent<TMP_InputField>().text : _name;
+        JugglerData.Preset p = new JugglerData.Preset(presetName, templateLoadedFrom);
 
         allPresets.Add(p);
         createTemplatePresetWindow.SetActive(false);
@@ -1459,9 +1459,9 @@ public class JugglerPlugin : PluginAPI
         
 
         // create template for preset //
-        if (temploadedFrom == null)
+        if (templateLoadedFrom == null)
         {
-            p.template = new JugglerData.Template(m_name, "Template", templateNode);
+            p.template = new JugglerData.Template(presetName, "Template", templateNode);
         }
         else
         {
