@@ -1794,8 +1794,7 @@ public class JugglerPlugin : PluginAPI
         try
         {
             string[] xywh = _params[3].Split(','); // button argument "x,y,w,h" (ActionDown "Juggler.AddWindow;x,y,w,h") //
-            int num = int.Parse(xywh[0]);
-            JugglerData.Template.current.AddWindow(num, WidgetHelper.StringToInt(xywh[1]), WidgetHelper.StringToInt(xywh[2]), WidgetHelper.StringToInt(xywh[3]));            
+            JugglerData.Template.current.AddWindow(int.Parse(xywh[0]), WidgetHelper.StringToInt(xywh[1]), WidgetHelper.StringToInt(xywh[2]), WidgetHelper.StringToInt(xywh[3]));            
         }
         catch
         {
@@ -2382,7 +2381,7 @@ public class JugglerPlugin : PluginAPI
         }
 
 
-        int currNum = (int)canvas.children.Count;
+        int currNum = canvas.children.Count;
 
         int maxIn = WidgetHelper.StringToInt(GetAttrib(XmlAttrib.maxInputKey.key)) - currNum;
 
@@ -2412,7 +2411,7 @@ public class JugglerPlugin : PluginAPI
 
             Widget ndi = WidgetHelper.CreateFromType(WidgetHelper.WidgetTypes.wtNDIRx, null, child, "NDIRx");
             ndi.UpdateAttrib(XmlAttrib.widthKey.key, "100");
-            ndi.UpdateAttrib(XmlAttrib.heightKey.key, "75");;
+            ndi.UpdateAttrib(XmlAttrib.heightKey.key, "75");
             ndi.UpdateAttrib(XmlAttrib.xPosKey.key, "0");
             ndi.UpdateAttrib(XmlAttrib.yPosKey.key, "0");
             ndi.UpdateAttrib(XmlAttrib.lockedKey.key, true.ToString());
