@@ -2001,7 +2001,7 @@ public class JugglerPlugin : PluginAPI
             _widget.UpdateAttrib(XmlAttrib.scrollableWidthKey.key, "1600");
             _widget.UpdateAttrib(XmlAttrib.scrollableHeightKey.key, "200");
                        
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < maxWindows; i++)
             {
                 Widget ndiSelect = WidgetHelper.CreateFromType(WidgetHelper.WidgetTypes.wtGROUP, null, _widget, "StandardGroup");
                 ndiSelect.UpdateAttrib(XmlAttrib.moveableKey.key, true.ToString());
