@@ -345,18 +345,18 @@ public class JugglerPlugin : PluginAPI
         // Update transparency of corresponding ndi water mark on input!!! //
         if (_setTransparency)
         {
-            foreach (AlrotecXmlNode mn in canvas.children)
+            foreach (AlrotecXmlNode window in canvas.children)
             {
-                if (mn != selected[0])
+                if (window != selected[0])
                 {
-                    mn.boundObject.GetComponent<BoxCollider2D>().enabled = !mn.boundObject.GetComponent<BoxCollider2D>().enabled;
+                    window.boundObject.GetComponent<BoxCollider2D>().enabled = !window.boundObject.GetComponent<BoxCollider2D>().enabled;
 
-                    foreach (AlrotecXmlNode childMn in mn.children)
+                    foreach (AlrotecXmlNode child in window.children)
                     {
-                        if (childMn.nodeName == AlrotecXmlNode.NDIRxNodeName)
+                        if (child.nodeName == AlrotecXmlNode.NDIRxNodeName)
                         {
-                            Color tempWatermarkColour = childMn.boundObject.GetComponent<RawImage>().color;
-                            if (mn.boundObject.GetComponent<BoxCollider2D>().enabled.ToString() == false.ToString())
+                            Color tempWatermarkColour = child.boundObject.GetComponent<RawImage>().color;
+                            if (window.boundObject.GetComponent<BoxCollider2D>().enabled.ToString() == false.ToString())
                             {
                                 tempWatermarkColour.a = 0.2f;
                             }
@@ -365,7 +365,7 @@ public class JugglerPlugin : PluginAPI
                                 tempWatermarkColour.a = 1;
                             }
 
-                            childMn.boundObject.GetComponent<RawImage>().color = tempWatermarkColour;
+                            child.boundObject.GetComponent<RawImage>().color = tempWatermarkColour;
                             break;
                         }
                     }
@@ -1406,7 +1406,7 @@ public class JugglerPlugin : PluginAPI
 
         TMP_Dropdown d = createTemplatePresetWindow.transform.Find("Content").Find("Templates").Find("Dropdown").GetComponent<TMP_Dropdown>();
 
-        JugglerData.Template temploadedFrom = null;
+        JugglerData.Template templateLoadedFrom = null;
         string name = "";
 
         if (_name == "")
@@ -1417,19 +1417,19 @@ public class JugglerPlugin : PluginAPI
             {
                 if (tp.name == name)
                 {
-                    temploadedFrom = tp;
+                    templateLoadedFrom = tp;
                     break;
                 }
             }
         }
 
-        if (temploadedFrom == null)
+        if (templateLoadedFrom == null)
         {
             createTemplatePresetWindow.SetActive(false);
         }
 
-        string m_name = _name == "" ? createTemplatePresetWindow.transform.Find("Content").Find("Name").Find("InputField (TMP)").GetComponent<TMP_InputField>().text : _name;
-        JugglerData.Preset p = new JugglerData.Preset(m_name, temploadedFrom);
+        string presetName = _name == "" ? createTemplatePresetWindow.transform.Find("Content").Find("Name").Find("InputField (TMP)").GetComponent<TMP_InputField>().text : _name;
+        JugglerData.Preset p = new JugglerData.Preset(presetName, templateLoadedFrom);
 
         allPresets.Add(p);
         createTemplatePresetWindow.SetActive(false);
@@ -1459,9 +1459,9 @@ public class JugglerPlugin : PluginAPI
         
 
         // create template for preset //
-        if (temploadedFrom == null)
+        if (templateLoadedFrom == null)
         {
-            p.template = new JugglerData.Template(m_name, "Template", templateNode);
+            p.template = new JugglerData.Template(presetName, "Template", templateNode);
         }
         else
         {
@@ -1563,11 +1563,11 @@ public class JugglerPlugin : PluginAPI
                 w.UpdateAttrib(XmlAttrib.widthKey.key, "100", true);
                 w.UpdateAttrib(XmlAttrib.heightKey.key, "75", true);
 
-                foreach (AlrotecXmlNode mn in w.children)
+                foreach (AlrotecXmlNode child in w.children)
                 {
-                    if (mn.nodeName != AlrotecXmlNode.NDIRxNodeName)
+                    if (child.nodeName != AlrotecXmlNode.NDIRxNodeName)
                     {
-                        mn.boundObject.SetActive(false);
+                        child.boundObject.SetActive(false);
                     }
                 }
             }
@@ -1794,8 +1794,7 @@ public class JugglerPlugin : PluginAPI
         try
         {
             string[] xywh = _params[3].Split(','); // button argument "x,y,w,h" (ActionDown "Juggler.AddWindow;x,y,w,h") //
-            int num = int.Parse(xywh[0]);
-            JugglerData.Template.current.AddWindow(num, WidgetHelper.StringToInt(xywh[1]), WidgetHelper.StringToInt(xywh[2]), WidgetHelper.StringToInt(xywh[3]));            
+            JugglerData.Template.current.AddWindow(int.Parse(xywh[0]), WidgetHelper.StringToInt(xywh[1]), WidgetHelper.StringToInt(xywh[2]), WidgetHelper.StringToInt(xywh[3]));            
         }
         catch
         {
@@ -2002,7 +2001,7 @@ public class JugglerPlugin : PluginAPI
             _widget.UpdateAttrib(XmlAttrib.scrollableWidthKey.key, "1600");
             _widget.UpdateAttrib(XmlAttrib.scrollableHeightKey.key, "200");
                        
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < maxWindows; i++)
             {
                 Widget ndiSelect = WidgetHelper.CreateFromType(WidgetHelper.WidgetTypes.wtGROUP, null, _widget, "StandardGroup");
                 ndiSelect.UpdateAttrib(XmlAttrib.moveableKey.key, true.ToString());
@@ -2042,9 +2041,9 @@ public class JugglerPlugin : PluginAPI
                 {
                     JugglerData.Preset.current.template.windows.Add(w);
 
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        mw.boundObject.SetActive(true);
+                        child.boundObject.SetActive(true);
                     }
                 }
                 return true;
@@ -2052,11 +2051,11 @@ public class JugglerPlugin : PluginAPI
             case PluginAPI.PluginStackTypes.JUGGLER_DROP_WINDOW_ON_CANVAS:
                 foreach (Widget w in _stackItem.affectedWidgets)
                 {
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        if (mw.nodeName != AlrotecXmlNode.NDIRxNodeName)
+                        if (child.nodeName != AlrotecXmlNode.NDIRxNodeName)
                         {
-                            mw.boundObject.SetActive(false);
+                            child.boundObject.SetActive(false);
                         }
                     }
                 }
@@ -2075,11 +2074,11 @@ public class JugglerPlugin : PluginAPI
                 {
                     JugglerData.Preset.current.template.windows.Remove(w);
 
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        if (mw.nodeName != AlrotecXmlNode.NDIRxNodeName)
+                        if (child.nodeName != AlrotecXmlNode.NDIRxNodeName)
                         {
-                            mw.boundObject.SetActive(false);
+                            child.boundObject.SetActive(false);
                         }
                     }
                 }
@@ -2088,9 +2087,9 @@ public class JugglerPlugin : PluginAPI
             case PluginAPI.PluginStackTypes.JUGGLER_DROP_WINDOW_ON_CANVAS:
                 foreach (Widget w in _stackItem.affectedWidgets)
                 {
-                    foreach (AlrotecXmlNode mw in w.children)
+                    foreach (AlrotecXmlNode child in w.children)
                     {
-                        mw.boundObject.SetActive(true);
+                        child.boundObject.SetActive(true);
                     }
                 }
                 return true;
@@ -2215,12 +2214,12 @@ public class JugglerPlugin : PluginAPI
 
     private Widget GetWindow(string _inputNumber)
     {
-        foreach (AlrotecXmlNode mn in canvas.children)
+        foreach (AlrotecXmlNode window in canvas.children)
         {
             // make sure to only focus on valid windows and not the first windows of the canvas //
-            if (((Widget)mn).GetAttrib(XmlAttrib.nameKey.key).Replace("Input_-_", "") == _inputNumber)
+            if (((Widget)window).GetAttrib(XmlAttrib.nameKey.key).Replace("Input_-_", "") == _inputNumber)
             {
-                return mn as Widget;
+                return window as Widget;
             }
         }
 
@@ -2238,9 +2237,9 @@ public class JugglerPlugin : PluginAPI
 
         List<Widget> destroyWindows = new List<Widget>();
         // clear all windows available if possible //
-        foreach (AlrotecXmlNode mn in availableWindowMenu.children)
+        foreach (AlrotecXmlNode window in availableWindowMenu.children)
         {
-            destroyWindows.Add(mn as Widget);
+            destroyWindows.Add(window as Widget);
         }
 
         while (destroyWindows.Count > 0)
@@ -2370,9 +2369,9 @@ public class JugglerPlugin : PluginAPI
 
         List<Widget> destroyWindows = new List<Widget>();
         // clear all windows available if possible //
-        foreach (AlrotecXmlNode mn in availableWindowMenu.children)
+        foreach (AlrotecXmlNode window in availableWindowMenu.children)
         {
-            destroyWindows.Add(mn as Widget);
+            destroyWindows.Add(window as Widget);
         }
 
         while (destroyWindows.Count > 0)
@@ -2382,7 +2381,7 @@ public class JugglerPlugin : PluginAPI
         }
 
 
-        int currNum = (int)canvas.children.Count;
+        int currNum = canvas.children.Count;
 
         int maxIn = WidgetHelper.StringToInt(GetAttrib(XmlAttrib.maxInputKey.key)) - currNum;
 
@@ -2412,7 +2411,7 @@ public class JugglerPlugin : PluginAPI
 
             Widget ndi = WidgetHelper.CreateFromType(WidgetHelper.WidgetTypes.wtNDIRx, null, child, "NDIRx");
             ndi.UpdateAttrib(XmlAttrib.widthKey.key, "100");
-            ndi.UpdateAttrib(XmlAttrib.heightKey.key, "75");;
+            ndi.UpdateAttrib(XmlAttrib.heightKey.key, "75");
             ndi.UpdateAttrib(XmlAttrib.xPosKey.key, "0");
             ndi.UpdateAttrib(XmlAttrib.yPosKey.key, "0");
             ndi.UpdateAttrib(XmlAttrib.lockedKey.key, true.ToString());
@@ -2469,9 +2468,9 @@ public class JugglerPlugin : PluginAPI
                     state = JugglerState.jsDROPPING_NDI_ON_CANVAS;
                     UpdateState(state);
 
-                    foreach (AlrotecXmlNode mn in widgetClicked.parent.children)
+                    foreach (AlrotecXmlNode child in widgetClicked.parent.children)
                     {
-                        mn.boundObject.SetActive(true);
+                        child.boundObject.SetActive(true);
                     }
 
                     toDropCloned = widgetClicked.Clone() as Widget;
@@ -2603,13 +2602,13 @@ public class JugglerPlugin : PluginAPI
                 UpdateSelected(toDrop);
 
                 // show all VISUAL elements //
-                foreach (AlrotecXmlNode mn in toDrop.children)
+                foreach (AlrotecXmlNode child in toDrop.children)
                 {
-                    mn.boundObject.SetActive(true);
+                    child.boundObject.SetActive(true);
 
-                    if (mn.nodeName == AlrotecXmlNode.ledNodeName)
+                    if (child.nodeName == AlrotecXmlNode.ledNodeName)
                     {
-                        ((Widget)mn).ApplyAttrib(XmlAttrib.anchorKey.key);
+                        ((Widget)child).ApplyAttrib(XmlAttrib.anchorKey.key);
                     }
                 }
             }
@@ -2752,17 +2751,17 @@ public class JugglerPlugin : PluginAPI
 
     public void AddNDIOnToWindow(Widget _group, string _ndiSource)
     {
-        foreach (AlrotecXmlNode mn in _group.children)
+        foreach (AlrotecXmlNode child in _group.children)
         {
             // turn on window drop group, NDIRx is preset at water mark //
-            if (mn.nodeName == AlrotecXmlNode.windowNodeName)
+            if (child.nodeName == AlrotecXmlNode.windowNodeName)
             {
-                mn.boundObject.SetActive(false);
+                child.boundObject.SetActive(false);
             }
-            else if (mn.nodeName == AlrotecXmlNode.NDIRxNodeName)
+            else if (child.nodeName == AlrotecXmlNode.NDIRxNodeName)
             {
-                mn.boundObject.SetActive(true);
-                ((WidgetNDIRx)mn).UpdateAttrib(XmlAttrib.NDISourceKey.key, _ndiSource, true);
+                child.boundObject.SetActive(true);
+                ((WidgetNDIRx)child).UpdateAttrib(XmlAttrib.NDISourceKey.key, _ndiSource, true);
             }
         }
     }
