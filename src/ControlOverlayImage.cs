@@ -17,7 +17,7 @@ public class ControlOverlayImage : MonoBehaviour
     void Start()
     {
 
-        if (((bool)GetComponent<NotificationManager>() == true))
+        if (GetComponent<NotificationManager>())
         {
             GetComponent<NotificationManager>().UpdateUI();
             GetComponent<NotificationManager>().OpenNotification();
@@ -29,7 +29,7 @@ public class ControlOverlayImage : MonoBehaviour
         GameObject temp = gameObject.transform.Find(objName)?.gameObject;
         if (temp)
         {
-            if ((!(bool)gameObject.GetComponent<AlrotecTypeNotification>()))
+            if (!gameObject.GetComponent<AlrotecTypeNotification>())
             {
                 temp.GetComponent<RectTransform>().localPosition = new Vector3(0, 0, 0);
                 temp.GetComponent<RectTransform>().sizeDelta = new Vector2(gameObject.GetComponent<RectTransform>().rect.width, gameObject.GetComponent<RectTransform>().rect.height);

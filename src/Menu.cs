@@ -321,7 +321,7 @@ public class Menu : MonoBehaviour
                 }
                 WidgetPagesRoot.pages.boundObject.GetComponent<GridControl>().gridSize = gridSpacing;
                 WidgetPagesRoot.pages.boundObject.GetComponent<GridControl>().UpdateGrid();
-                NodeSettings.GetSettingsNode(mwPreferences.if_GridSpacing.gameObject).UpdateAttrib("value", mwPreferences.if_GridSpacing.GetComponent<TMP_InputField>().text.ToString());
+                NodeSettings.GetSettingsNode(mwPreferences.if_GridSpacing.gameObject).UpdateAttrib("value", mwPreferences.if_GridSpacing.GetComponent<TMP_InputField>().text);
             }
 
             if (_key == AlrotecXmlNode.ipNodeName || _all)

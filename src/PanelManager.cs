@@ -174,7 +174,7 @@ public class PanelManager : MonoBehaviour
             viewPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
             viewPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
             viewPanel.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
-            allPagesObj.GetComponent<RectTransform>().localScale = new Vector2((float)Screen.width / allPagesObj.GetComponent<RectTransform>().rect.width, (float)Screen.height / allPagesObj.GetComponent<RectTransform>().rect.height);
+            allPagesObj.GetComponent<RectTransform>().localScale = new Vector2(Screen.width / allPagesObj.GetComponent<RectTransform>().rect.width, Screen.height / allPagesObj.GetComponent<RectTransform>().rect.height);
             allPagesObj.GetComponent<RectTransform>().localPosition = new Vector2(0, 0);
             treePanel.SetActive(false);
             inspectorPanel.SetActive(false);
@@ -201,8 +201,8 @@ public class PanelManager : MonoBehaviour
                 }
                 float tmpWidth = 1;
                 float tmpHeight = 1;
-                tmpWidth = (float)Screen.width / pageWidth;
-                tmpHeight = (float)Screen.height / pageHeight;
+                tmpWidth = Screen.width / pageWidth;
+                tmpHeight = Screen.height / pageHeight;
                 if (tmpWidth > tmpHeight)
                 {
                     allPagesObj.transform.localScale = new Vector2(tmpHeight, tmpHeight);

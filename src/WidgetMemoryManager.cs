@@ -123,7 +123,7 @@ public class WidgetMemoryManager : MonoBehaviour
             newWidget.GetComponent<RectTransform>().anchorMin = new Vector2(0.0f, 1f);
 
             newWidget.GetComponent<RectTransform>().pivot = new Vector2(0, 1f);
-            if ((bool)newWidget.GetComponent<AlrotecTypeHorizontalSelector>())
+            if (newWidget.GetComponent<AlrotecTypeHorizontalSelector>())
             {
                 newWidget.GetComponent<RectTransform>().pivot = new Vector2(0, 0); 
                 newWidget.GetComponent<BoxCollider2D>().size = new Vector2(width, height);
@@ -135,7 +135,7 @@ public class WidgetMemoryManager : MonoBehaviour
             extraImage.transform.localPosition = new Vector3(0, 0, 0);
 
             extraImage.GetComponent<UnityEngine.UI.Image>().color = new Color32(255, 1, 1, 1);
-            if ((bool)loadedObject.GetComponent<UnityEngine.UI.Image>())
+            if (loadedObject.GetComponent<UnityEngine.UI.Image>())
             {
                 extraImage.GetComponent<UnityEngine.UI.Image>().sprite = loadedObject.GetComponent<UnityEngine.UI.Image>().sprite;
                 try
