@@ -734,7 +734,6 @@ public class AlrotecUserInputReader : MonoBehaviour
         }
         else if (_selected)
         {
-            Battlehub.UIControls.TreeViewItem pageroot = hierachy.TreeView.GetTreeViewItem(WidgetPagesRoot.pages);
             hierachy.FindTreeViewItem1(_widget);
         }
         Battlehub.UIControls.ItemsControl.MultiSelectOverride = false;

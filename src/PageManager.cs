@@ -20,7 +20,7 @@ public class PageManager : MonoBehaviour
 
     public void InitPages()
     {
-        WidgetPagesRoot pagesRoot = new WidgetPagesRoot();
+        new WidgetPagesRoot();
 
         // page - will be created in loading of project if exists
         AddPage();

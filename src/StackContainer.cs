@@ -27,15 +27,12 @@ public class StackContainer
 
         public StackItem(ItemType _type, List<Widget> _affectedWidgets)
         {
-            Dictionary<Widget, string> test = new Dictionary<Widget, string>();
-
             this.type = _type;
             this.affectedWidgets = _affectedWidgets;
         }
 
         public StackItem(PluginAPI.PluginStackTypes _type, List<Widget> _affectedWidgets)
         {
-            Dictionary<Widget, string> test = new Dictionary<Widget, string>();
             this.pluginStackType = _type;
             this.type = ItemType.itNONE;
             this.affectedWidgets = _affectedWidgets;
