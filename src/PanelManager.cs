@@ -199,17 +199,17 @@ public class PanelManager : MonoBehaviour
                 {
                     Debug.Log("Might be a divde by 0");
                 }
-                float tmpWidth = 1;
-                float tmpHeight = 1;
-                tmpWidth = Screen.width / pageWidth;
-                tmpHeight = Screen.height / pageHeight;
-                if (tmpWidth > tmpHeight)
+                float widthScale = 1;
+                float heightScale = 1;
+                widthScale = Screen.width / pageWidth;
+                heightScale = Screen.height / pageHeight;
+                if (widthScale > heightScale)
                 {
-                    allPagesObj.transform.localScale = new Vector2(tmpHeight, tmpHeight);
+                    allPagesObj.transform.localScale = new Vector2(heightScale, heightScale);
                 }
                 else
                 {
-                    allPagesObj.transform.localScale = new Vector2(tmpWidth, tmpWidth);
+                    allPagesObj.transform.localScale = new Vector2(widthScale, widthScale);
                 }
                 allPagesObj.transform.localPosition = new Vector2(Screen.width / 2, -Screen.height / 2);
             }
@@ -222,58 +222,58 @@ public class PanelManager : MonoBehaviour
         {
             // get passed in arg
             string[] cmdLine = System.Environment.GetCommandLineArgs();
-            string tmpAllArgs = "";
-            bool isParms = false;
+            string projectArg = "";
+            bool inQuotedPath = false;
             StateManager.eViewMode viewMode = StateManager.eViewMode.vmEditor;
-            foreach (string res_cmdLine in cmdLine)
+            foreach (string arg in cmdLine)
             {
-                if (isParms)
+                if (inQuotedPath)
                 {
-                    tmpAllArgs = tmpAllArgs + " " + res_cmdLine;
-                    if (tmpAllArgs.Substring(tmpAllArgs.Length - 1) == "\"")
+                    projectArg = projectArg + " " + arg;
+                    if (projectArg.Substring(projectArg.Length - 1) == "\"")
                     {
-                        isParms = false;
+                        inQuotedPath = false;
                     }
                 }
-                if (res_cmdLine.Contains("-projectmrq"))
+                if (arg.Contains("-projectmrq"))
                 {
-                    tmpAllArgs = res_cmdLine;
-                    if (tmpAllArgs.Contains("\"") && tmpAllArgs.Substring(tmpAllArgs.Length - 1) != "\"")
+                    projectArg = arg;
+                    if (projectArg.Contains("\"") && projectArg.Substring(projectArg.Length - 1) != "\"")
                     {
-                        isParms = true;
+                        inQuotedPath = true;
                     }
                 }
-                if (res_cmdLine.Contains("-screen-fullscreen"))
+                if (arg.Contains("-screen-fullscreen"))
                 {
-                    int index = Array.IndexOf(cmdLine, res_cmdLine);
+                    int index = Array.IndexOf(cmdLine, arg);
                     if(index + 1 < cmdLine.Length && cmdLine[index+1] == "1")
                         Screen.fullScreen = true;
                     else
                         Screen.fullScreen = false;
                 }
-                if (res_cmdLine.Contains("-marqueeruntime"))
+                if (arg.Contains("-marqueeruntime"))
                 {
                     viewMode = StateManager.eViewMode.vmRun;
                 }
             }
-            if (tmpAllArgs != "")
+            if (projectArg != "")
             {
-                tmpAllArgs = tmpAllArgs.Replace("-projectmrq=", "");
-                tmpAllArgs = tmpAllArgs.Replace("\"", "");
+                projectArg = projectArg.Replace("-projectmrq=", "");
+                projectArg = projectArg.Replace("\"", "");
 
                 
                 AlrotecXmlNode.RemoveAll(); // clear what was loaded if they opened a file 
                 
                 
-                alrotecMemory.ExtractProjectDetails(tmpAllArgs);
+                alrotecMemory.ExtractProjectDetails(projectArg);
                 loadImagesToGallary.MyStart();
                 loadInIcons.LoadIcons();
-                AlrotecXmlNode.Load(tmpAllArgs);
+                AlrotecXmlNode.Load(projectArg);
             }
 
             if (buildManager.currentBuildType == BuildManager.buildType.bt_MARQUEERUNTIME)
             {
-                if (tmpAllArgs == "")
+                if (projectArg == "")
                 {
                     menu.txt_openPro.GetComponent<Text>().text = "Open Project";
                     menu.OnClickFileOpen();
