@@ -67,10 +67,10 @@ public class PageManager : MonoBehaviour
 
     public WidgetPage AddPage()
     {
-        WidgetPage tmpPage = new WidgetPage(WidgetPagesRoot.pages);
+        WidgetPage page = new WidgetPage(WidgetPagesRoot.pages);
         GameObject.Find("Panel-Top-Menu").GetComponent<Menu>().UpdateDropDownValues(true);
         List<Widget> list = new List<Widget>();
-        list.Add(tmpPage);
+        list.Add(page);
         StackContainer.StackItem stackItem = new StackContainer.StackItem(StackContainer.ItemType.itCREATED_WIDGET, list);
         PanelManager.alrotecStack.AddItem(stackItem);
 
@@ -81,14 +81,14 @@ public class PageManager : MonoBehaviour
             {
                 if (child.transform.Find("PageDropdown") && child.transform.Find("PageDropdown").GetComponent<TMP_Dropdown>())
                 {
-                    TMP_Dropdown.OptionData newPage = new TMP_Dropdown.OptionData();
-                    newPage.text = tmpPage.GetAttrib(XmlAttrib.nameKey.key);
-                    child.transform.Find("PageDropdown").GetComponent<TMP_Dropdown>().options.Add(newPage);
+                    TMP_Dropdown.OptionData pageOption = new TMP_Dropdown.OptionData();
+                    pageOption.text = page.GetAttrib(XmlAttrib.nameKey.key);
+                    child.transform.Find("PageDropdown").GetComponent<TMP_Dropdown>().options.Add(pageOption);
                 }
             }
         }
         UpdatePages(false);
-        return tmpPage;
+        return page;
     }
 
     public void UpdatePages(bool _setTreeView = true)
@@ -100,12 +100,12 @@ public class PageManager : MonoBehaviour
         }
 
 
-        List<Widget> allStack = new List<Widget>();
+        List<Widget> shownWidgets = new List<Widget>();
         for (int i = 0; i < WidgetPage.allPages.Count; i++)
         {
             if (WidgetPage.allPages[i].GetAttrib(XmlAttrib.nameKey.key) == currentPageName)
             {
-                allStack.Add(WidgetPage.allPages[i]);
+                shownWidgets.Add(WidgetPage.allPages[i]);
                 WidgetPage.allPages[i].boundObject.SetActive(true);
                 WidgetPagesRoot.pages.boundObject.GetComponent<Image>().color = WidgetHelper.StringToColour(WidgetPage.allPages[i].GetAttrib(XmlAttrib.backgroundColourKey.key));
 
@@ -117,13 +117,13 @@ public class PageManager : MonoBehaviour
                 }
                 while(currentWidget != WidgetPagesRoot.pages)
                 {
-                    allStack.Add(currentWidget);
+                    shownWidgets.Add(currentWidget);
                     currentWidget.boundObject.SetActive(true);
                     if(currentWidget != null)
                         currentWidget = currentWidget.parent as Widget;
                 }
             }
-            else if (!allStack.Contains(WidgetPage.allPages[i]))
+            else if (!shownWidgets.Contains(WidgetPage.allPages[i]))
             {
                 WidgetPage.allPages[i].boundObject.SetActive(false);
             }
