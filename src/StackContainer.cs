@@ -95,10 +95,10 @@ public class StackContainer
             {
                 foreach (Transform child in PanelManager.alrotecStackStorage.transform.Find(tail.ToString()).transform)
                 {
-                    Widget antiWidget = Widget.GetWidget(child.gameObject);
-                    if (antiWidget != null)
+                    Widget storedWidget = Widget.GetWidget(child.gameObject);
+                    if (storedWidget != null)
                     {
-                        antiWidget.Destroy();
+                        storedWidget.Destroy();
                     }
 
                     Object.Destroy(PanelManager.alrotecStackStorage.transform.Find(tail.ToString()).gameObject);
@@ -124,10 +124,10 @@ public class StackContainer
             {
                 foreach (Transform child in PanelManager.alrotecStackStorage.transform.Find(tail.ToString()).transform)
                 {
-                    Widget antiWidget = Widget.GetWidget(child.gameObject);
-                    if (antiWidget != null)
+                    Widget storedWidget = Widget.GetWidget(child.gameObject);
+                    if (storedWidget != null)
                     {
-                        antiWidget.Destroy();
+                        storedWidget.Destroy();
                     }
 
                     Object.Destroy(PanelManager.alrotecStackStorage.transform.Find(tail.ToString()).gameObject);
@@ -205,12 +205,12 @@ public class StackContainer
                     }
                     break;
                 case ItemType.itRE_PARENT:
-                    int fixedIndex = 0;
+                    int widgetIndex = 0;
                     foreach (KeyValuePair<Widget, string> valPair in ctrlZList[i].beforeValues)
                     {
-                        ctrlZList[i].affectedWidgets[fixedIndex].SetParent(valPair.Key.parent as Widget);
-                        ctrlZList[i].affectedWidgets[fixedIndex].parent = valPair.Key.parent;
-                        fixedIndex += 1;
+                        ctrlZList[i].affectedWidgets[widgetIndex].SetParent(valPair.Key.parent as Widget);
+                        ctrlZList[i].affectedWidgets[widgetIndex].parent = valPair.Key.parent;
+                        widgetIndex += 1;
                     }
                     PanelManager.treeView.GetItemContainer(WidgetPagesRoot.pages).IsExpanded = false;
                     if (Widget.selectedWidgets.Count > 0)
@@ -246,23 +246,23 @@ public class StackContainer
 
         firstUndo = true;
         passedFirstRedo = true;
-        List<StackItem> ctrlZList = alrotecStack[nextIndex];
+        List<StackItem> ctrlYList = alrotecStack[nextIndex];
 
-        if (ctrlZList == null)
+        if (ctrlYList == null)
         {
             return;
         }
-        for (int i = 0; i < ctrlZList.Count; i++)
+        for (int i = 0; i < ctrlYList.Count; i++)
         {
-            switch (ctrlZList[i].type)
+            switch (ctrlYList[i].type)
             {
                 case ItemType.itATTRIB_UPDATED:
                     for (int j = 0; j < Widget.allWidgets.Count; j++)
                     {
                         Widget widget = Widget.allWidgets[j];
-                        if (ctrlZList[i].beforeValues.ContainsKey(widget))
+                        if (ctrlYList[i].beforeValues.ContainsKey(widget))
                         {
-                            widget.UpdateAttrib(ctrlZList[i].attribKey, ctrlZList[i].afterValue[widget], true);
+                            widget.UpdateAttrib(ctrlYList[i].attribKey, ctrlYList[i].afterValue[widget], true);
                         }
                     }
 
@@ -271,16 +271,16 @@ public class StackContainer
                     for (int j = 0; j < Widget.allWidgets.Count; j++)
                     {
                         Widget widget = Widget.allWidgets[j];
-                        if (ctrlZList[i].beforeValues.ContainsKey(widget))
+                        if (ctrlYList[i].beforeValues.ContainsKey(widget))
                         {
-                            widget.UpdateAttribSharedVar(ctrlZList[i].attribKey, ctrlZList[i].afterValue[widget]);
+                            widget.UpdateAttribSharedVar(ctrlYList[i].attribKey, ctrlYList[i].afterValue[widget]);
                         }
 
                     }
                     AlrotecInspector.rebuildInspector = true;
                     break;
                 case ItemType.itCREATED_WIDGET:
-                    foreach (Widget widget in ctrlZList[i].affectedWidgets)
+                    foreach (Widget widget in ctrlYList[i].affectedWidgets)
                     {
                         widget.AddToLists();
                         widget.boundObject.SetActive(true);
@@ -288,10 +288,10 @@ public class StackContainer
                     break;
                 case ItemType.itDELETED_WIDGET:
                     GameObject holder;
-                    int newNum = currentIndex == 49 ? 0 : currentIndex + 1;
-                    holder = new GameObject(newNum.ToString());
+                    int holderIndex = currentIndex == 49 ? 0 : currentIndex + 1;
+                    holder = new GameObject(holderIndex.ToString());
 
-                    foreach (Widget widget in ctrlZList[i].affectedWidgets)
+                    foreach (Widget widget in ctrlYList[i].affectedWidgets)
                     {
                         widget.Remove();
                         holder.transform.SetParent(PanelManager.alrotecStackStorage.transform);
@@ -305,13 +305,13 @@ public class StackContainer
                     }
                     break;
                 case ItemType.itRE_PARENT:
-                    int fixedVariableIndex = 0;
-                    foreach (KeyValuePair<Widget, string> valPair in ctrlZList[i].afterValue)
+                    int widgetIndex = 0;
+                    foreach (KeyValuePair<Widget, string> valPair in ctrlYList[i].afterValue)
                     {
-                        ctrlZList[i].affectedWidgets[fixedVariableIndex].SetParent(valPair.Key.parent as Widget);
-                        ctrlZList[i].affectedWidgets[fixedVariableIndex].parent = valPair.Key.parent;
-                        PanelManager.treeView.ChangeParent(valPair.Key.parent, ctrlZList[i].affectedWidgets[fixedVariableIndex]);
-                        fixedVariableIndex += 1;
+                        ctrlYList[i].affectedWidgets[widgetIndex].SetParent(valPair.Key.parent as Widget);
+                        ctrlYList[i].affectedWidgets[widgetIndex].parent = valPair.Key.parent;
+                        PanelManager.treeView.ChangeParent(valPair.Key.parent, ctrlYList[i].affectedWidgets[widgetIndex]);
+                        widgetIndex += 1;
                     }
 
                     PanelManager.treeView.GetItemContainer(WidgetPagesRoot.pages).IsExpanded = false;
@@ -321,13 +321,13 @@ public class StackContainer
                     }
                     else
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(ctrlZList[i].affectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(ctrlYList[i].affectedWidgets[0]);
                     }
                     break;
                 default:
                     foreach (var plugin in PluginAPI.allPlugins)
                     {
-                        if (plugin.Redo(ctrlZList[i]))
+                        if (plugin.Redo(ctrlYList[i]))
                             break;
 
                     }
