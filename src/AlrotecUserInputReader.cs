@@ -295,9 +295,9 @@ public class AlrotecUserInputReader : MonoBehaviour
                     else if (uiWidget != null && uiWidget.tag == MarqueeTags.spritePicker)
                     {
                         Dictionary<Widget, string> startStr = new Dictionary<Widget, string>();
-                        Dictionary<Widget, string> startStr1 = new Dictionary<Widget, string>();
+                        Dictionary<Widget, string> endStr = new Dictionary<Widget, string>();
                         Dictionary<Widget, string> ledStartStr = new Dictionary<Widget, string>();
-                        Dictionary<Widget, string> ledStartStr1 = new Dictionary<Widget, string>();
+                        Dictionary<Widget, string> ledEndStr = new Dictionary<Widget, string>();
 
 
                         string currentAttrib = loadInIcons.upSpriteChange ? XmlAttrib.upStateKey.key : XmlAttrib.downStateKey.key;
@@ -314,18 +314,18 @@ public class AlrotecUserInputReader : MonoBehaviour
                             {
                                 ledStartStr.Add(widget, widget.GetAttrib(XmlAttrib.spriteImageKey.key));
                                 loadInIcons.ChangeSprite(widget, uiWidget);
-                                ledStartStr1.Add(widget, widget.GetAttrib(XmlAttrib.spriteImageKey.key));
+                                ledEndStr.Add(widget, widget.GetAttrib(XmlAttrib.spriteImageKey.key));
                                 continue;
                             }
                             startStr.Add(widget, widget.GetAttrib(currentAttrib));
                             loadInIcons.ChangeSprite(widget, uiWidget);
-                            startStr1.Add(widget, widget.GetAttrib(currentAttrib));
+                            endStr.Add(widget, widget.GetAttrib(currentAttrib));
                         }
                         }
 
 
-                            StackContainer.StackItem attrb = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, currentAttrib, startStr, startStr1);
-                            StackContainer.StackItem ledAttrb = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, XmlAttrib.spriteImageKey.key, ledStartStr, ledStartStr1);
+                            StackContainer.StackItem attrb = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, currentAttrib, startStr, endStr);
+                            StackContainer.StackItem ledAttrb = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, XmlAttrib.spriteImageKey.key, ledStartStr, ledEndStr);
                             PanelManager.alrotecStack.AddMultipleItem(new List<StackContainer.StackItem> { attrb, ledAttrb });
                     }
             }
@@ -356,10 +356,10 @@ public class AlrotecUserInputReader : MonoBehaviour
                             Vector3 mousePosPageVec = new Vector3(mousePosPage.x, mousePosPage.y, 1f);
                             if (mousePosPageVec.x != clickedPos.x || mousePosPageVec.y != clickedPos.y)
                             {
-                                Vector3 difer = (mousePosPageVec - clickedPos);
+                                Vector3 dragDelta = (mousePosPageVec - clickedPos);
 
-                                selectArea.transform.localPosition = (clickedPos + new Vector3((difer.x < 0) ? difer.x : 0, (difer.y > 0) ? difer.y : 0, 0));
-                                selectArea.GetComponent<RectTransform>().sizeDelta = new Vector2(Mathf.Abs(difer.x), Mathf.Abs(difer.y));
+                                selectArea.transform.localPosition = (clickedPos + new Vector3((dragDelta.x < 0) ? dragDelta.x : 0, (dragDelta.y > 0) ? dragDelta.y : 0, 0));
+                                selectArea.GetComponent<RectTransform>().sizeDelta = new Vector2(Mathf.Abs(dragDelta.x), Mathf.Abs(dragDelta.y));
                             }
 
                         }
@@ -383,16 +383,16 @@ public class AlrotecUserInputReader : MonoBehaviour
                                 float lclx = WidgetHelper.StringToFloat(childWidget.GetAttrib(XmlAttrib.xPosKey.key));
                                 float lcly = WidgetHelper.StringToFloat(childWidget.GetAttrib(XmlAttrib.yPosKey.key));
 
-                                AlrotecXmlNode cP = childWidget.parent;
-                                while (cP != null) //if on a group then need to add on the group_node x and y as well
+                                AlrotecXmlNode ancestor = childWidget.parent;
+                                while (ancestor != null) //if on a group then need to add on the group_node x and y as well
                                 {
-                                    if (cP.nodeName == AlrotecXmlNode.pageNodeName)
+                                    if (ancestor.nodeName == AlrotecXmlNode.pageNodeName)
                                     {
                                         break;
                                     }
-                                    lclx += WidgetHelper.StringToFloat((cP as Widget).GetAttrib(XmlAttrib.xPosKey.key));
-                                    lcly += WidgetHelper.StringToFloat((cP as Widget).GetAttrib(XmlAttrib.yPosKey.key));
-                                    cP = cP.parent;
+                                    lclx += WidgetHelper.StringToFloat((ancestor as Widget).GetAttrib(XmlAttrib.xPosKey.key));
+                                    lcly += WidgetHelper.StringToFloat((ancestor as Widget).GetAttrib(XmlAttrib.yPosKey.key));
+                                    ancestor = ancestor.parent;
                                 }
 
                                 float lclw = WidgetHelper.StringToFloat(childWidget.GetAttrib(XmlAttrib.widthKey.key));
@@ -479,10 +479,10 @@ public class AlrotecUserInputReader : MonoBehaviour
                                     endValX.Add(item.Key, item.Value[0]);
                                     endValY.Add(item.Key, item.Value[1]);
                                 }
-                                StackContainer.StackItem x = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, XmlAttrib.xPosKey.key, startValX, endValX);
-                                StackContainer.StackItem y = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, XmlAttrib.yPosKey.key, startValY, endValY);
-                                allItems.Add(x);
-                                allItems.Add(y);
+                                StackContainer.StackItem xItem = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, XmlAttrib.xPosKey.key, startValX, endValX);
+                                StackContainer.StackItem yItem = new StackContainer.StackItem(StackContainer.ItemType.itATTRIB_UPDATED, XmlAttrib.yPosKey.key, startValY, endValY);
+                                allItems.Add(xItem);
+                                allItems.Add(yItem);
 
                                 PanelManager.alrotecStack.AddMultipleItem(allItems);
 
@@ -563,23 +563,23 @@ public class AlrotecUserInputReader : MonoBehaviour
                 if (Input.mousePosition.x > 300 && Input.mousePosition.x < Screen.width - 300 && Input.mousePosition.y < Screen.height - 100 && Input.mousePosition.y > 100)
                 { // inside the app on the dynamic part of the UI
 
-                    float oldWidth = (moveablePanel.GetComponent<RectTransform>().localScale.x);
-                    float oldHeight = (moveablePanel.GetComponent<RectTransform>().localScale.y);
+                    float oldScaleX = (moveablePanel.GetComponent<RectTransform>().localScale.x);
+                    float oldScaleY = (moveablePanel.GetComponent<RectTransform>().localScale.y);
 
                 float s = Input.GetAxis("Mouse ScrollWheel") / zoomSen;
 
                     Vector2 mouseScreenPos = Input.mousePosition - moveablePanel.GetComponent<RectTransform>().position; //called controls panel in heirachy
-                    Vector2 new1 = new Vector2(mouseScreenPos.x / oldWidth, mouseScreenPos.y / oldHeight);
-                    Vector2 oldPos = new Vector2(new1.x / panelWidth, (new1.y / panelHeight) * -1);
+                    Vector2 mousePanelPos = new Vector2(mouseScreenPos.x / oldScaleX, mouseScreenPos.y / oldScaleY);
+                    Vector2 oldPos = new Vector2(mousePanelPos.x / panelWidth, (mousePanelPos.y / panelHeight) * -1);
 
 
-                    Vector2 locationChange = new Vector2(((panelWidth * s) / oldWidth), (panelHeight * s) / oldHeight);
+                    Vector2 locationChange = new Vector2(((panelWidth * s) / oldScaleX), (panelHeight * s) / oldScaleY);
 
                     if (!PanelManager.is3D)
                     {
-                        moveablePanel.GetComponent<RectTransform>().localScale = new Vector2(oldWidth + s, oldHeight + s);
+                        moveablePanel.GetComponent<RectTransform>().localScale = new Vector2(oldScaleX + s, oldScaleY + s);
 
-                        moveablePanel.GetComponent<RectTransform>().position = new Vector2(moveablePanel.GetComponent<RectTransform>().position.x - ((locationChange.x * oldPos.x) * oldWidth), moveablePanel.GetComponent<RectTransform>().position.y + ((locationChange.y * oldPos.y) * oldHeight));
+                        moveablePanel.GetComponent<RectTransform>().position = new Vector2(moveablePanel.GetComponent<RectTransform>().position.x - ((locationChange.x * oldPos.x) * oldScaleX), moveablePanel.GetComponent<RectTransform>().position.y + ((locationChange.y * oldPos.y) * oldScaleY));
                     }
                     else
                     {
@@ -812,9 +812,9 @@ public class AlrotecUserInputReader : MonoBehaviour
             {
                 if (attrib.type == XmlAttrib.eType.atColour)
                 {
-                        Color tmp = WidgetHelper.StringToColour(_widget.GetAttrib(attrib.name.key));
-                        tmp.a = alpha;
-                        _widget.UpdateAttrib(attrib.name.key, WidgetHelper.ColourToString(tmp));
+                        Color colour = WidgetHelper.StringToColour(_widget.GetAttrib(attrib.name.key));
+                        colour.a = alpha;
+                        _widget.UpdateAttrib(attrib.name.key, WidgetHelper.ColourToString(colour));
                 }
             }
              alpha += 0.1f;
