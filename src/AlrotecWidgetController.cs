@@ -78,16 +78,16 @@ public class AlrotecWidgetController : MonoBehaviour
             float pageHeight = WidgetPagesRoot.pages.boundObject.GetComponent<RectTransform>().rect.height;
             foreach (Widget wid in Widget.selectedWidgets)
             {
-                float picWidth = wid.boundObject.GetComponent<RectTransform>().rect.width;
-                float picHeight = wid.boundObject.GetComponent<RectTransform>().rect.height;
+                float widgetWidth = wid.boundObject.GetComponent<RectTransform>().rect.width;
+                float widgetHeight = wid.boundObject.GetComponent<RectTransform>().rect.height;
                 if (wid.startdragPos.x < maxMoveLeft || wid == Widget.selectedWidgets[0])
                     maxMoveLeft = wid.startdragPos.x;
-                if ((pageWidth - (wid.startdragPos.x + picWidth)) < maxMoveRight || wid == Widget.selectedWidgets[0])
-                    maxMoveRight = (pageWidth - (wid.startdragPos.x + picWidth));
+                if ((pageWidth - (wid.startdragPos.x + widgetWidth)) < maxMoveRight || wid == Widget.selectedWidgets[0])
+                    maxMoveRight = (pageWidth - (wid.startdragPos.x + widgetWidth));
                 if (wid.startdragPos.y < maxMoveUp || wid == Widget.selectedWidgets[0])
                     maxMoveUp = wid.startdragPos.y;
-                if (pageHeight - (wid.startdragPos.y + picHeight) < maxMoveDown || wid == Widget.selectedWidgets[0])
-                    maxMoveDown = pageHeight - (wid.startdragPos.y + picHeight);
+                if (pageHeight - (wid.startdragPos.y + widgetHeight) < maxMoveDown || wid == Widget.selectedWidgets[0])
+                    maxMoveDown = pageHeight - (wid.startdragPos.y + widgetHeight);
             }
             Vector3 newDist = (Vector3)AlrotecUserInputReader.mousePosPage - new Vector3(dragMousePos.x, dragMousePos.y, 0);
             newDist = new Vector3(newDist.x, -newDist.y, 0);
@@ -107,19 +107,19 @@ public class AlrotecWidgetController : MonoBehaviour
                 y = Mathf.Floor(wid.startdragPos.y + newDist.y);
                 if (Input.GetKey(KeyCode.LeftAlt) == false )
                 { 
-                    float extra = gridCon.gridSize;
-                    if (extra < 1.0f)
-                        extra = 1.0f;
-                    x = Mathf.Floor((x + (0.5f * extra)) / extra) * extra; // snap widget to grid
-                    y = Mathf.Ceil((y - (0.5f * extra)) / extra) * extra; // snap widget to grid 
+                    float gridStep = gridCon.gridSize;
+                    if (gridStep < 1.0f)
+                        gridStep = 1.0f;
+                    x = Mathf.Floor((x + (0.5f * gridStep)) / gridStep) * gridStep; // snap widget to grid
+                    y = Mathf.Ceil((y - (0.5f * gridStep)) / gridStep) * gridStep; // snap widget to grid 
                 }
 
                 if (!endPosForWidget.ContainsKey(wid))
                 {
                     endPosForWidget.Add(wid, new string[2]);
                 }
-                string[] pos2 = { x.ToString(), y.ToString() };
-                endPosForWidget[wid] = pos2;
+                string[] endPos = { x.ToString(), y.ToString() };
+                endPosForWidget[wid] = endPos;
                 if (newDist.x != 0 || newDist.y != 0)
                     addDragToStack = true;
 

@@ -26,13 +26,13 @@ public class ControlOverlayImage : MonoBehaviour
 
     void Update()
     {
-        GameObject temp = gameObject.transform.Find(objName)?.gameObject;
-        if (temp)
+        GameObject overlay = gameObject.transform.Find(objName)?.gameObject;
+        if (overlay)
         {
             if (!gameObject.GetComponent<AlrotecTypeNotification>())
             {
-                temp.GetComponent<RectTransform>().localPosition = new Vector3(0, 0, 0);
-                temp.GetComponent<RectTransform>().sizeDelta = new Vector2(gameObject.GetComponent<RectTransform>().rect.width, gameObject.GetComponent<RectTransform>().rect.height);
+                overlay.GetComponent<RectTransform>().localPosition = new Vector3(0, 0, 0);
+                overlay.GetComponent<RectTransform>().sizeDelta = new Vector2(gameObject.GetComponent<RectTransform>().rect.width, gameObject.GetComponent<RectTransform>().rect.height);
             }
         }
 

@@ -558,14 +558,14 @@ public class Menu : MonoBehaviour
 
     public void AddButtonToList(GameObject _go, string name, string type, string description)
     {
-        GameObject newinfield = Instantiate(sharedVardataPrefab);
+        GameObject newButton = Instantiate(sharedVardataPrefab);
 
-        newinfield.transform.SetParent(_go.transform.Find("Scroll Area").Find("List"));
-        newinfield.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
+        newButton.transform.SetParent(_go.transform.Find("Scroll Area").Find("List"));
+        newButton.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
 
-        newinfield.transform.Find("name").GetComponent<TextMeshProUGUI>().text = name;
-        newinfield.transform.Find("type").GetComponent<TextMeshProUGUI>().text = type.Replace("Task", "");
-        newinfield.transform.Find("description").GetComponent<TextMeshProUGUI>().text = description;
+        newButton.transform.Find("name").GetComponent<TextMeshProUGUI>().text = name;
+        newButton.transform.Find("type").GetComponent<TextMeshProUGUI>().text = type.Replace("Task", "");
+        newButton.transform.Find("description").GetComponent<TextMeshProUGUI>().text = description;
     }
 
     public void MoveUserLevelDown()

@@ -209,11 +209,11 @@ public class AlrotecMemoryManager : MonoBehaviour
         // Title Bar Text stuff
         if(projectNameText.GetComponent<TMPro.TextMeshProUGUI>().text != projectName)
         {
-            string _name = projectName.Replace(".mrq", "");
+            string title = projectName.Replace(".mrq", "");
             if (projectName == "")
-            { _name = "Not Assigned"; }
+            { title = "Not Assigned"; }
 
-            projectNameText.GetComponent<TMPro.TextMeshProUGUI>().text = _name;
+            projectNameText.GetComponent<TMPro.TextMeshProUGUI>().text = title;
             projectPathText.GetComponent<TMPro.TextMeshProUGUI>().text = projectPath;
         }
     }
