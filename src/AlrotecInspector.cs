@@ -259,7 +259,6 @@ public class AlrotecInspector : MonoBehaviour {
                         {
                             for (int i = 0; i < obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options.Count; i++)
                             {
-                                string s2 = obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options[i].text;
                                 if (obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options[i].text == split[1])
                                 {
                                     obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().SetValueWithoutNotify(i);
@@ -705,7 +704,7 @@ public class AlrotecInspector : MonoBehaviour {
 
                     if (_fromInspector)
                     {
-                        if ((string)attrib.value != newValue || Widget.selectedWidgets.Count > 1)
+                        if (attrib.value != newValue || Widget.selectedWidgets.Count > 1)
                         {
                             if (attrib.type != XmlAttrib.eType.atImageBool)
                             {

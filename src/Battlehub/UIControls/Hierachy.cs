@@ -93,7 +93,7 @@ namespace Battlehub.UIControls
                             {
                                 if (a.type == XmlAttrib.eType.atColour)
                                 {
-                                    Color c = (Color)WidgetHelper.StringToColour(
+                                    Color c = WidgetHelper.StringToColour(
                                         Widget.selectedWidgets[w].GetAttrib(a.name.key));
 
                                     c.a = alpha;
@@ -101,7 +101,7 @@ namespace Battlehub.UIControls
                                     Widget.selectedWidgets[w].UpdateAttrib
                                         (
                                             a.name.key, 
-                                            WidgetHelper.ColourToString((Color32)c),
+                                            WidgetHelper.ColourToString(c),
                                             false
                                         );
                                 }
@@ -447,7 +447,7 @@ namespace Battlehub.UIControls
                 float xTargetScale = 24.0f / xScale;
                 float yTargetScale = 24.0f / yScale;
 
-                ((RectTransform)image.GetComponent<RectTransform>()).localScale = new Vector2(xTargetScale, yTargetScale);
+                image.GetComponent<RectTransform>().localScale = new Vector2(xTargetScale, yTargetScale);
 
                 //Search for children
                 if (item.nodeName != "TreeView")
@@ -591,10 +591,9 @@ namespace Battlehub.UIControls
                 for (int i = e.DragItems.Length - 1; i >= 0; --i)
                 {
                     Widget item = (Widget)e.DragItems[i];
-                    Widget siblingtItem = (Widget)target;
-                    int siblingInd = siblingtItem.GetSiblingIndex();
+                    int siblingInd = target.GetSiblingIndex();
 
-                    if (item.parent != siblingtItem.parent)
+                    if (item.parent != target.parent)
                     {
                         string oldWidgetName = item.GetAttrib(XmlAttrib.nameKey.key);
 
@@ -604,7 +603,7 @@ namespace Battlehub.UIControls
                             oldValue.Add(item.Clone() as Widget, oldWidgetName);
                         }
 
-                        item.SetParent(siblingtItem.parent as Widget);
+                        item.SetParent(target.parent as Widget);
 
                         if (newValue.ContainsKey(item) == false)
                         {
@@ -636,7 +635,7 @@ namespace Battlehub.UIControls
                 for (int i = 0; i < e.DragItems.Length; ++i)
                 {
                     Widget item = (Widget)e.DragItems[i];
-                    if (item.parent != ((Widget)target).parent)
+                    if (item.parent != target.parent)
                     {
                         string oldWidgetName = item.GetAttrib(XmlAttrib.nameKey.key);
 
@@ -645,7 +644,7 @@ namespace Battlehub.UIControls
                             oldValue.Add(item.Clone() as Widget, oldWidgetName);
                         }
 
-                        item.SetParent(((Widget)target).parent as Widget);
+                        item.SetParent(target.parent as Widget);
 
                         if (newValue.ContainsKey(item) == false)
                         {

@@ -36,7 +36,7 @@ public class LoadInIcons : MonoBehaviour
 
     private void Awake()
     {
-        currentIconsDir = new List<FileInfo>(); ;
+        currentIconsDir = new List<FileInfo>();
         IconObjs = new List<GameObject>();
         allSprites = new List<Sprite>();
 
