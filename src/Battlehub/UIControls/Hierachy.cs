@@ -87,7 +87,7 @@ namespace Battlehub.UIControls
                     for (int w = 0; w < Widget.selectedWidgets.Count; w++)
                     {
                         if (Widget.selectedWidgets[w].boundObject && 
-                            Widget.selectedWidgets[w].boundObject.tag == "widget")
+                            Widget.selectedWidgets[w].boundObject.tag == MarqueeTags.widget)
                         {
                             foreach (XmlAttrib a in Widget.selectedWidgets[w].attributes)
                             {
