@@ -735,7 +735,7 @@ public class AlrotecUserInputReader : MonoBehaviour
         else if (_selected)
         {
             Battlehub.UIControls.TreeViewItem pageroot = hierachy.TreeView.GetTreeViewItem(WidgetPagesRoot.pages);
-            hierachy.FindTreeViewItem1(_widget);
+            hierachy.FindTreeViewItem(_widget);
         }
         Battlehub.UIControls.ItemsControl.MultiSelectOverride = false;
     }

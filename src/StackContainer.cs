@@ -218,11 +218,11 @@ public class StackContainer
                     PanelManager.treeView.GetItemContainer(WidgetPagesRoot.pages).IsExpanded = false;
                     if (Widget.selectedWidgets.Count > 0)
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(Widget.selectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(Widget.selectedWidgets[0]);
                     }
                     else
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(ctrlZList[i].affectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(ctrlZList[i].affectedWidgets[0]);
                     }
                     break;
                 default:
@@ -320,11 +320,11 @@ public class StackContainer
                     PanelManager.treeView.GetItemContainer(WidgetPagesRoot.pages).IsExpanded = false;
                     if (Widget.selectedWidgets.Count > 0)
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(Widget.selectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(Widget.selectedWidgets[0]);
                     }
                     else
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(ctrlZList[i].affectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(ctrlZList[i].affectedWidgets[0]);
                     }
                     break;
                 default:

@@ -31,7 +31,7 @@ namespace Battlehub.UIControls
 
             TreeView.ItemDataBinding += OnItemDataBinding;
             TreeView.SelectionChanged += OnSelectionChanged;
-            TreeView.ItemsRemoving   += OnItemmsRemoving;
+            TreeView.ItemsRemoving   += OnItemsRemoving;
             TreeView.ItemsRemoved    += OnItemsRemoved;
             TreeView.ItemExpanding   += OnItemExpanding;
 
@@ -45,14 +45,14 @@ namespace Battlehub.UIControls
             // Empty trash bin.
             if (bin.transform.childCount > 0)
             {
-                int emptyBin = bin.transform.childCount;
+                int binCount = bin.transform.childCount;
 
                 while (bin.transform.childCount > 0)
                 {
-                    GameObject.Destroy(bin.transform.GetChild(emptyBin - 1).gameObject);
-                    emptyBin = emptyBin - 1;
+                    GameObject.Destroy(bin.transform.GetChild(binCount - 1).gameObject);
+                    binCount = binCount - 1;
 
-                    if (emptyBin <= 0)
+                    if (binCount <= 0)
                     {
                         break;
                     }
@@ -127,7 +127,7 @@ namespace Battlehub.UIControls
 
             TreeView.ItemDataBinding -= OnItemDataBinding;
             TreeView.SelectionChanged -= OnSelectionChanged;
-            TreeView.ItemsRemoving -= OnItemmsRemoving;
+            TreeView.ItemsRemoving -= OnItemsRemoving;
             TreeView.ItemsRemoved -= OnItemsRemoved; 
             TreeView.ItemExpanding -= OnItemExpanding;
 
@@ -323,7 +323,7 @@ namespace Battlehub.UIControls
             }
         }
 
-        private void OnItemmsRemoving(object sender, ItemsCancelArgs e)
+        private void OnItemsRemoving(object sender, ItemsCancelArgs e)
         {
             for (int i = 0; i < e.Items.Count; ++i)
             {
@@ -690,7 +690,7 @@ namespace Battlehub.UIControls
 
         }
 
-        public void FindTreeViewItem1(Widget _item)
+        public void FindTreeViewItem(Widget _item)
         {
             List<Widget> itemstack = new List<Widget>();
 
