@@ -393,14 +393,14 @@ public class AlrotecInspector : MonoBehaviour {
 
                 if (obj.transform.Find("FilteredInputField") != null)
                 {
-                    GameObject obj2 = obj.transform.Find("FilteredInputField").gameObject;
+                    GameObject filteredFieldObj = obj.transform.Find("FilteredInputField").gameObject;
                     if (attrib.name.key == XmlAttrib.nameKey.key)
                     {
-                        obj2.SetActive(false);
+                        filteredFieldObj.SetActive(false);
                     }
-                    else if (obj2.transform.GetComponent<TMP_InputField>() && attrib.sharedVar != null)
+                    else if (filteredFieldObj.transform.GetComponent<TMP_InputField>() && attrib.sharedVar != null)
                     {
-                        TMP_InputField filteredField = obj2.transform.GetComponent<TMP_InputField>();
+                        TMP_InputField filteredField = filteredFieldObj.transform.GetComponent<TMP_InputField>();
                         if (filteredField)
                         {
                             filteredField.text = attrib.sharedVar;
@@ -408,24 +408,24 @@ public class AlrotecInspector : MonoBehaviour {
 
                         if (attrib.sharedVar.Contains("~"))
                         {
-                            obj2.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+                            filteredFieldObj.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
                         }
 
                         else if (AlrotecUnity.allSharedVars.ContainsKey(attrib.sharedVar) || attrib.name.key == XmlAttrib.actionKey.key || attrib.name.key == XmlAttrib.actionTwoKey.key)
                         {
                             if (XmlAttrib.IsValidType(attrib.sharedVar, attrib) != false)
                             {
-                                obj2.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+                                filteredFieldObj.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
                             }
                             else if (attrib.sharedVar != "")
                             {
-                                obj2.GetComponent<Image>().color = new Color(0.7f, 0.0f, 0.0f, 1.0f);
+                                filteredFieldObj.GetComponent<Image>().color = new Color(0.7f, 0.0f, 0.0f, 1.0f);
                             }
                         }
 
                         else if (attrib.sharedVar != "")
                         {
-                            obj2.GetComponent<Image>().color = new Color(0.7f, 0.2f, 0.0f, 1.0f);
+                            filteredFieldObj.GetComponent<Image>().color = new Color(0.7f, 0.2f, 0.0f, 1.0f);
                         }
 
                     }

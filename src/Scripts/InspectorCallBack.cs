@@ -10,7 +10,7 @@ public class InspectorCallBack : MonoBehaviour
 {
     static bool addedToStak = false;
     static int wait = 0;
-    AlrotecInspector medialonInspector;
+    AlrotecInspector inspector;
     PanelManager panelManager;
     public string keyBinding { get; set; }
 
@@ -18,14 +18,14 @@ public class InspectorCallBack : MonoBehaviour
     {
         if (GameObject.Find("Panel-Screen"))
         {
-            medialonInspector = GameObject.Find("Panel-Screen").gameObject.GetComponent<AlrotecInspector>();
+            inspector = GameObject.Find("Panel-Screen").gameObject.GetComponent<AlrotecInspector>();
         }
     }
     public void OnValueChange()
     {
-        if (!medialonInspector)
+        if (!inspector)
         {
-            medialonInspector = PanelManager.inspector;
+            inspector = PanelManager.inspector;
         }
         AlrotecInspector.isDirty = true;
         AlrotecInspector.keyBinding = keyBinding;
