@@ -266,7 +266,7 @@ public class PanelManager : MonoBehaviour
                 
                 
                 alrotecMemory.ExtractProjectDetails(tmpAllArgs);
-                loadImagesToGallary.MyStart();
+                loadImagesToGallary.LoadImages();
                 loadInIcons.LoadIcons();
                 AlrotecXmlNode.Load(tmpAllArgs);
             }

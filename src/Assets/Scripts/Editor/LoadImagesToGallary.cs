@@ -30,7 +30,7 @@ public class LoadImagesToGallary : MonoBehaviour
     float w;
     float h;
     int totalheight = -100;
-    public void MyStart()
+    public void LoadImages()
     {
         try
         {
@@ -44,9 +44,9 @@ public class LoadImagesToGallary : MonoBehaviour
             {
                 return;
             }
-            string[] s = project.Split('.');
+            string[] projectNameParts = project.Split('.');
 
-            imageFolderDir = "../" + s[0] + "/Images";
+            imageFolderDir = "../" + projectNameParts[0] + "/Images";
             string path = GameObject.Find("Save/Load").GetComponent<AlrotecMemoryManager>().projectPath;
             project = GameObject.Find("Save/Load").GetComponent<AlrotecMemoryManager>().projectName;
             string store = path + project + Path.DirectorySeparatorChar + "Images";
@@ -66,22 +66,22 @@ public class LoadImagesToGallary : MonoBehaviour
     }
     void LoadImageToTexture(string[] _files)
     {
-        foreach (string dir in _files)
+        foreach (string file in _files)
         {
-            string lower = Path.GetExtension(dir).ToLower();
-            if (lower == ".png" || lower == ".jpg" || lower == ".jpeg")
+            string ext = Path.GetExtension(file).ToLower();
+            if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
             {
-                if (!imagesInGallary.Contains(dir))
+                if (!imagesInGallary.Contains(file))
                 {
-                    byte[] fileData = File.ReadAllBytes(dir);
+                    byte[] fileData = File.ReadAllBytes(file);
 
                     Texture2D image = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
                     image.LoadImage(fileData);
                     image.Apply();
                     Sprite sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0, 0), 1);
-                    dimentions.Add(dir, new List<string> { image.width.ToString(), image.height.ToString() });
-                    GameObject loadedIcon = new GameObject(dir, typeof(Image));
+                    dimentions.Add(file, new List<string> { image.width.ToString(), image.height.ToString() });
+                    GameObject loadedIcon = new GameObject(file, typeof(Image));
                     loadedIcon.GetComponent<Image>().sprite = sprite;
 
                     GameObject imageInfo = new GameObject("ImageInfo", typeof(Text));
@@ -115,7 +115,7 @@ public class LoadImagesToGallary : MonoBehaviour
                     loadedIcon.GetComponent<BoxCollider2D>().size = new Vector2(image.width, image.height);
                     loadedIcon.GetComponent<BoxCollider2D>().offset = new Vector2(image.width / 2, -image.height / 2);
 
-                    string[] name = dir.Split('\\', '/');
+                    string[] name = file.Split('\\', '/');
                     loadedIcon.GetComponent<ReferenceComponent>().prefabName = name[name.Length - 1];
 
 
@@ -133,7 +133,7 @@ public class LoadImagesToGallary : MonoBehaviour
 
 
                     imageInfomation.Add(imageInfo);
-                    imagesInGallary.Add(dir);
+                    imagesInGallary.Add(file);
                 }
             }
         }
@@ -161,7 +161,7 @@ public class LoadImagesToGallary : MonoBehaviour
     public void RefreshImages()
     {
         ResetImages();
-        MyStart();
+        LoadImages();
     }
 
     public void ResetScrollBar()

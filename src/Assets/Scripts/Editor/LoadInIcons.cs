@@ -53,9 +53,9 @@ public class LoadInIcons : MonoBehaviour
     string projectName = "";
     void Update()
     {
-        Vector2 ips = panelManager.GetComponent<PanelManager>().iconPanel.GetComponent<RectTransform>().position;
+        Vector2 iconPanelPos = panelManager.GetComponent<PanelManager>().iconPanel.GetComponent<RectTransform>().position;
 
-        refreshButton.GetComponent<RectTransform>().position = new Vector2(ips.x + 250, ips.y + 50);
+        refreshButton.GetComponent<RectTransform>().position = new Vector2(iconPanelPos.x + 250, iconPanelPos.y + 50);
 
         refreshButton.SetActive(panelManager.GetComponent<PanelManager>().iconPanel.activeSelf);
     }
@@ -105,25 +105,25 @@ public class LoadInIcons : MonoBehaviour
             return;
         }
 
-        foreach (string dir in _files)
+        foreach (string file in _files)
         {
 
-            string ext = Path.GetExtension(dir).ToLower();
+            string ext = Path.GetExtension(file).ToLower();
             if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
             {
-                FileInfo fi = new FileInfo(dir);
-                bool ss = true;
+                FileInfo fi = new FileInfo(file);
+                bool isNew = true;
                 for (int j = 0; j < currentIconsDir.Count; j++)
                 {
                     if (currentIconsDir[j].FullName == fi.FullName && currentIconsDir[j].CreationTime == fi.CreationTime)
                     {
-                        ss = false;
+                        isNew = false;
                     }
                 }
 
-                if (ss)
+                if (isNew)
                 {
-                    byte[] fileData = File.ReadAllBytes(dir);
+                    byte[] fileData = File.ReadAllBytes(file);
                     Texture2D texture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
                     texture.LoadImage(fileData);
