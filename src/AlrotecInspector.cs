@@ -575,7 +575,7 @@ public class AlrotecInspector : MonoBehaviour {
 
                                 }
                             }
-                            fields[fieldIndex].transform.Find("Value").GetComponent<SearchListControl2>().deavtiveList = true;
+                            fields[fieldIndex].transform.Find("Value").GetComponent<SearchListControl2>().deactivateList = true;
                             break;
 
                         case XmlAttrib.eType.atEmptyDropDown:

@@ -33,7 +33,7 @@ public class SearchListControl2 : MonoBehaviour
     string filter;
     float maxPanelHeight;
     bool includeSharedTasks;
-    public bool deavtiveList;
+    public bool deactivateList;
     bool widthIncreased;
     bool gotAttribNames;
 
@@ -84,8 +84,8 @@ public class SearchListControl2 : MonoBehaviour
 
         if (Input.GetMouseButtonDown(0))
         {
-            RaycastHit2D[] hit = Physics2D.RaycastAll(Input.mousePosition, Vector2.zero);
-            foreach(RaycastHit2D hit2D in hit)
+            RaycastHit2D[] hits = Physics2D.RaycastAll(Input.mousePosition, Vector2.zero);
+            foreach(RaycastHit2D hit2D in hits)
             {
                 if (hit2D.transform.gameObject == scrollHandle)
                 {
@@ -331,10 +331,10 @@ public class SearchListControl2 : MonoBehaviour
                 break;
         }
 
-        if (deavtiveList == true)
+        if (deactivateList == true)
         {
             listPanel.SetActive(false);
-            deavtiveList = false;
+            deactivateList = false;
         }
     }
 
@@ -345,13 +345,13 @@ public class SearchListControl2 : MonoBehaviour
         float barTotalHeight = scrollBar.GetComponent<RectTransform>().rect.height;
         float handleHeight = scrollHandle.GetComponent<RectTransform>().rect.height;
 
-        float percB = 0;
+        float handleY = 0;
 
         if (viewHeightDiff > 0.0f) {
-            percB = -(y / viewHeightDiff) * (barTotalHeight - handleHeight);
+            handleY = -(y / viewHeightDiff) * (barTotalHeight - handleHeight);
         }
 
-        scrollHandle.GetComponent<RectTransform>().localPosition = new Vector2(scrollHandle.GetComponent<RectTransform>().localPosition.x, percB);
+        scrollHandle.GetComponent<RectTransform>().localPosition = new Vector2(scrollHandle.GetComponent<RectTransform>().localPosition.x, handleY);
     }
 
     void UpdateSearchList()

@@ -87,23 +87,23 @@ public class SearchListControl : MonoBehaviour
         if (optionCopy == null) { Debug.LogWarning("SearchListControl::OnChangeInputField option copy was null"); return; }
 
         string findString = inputField.text;
-        bool firstValIsIntialized = true;
+        bool isFirstOption = true;
 
 
         optionCopy.Clear();
 
         foreach (TMP_Dropdown.OptionData o in startCopy)
         {
-            if (o.text.Contains(findString) | firstValIsIntialized)
+            if (o.text.Contains(findString) | isFirstOption)
             {
                 optionCopy.Add(o);
             }
-            firstValIsIntialized = false;
+            isFirstOption = false;
         }
 
         dropdown.ClearOptions();
         dropdown.AddOptions(optionCopy);
-        StartCoroutine(Example());
+        StartCoroutine(ReshowDropdown());
     }
 
     // This function will be activated whenever there is a change on the drop down list
@@ -119,7 +119,7 @@ public class SearchListControl : MonoBehaviour
 
     /// This coroutine is used to expand the dropdown list via a timed delay, as opposed to a direct cycle, as this gives the dropdown enough time
     /// to properly close before it is shown again
-    private IEnumerator Example()
+    private IEnumerator ReshowDropdown()
     {
         dropdown.Hide();
         yield return new WaitForSeconds(.15f);
