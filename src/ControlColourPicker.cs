@@ -159,7 +159,7 @@ public class ControlColourPicker : MonoBehaviour
         }
     }
 
-    bool ClickOutSide(Vector2 _pos)
+    bool ClickInSide(Vector2 _pos)
     {
         bool clickInSide = true;
         Vector2 screenPos = _pos;

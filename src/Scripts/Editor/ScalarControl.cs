@@ -136,8 +136,8 @@ public class ScalarControl : MonoBehaviour
         {
             return Mathf.Floor(_value);
         }
-        float extra = Mathf.Max(gridCon.gridSize, 1.0f);
-        return Mathf.Round(_value / extra) * extra;
+        float gridStep = Mathf.Max(gridCon.gridSize, 1.0f);
+        return Mathf.Round(_value / gridStep) * gridStep;
     }
 
     private bool IsUnderMouse()

@@ -39,16 +39,16 @@ public class rtMovableGroup : MonoBehaviour
         if(isDrag)
         {
             isMovingInMarquee = true;
-            Vector2 a = Input.mousePosition;
-            Vector2 delta = (a - mousePos);
+            Vector2 currentMousePos = Input.mousePosition;
+            Vector2 delta = (currentMousePos - mousePos);
 
             Vector2 deltaAdjusted = new Vector2(delta.x / editCanvas.GetComponent<RectTransform>().localScale.x, delta.y / editCanvas.GetComponent<RectTransform>().localScale.y);
             if(JugglerPlugin.juggler != null)
             {
                 if(me.parent == JugglerPlugin.canvas)
                 {
-                    RectTransform _rect = JugglerPlugin.canvas.boundObject.GetComponent<RectTransform>();
-                    deltaAdjusted /= new Vector2(_rect.localScale.x, _rect.localScale.y);
+                    RectTransform canvasRect = JugglerPlugin.canvas.boundObject.GetComponent<RectTransform>();
+                    deltaAdjusted /= new Vector2(canvasRect.localScale.x, canvasRect.localScale.y);
                 }
             }
 
@@ -83,7 +83,7 @@ public class rtMovableGroup : MonoBehaviour
             
             me.UpdateAttrib(XmlAttrib.xPosKey.key, ((int)finalX).ToString(), true);
             me.UpdateAttrib(XmlAttrib.yPosKey.key, ((int)-finalY).ToString(), true);
-            mousePos = a;
+            mousePos = currentMousePos;
             AlrotecInspector.isDirtyToInspector = true;
             AlrotecInspector.keyBinding = XmlAttrib.xPosKey.key + ";" + XmlAttrib.yPosKey.key;
         }
