@@ -259,7 +259,6 @@ public class AlrotecInspector : MonoBehaviour {
                         {
                             for (int i = 0; i < obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options.Count; i++)
                             {
-                                string s2 = obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options[i].text;
                                 if (obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().options[i].text == split[1])
                                 {
                                     obj.transform.Find("PageDropdown").gameObject.GetComponent<TMP_Dropdown>().SetValueWithoutNotify(i);
@@ -394,14 +393,14 @@ public class AlrotecInspector : MonoBehaviour {
 
                 if (obj.transform.Find("FilteredInputField") != null)
                 {
-                    GameObject obj2 = obj.transform.Find("FilteredInputField").gameObject;
+                    GameObject filteredFieldObj = obj.transform.Find("FilteredInputField").gameObject;
                     if (attrib.name.key == XmlAttrib.nameKey.key)
                     {
-                        obj2.SetActive(false);
+                        filteredFieldObj.SetActive(false);
                     }
-                    else if (obj2.transform.GetComponent<TMP_InputField>() && attrib.sharedVar != null)
+                    else if (filteredFieldObj.transform.GetComponent<TMP_InputField>() && attrib.sharedVar != null)
                     {
-                        TMP_InputField filteredField = obj2.transform.GetComponent<TMP_InputField>();
+                        TMP_InputField filteredField = filteredFieldObj.transform.GetComponent<TMP_InputField>();
                         if (filteredField)
                         {
                             filteredField.text = attrib.sharedVar;
@@ -409,24 +408,24 @@ public class AlrotecInspector : MonoBehaviour {
 
                         if (attrib.sharedVar.Contains("~"))
                         {
-                            obj2.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+                            filteredFieldObj.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
                         }
 
                         else if (AlrotecUnity.allSharedVars.ContainsKey(attrib.sharedVar) || attrib.name.key == XmlAttrib.actionKey.key || attrib.name.key == XmlAttrib.actionTwoKey.key)
                         {
                             if (XmlAttrib.IsValidType(attrib.sharedVar, attrib) != false)
                             {
-                                obj2.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+                                filteredFieldObj.GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
                             }
                             else if (attrib.sharedVar != "")
                             {
-                                obj2.GetComponent<Image>().color = new Color(0.7f, 0.0f, 0.0f, 1.0f);
+                                filteredFieldObj.GetComponent<Image>().color = new Color(0.7f, 0.0f, 0.0f, 1.0f);
                             }
                         }
 
                         else if (attrib.sharedVar != "")
                         {
-                            obj2.GetComponent<Image>().color = new Color(0.7f, 0.2f, 0.0f, 1.0f);
+                            filteredFieldObj.GetComponent<Image>().color = new Color(0.7f, 0.2f, 0.0f, 1.0f);
                         }
 
                     }
@@ -576,7 +575,7 @@ public class AlrotecInspector : MonoBehaviour {
 
                                 }
                             }
-                            fields[fieldIndex].transform.Find("Value").GetComponent<SearchListControl2>().deavtiveList = true;
+                            fields[fieldIndex].transform.Find("Value").GetComponent<SearchListControl2>().deactivateList = true;
                             break;
 
                         case XmlAttrib.eType.atEmptyDropDown:
@@ -705,7 +704,7 @@ public class AlrotecInspector : MonoBehaviour {
 
                     if (_fromInspector)
                     {
-                        if ((string)attrib.value != newValue || Widget.selectedWidgets.Count > 1)
+                        if (attrib.value != newValue || Widget.selectedWidgets.Count > 1)
                         {
                             if (attrib.type != XmlAttrib.eType.atImageBool)
                             {

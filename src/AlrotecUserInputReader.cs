@@ -734,7 +734,7 @@ public class AlrotecUserInputReader : MonoBehaviour
         }
         else if (_selected)
         {
-            hierachy.FindTreeViewItem1(_widget);
+            hierachy.FindTreeViewItem(_widget);
         }
         Battlehub.UIControls.ItemsControl.MultiSelectOverride = false;
     }

@@ -266,7 +266,7 @@ public class PanelManager : MonoBehaviour
                 
                 
                 alrotecMemory.ExtractProjectDetails(projectArg);
-                loadImagesToGallary.MyStart();
+                loadImagesToGallary.LoadImages();
                 loadInIcons.LoadIcons();
                 AlrotecXmlNode.Load(projectArg);
             }

@@ -215,11 +215,11 @@ public class StackContainer
                     PanelManager.treeView.GetItemContainer(WidgetPagesRoot.pages).IsExpanded = false;
                     if (Widget.selectedWidgets.Count > 0)
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(Widget.selectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(Widget.selectedWidgets[0]);
                     }
                     else
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(ctrlZList[i].affectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(ctrlZList[i].affectedWidgets[0]);
                     }
                     break;
                 default:
@@ -317,11 +317,11 @@ public class StackContainer
                     PanelManager.treeView.GetItemContainer(WidgetPagesRoot.pages).IsExpanded = false;
                     if (Widget.selectedWidgets.Count > 0)
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(Widget.selectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(Widget.selectedWidgets[0]);
                     }
                     else
                     {
-                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem1(ctrlYList[i].affectedWidgets[0]);
+                        PanelManager.treeView.gameObject.transform.parent.GetComponentInChildren<Battlehub.UIControls.Hierachy>(true).FindTreeViewItem(ctrlYList[i].affectedWidgets[0]);
                     }
                     break;
                 default:
