@@ -41,71 +41,71 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
 		alrotecUnity = PanelManager.alrotecUnity;
 		pageManager = PanelManager.pageManager;
 
-		if(gameObject.GetComponent<WindowGraph>() as WindowGraph)
+		if(gameObject.GetComponent<WindowGraph>())
 		{
 			alrotecType = AlrotecType.ALROTEC_GRAPH; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeLED>() as AlrotecTypeLED)
+		else if (gameObject.GetComponent<AlrotecTypeLED>())
 		{
 			alrotecType = AlrotecType.ALROTEC_LED; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeSlider>() as AlrotecTypeSlider)
+		else if (gameObject.GetComponent<AlrotecTypeSlider>())
 		{
 			alrotecType = AlrotecType.ALROTEC_SLIDER; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeProgressBar>() as AlrotecTypeProgressBar)
+		else if (gameObject.GetComponent<AlrotecTypeProgressBar>())
 		{
 			alrotecType = AlrotecType.ALROTEC_PROGRESS_BAR; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeSwitch>() as AlrotecTypeSwitch || gameObject.GetComponent<AlrotecTypeToggle>() as AlrotecTypeToggle)
+		else if (gameObject.GetComponent<AlrotecTypeSwitch>() || gameObject.GetComponent<AlrotecTypeToggle>())
 		{
 			alrotecType = AlrotecType.ALROTEC_ONOFF; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeList>() as AlrotecTypeList)
+		else if (gameObject.GetComponent<AlrotecTypeList>())
 		{
 			alrotecType = AlrotecType.ALROTEC_LIST;
 		}
-		else if (gameObject.GetComponent<AlrotecTypeImage>() as AlrotecTypeImage) 
+		else if (gameObject.GetComponent<AlrotecTypeImage>()) 
 		{
 			alrotecType = AlrotecType.ALROTEC_IMAGE;
 		}
-		else if (gameObject.GetComponent<AlrotecTypeInputField>() as AlrotecTypeInputField)
+		else if (gameObject.GetComponent<AlrotecTypeInputField>())
 		{
 			alrotecType = AlrotecType.ALROTEC_INPUT_FIELD; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeNotification>() as AlrotecTypeNotification)
+		else if (gameObject.GetComponent<AlrotecTypeNotification>())
 		{
 			alrotecType = AlrotecType.ALROTEC_NOTIFICATION; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeToggle>() as AlrotecTypeToggle || gameObject.GetComponent<AlrotecTypeSwitch>() as AlrotecTypeSwitch)
+		else if (gameObject.GetComponent<AlrotecTypeToggle>() || gameObject.GetComponent<AlrotecTypeSwitch>())
 		{
 			alrotecType = AlrotecType.ALROTEC_ONOFF; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeHorizontalSelector>() as AlrotecTypeHorizontalSelector)
+		else if (gameObject.GetComponent<AlrotecTypeHorizontalSelector>())
 		{
 			alrotecType = AlrotecType.ALROTEC_HORIZONTALSELECTOR; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeGroup>() as AlrotecTypeGroup)
+		else if (gameObject.GetComponent<AlrotecTypeGroup>())
 		{
 			alrotecType = AlrotecType.ALROTEC_GROUP; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeMovableWindow>() as AlrotecTypeMovableWindow)
+		else if (gameObject.GetComponent<AlrotecTypeMovableWindow>())
 		{
 			alrotecType = AlrotecType.ALROTEC_MOVEABLE_WINDOW; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeKeypad>() as AlrotecTypeKeypad)
+		else if (gameObject.GetComponent<AlrotecTypeKeypad>())
 		{
 			alrotecType = AlrotecType.ALROTEC_KEYPAD; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeNDIRx>() as AlrotecTypeNDIRx)
+		else if (gameObject.GetComponent<AlrotecTypeNDIRx>())
 		{
 			alrotecType = AlrotecType.ALROTEC_NDIRX; 
 		}
-		else if (gameObject.GetComponent<AlrotecTypeDevice>() as AlrotecTypeDevice)
+		else if (gameObject.GetComponent<AlrotecTypeDevice>())
 		{
 			alrotecType = AlrotecType.ALROTEC_DEVICE; 
 		}
-		else if (gameObject.GetComponent<AlrotecTask>() as AlrotecTask)
+		else if (gameObject.GetComponent<AlrotecTask>())
 		{
             switch (gameObject.GetComponent<AlrotecTask>().taskAction)
             {
@@ -174,7 +174,7 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
 
     public void onClick() // Onclick is used for buttons. Indicated by AlrotecTask component on the widget
     {
-        if (gameObject.GetComponent<AlrotecTask>() as AlrotecTask)
+        if (gameObject.GetComponent<AlrotecTask>())
         {
             Widget thisWidget = Widget.GetWidget(gameObject);
             if (thisWidget == null)
@@ -187,7 +187,7 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
 
             List<string> callbackArgs = new List<string>();
 
-            if (gameObject.GetComponent<TwoStateButtonManager>() as TwoStateButtonManager
+            if (gameObject.GetComponent<TwoStateButtonManager>()
                 && gameObject.GetComponent<TwoStateButtonManager>().down == false)
             {
                 string callback = thisWidget.GetSharedVar(XmlAttrib.actionKey.key);
@@ -217,7 +217,7 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
                 }
             }
 
-			if (gameObject.GetComponent<TwoStateButtonManager>() as TwoStateButtonManager
+			if (gameObject.GetComponent<TwoStateButtonManager>()
 				&& gameObject.GetComponent<TwoStateButtonManager>().down == true)
 			{
                 string callback = thisWidget.GetSharedVar(XmlAttrib.actionTwoKey.key);

@@ -16,7 +16,7 @@ public class AlrotecLED : MonoBehaviour
         colours = new Dictionary<int, Color32>();
         
         SetColour(0, // == Current colour.
-            ((UnityEngine.UI.Graphic) gameObject.GetComponent<UnityEngine.UI.Image>()).color);
+            gameObject.GetComponent<UnityEngine.UI.Image>().color);
 
         SetColour(1, // Yellow = 0xffff00
             new Color32(255,255,0,255));
@@ -25,12 +25,12 @@ public class AlrotecLED : MonoBehaviour
             new Color32(0,255,255,255));
 
         // Start LED with the current colour flash on and off.
-        flashSequence = new List<int>(new int[] {(int) 0,(int) 1});
+        flashSequence = new List<int>(new int[] {0,1});
     }
 
     private void Update(){
         // Work out the duration of a complete flashing sequence.
-        float sequenceLen = flashTime * ((float) flashSequence.Count);
+        float sequenceLen = flashTime * flashSequence.Count;
 
         // Check we have a sequence to play and that it has at least 2 entries.
         if ((sequenceLen > 0) && (flashSequence.Count >= 2)) {
@@ -51,8 +51,8 @@ public class AlrotecLED : MonoBehaviour
                 float nextColourPerc = (float) 
                     (
                         (
-                            (double) (curTime / flashTime)
-                        ) - Math.Floor((double) (curTime / flashTime))
+                            (curTime / flashTime)
+                        ) - Math.Floor(curTime / flashTime)
                     );
                 if(!animateFlash){
                     nextColourPerc = 0f;
@@ -63,21 +63,21 @@ public class AlrotecLED : MonoBehaviour
                 if (sequenceIndex+1 < flashSequence.Count) nextColourIdx = flashSequence[sequenceIndex+1];
 
                 // Work out the new colour.
-                float rCol = ((float) colours[LEDState].r / 255.0f) * (1 - nextColourPerc)
-                    + ((float) colours[nextColourIdx].r / 255.0f) * nextColourPerc;
-                float gCol = ((float) colours[LEDState].g / 255.0f) * (1 - nextColourPerc)
-                    + ((float) colours[nextColourIdx].g / 255.0f) * nextColourPerc;
-                float bCol = ((float) colours[LEDState].b / 255.0f) * (1 - nextColourPerc)
-                    + ((float) colours[nextColourIdx].b / 255.0f) * nextColourPerc;
-                float aCol = ((float) colours[LEDState].a / 255.0f) * (1 - nextColourPerc)
-                    + ((float) colours[nextColourIdx].a / 255.0f) * nextColourPerc;
+                float rCol = (colours[LEDState].r / 255.0f) * (1 - nextColourPerc)
+                    + (colours[nextColourIdx].r / 255.0f) * nextColourPerc;
+                float gCol = (colours[LEDState].g / 255.0f) * (1 - nextColourPerc)
+                    + (colours[nextColourIdx].g / 255.0f) * nextColourPerc;
+                float bCol = (colours[LEDState].b / 255.0f) * (1 - nextColourPerc)
+                    + (colours[nextColourIdx].b / 255.0f) * nextColourPerc;
+                float aCol = (colours[LEDState].a / 255.0f) * (1 - nextColourPerc)
+                    + (colours[nextColourIdx].a / 255.0f) * nextColourPerc;
 
                 // Update the button colours.
                 Color newCol = new Color32(
                     (byte) (rCol * 255) , (byte) (gCol * 255) , (byte) (bCol * 255) , (byte) (aCol * 255)
                     );
 
-                ((UnityEngine.UI.Graphic) gameObject.GetComponent<UnityEngine.UI.Image>()).color = newCol;
+                gameObject.GetComponent<UnityEngine.UI.Image>().color = newCol;
 
             }
 
@@ -86,7 +86,7 @@ public class AlrotecLED : MonoBehaviour
 
 
     private void ApplyCurrentColour(){
-        ((UnityEngine.UI.Graphic) gameObject.GetComponent<UnityEngine.UI.Image>())
+        gameObject.GetComponent<UnityEngine.UI.Image>()
             .color = colours[LEDState];
     }
 

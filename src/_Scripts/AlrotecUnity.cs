@@ -76,13 +76,13 @@ public class AlrotecUnity : MonoBehaviour
         public AlrotecMsg(AlrotecMsgType _type, XmlNode _node, XmlNode _xmlSubProp = null)
         {
             type = _type;
-            name = ((XmlNode)_node.Attributes["object"]).Value;
-            value = ((XmlNode)_node.Attributes["value"]).Value;
+            name = _node.Attributes["object"].Value;
+            value = _node.Attributes["value"].Value;
             property = "";
             xmlSubProp = _xmlSubProp;
 
             // Get the variable type.
-            string varType = ((XmlNode)_xmlSubProp.Attributes["type"]).Value;
+            string varType = _xmlSubProp.Attributes["type"].Value;
 
             SharedVarType sharedType = SharedVarType.STRING;
 
@@ -103,7 +103,7 @@ public class AlrotecUnity : MonoBehaviour
                 // Write down a list of enum [name, value] pairs.
                 foreach (XmlNode node in enumItems)
                 {
-                    enumList.Add(new string[] { ((XmlNode)node.Attributes["Name"]).Value, ((XmlNode)node.Attributes["Value"]).Value });
+                    enumList.Add(new string[] { node.Attributes["Name"].Value, node.Attributes["Value"].Value });
                 }
 
                 sharedVarObj = new SharedVar(sharedType, value, enumList);
@@ -159,11 +159,11 @@ public class AlrotecUnity : MonoBehaviour
     {
         if (_node.Name == "property")
         {
-            string shareName = ((XmlNode)_node.Attributes["object"]).Value;
-            string varVal = ((XmlNode)_node.Attributes["value"]).Value;
+            string shareName = _node.Attributes["object"].Value;
+            string varVal = _node.Attributes["value"].Value;
 
             // Get the variable type.
-            string varType = ((XmlNode)_node.ChildNodes[0].Attributes["type"]).Value;
+            string varType = _node.ChildNodes[0].Attributes["type"].Value;
 
             SharedVarType type = SharedVarType.STRING;
 
@@ -187,7 +187,7 @@ public class AlrotecUnity : MonoBehaviour
                 // Write down a list of enum [name, value] pairs.
                 foreach (XmlNode node in enumItems)
                 {
-                    enumList.Add(new string[] { ((XmlNode)node.Attributes["Name"]).Value, ((XmlNode)node.Attributes["Value"]).Value });
+                    enumList.Add(new string[] { node.Attributes["Name"].Value, node.Attributes["Value"].Value });
                 }
 
                 // Create a new SharedVar object.
