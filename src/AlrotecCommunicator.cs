@@ -706,9 +706,7 @@ public class AlrotecCommunicator : MonoBehaviour {
             return;
         }
 
-        string xmlMessage = sendMsg;
-
-        byte[] txMsgBuf = Encoding.ASCII.GetBytes(xmlMessage);
+        byte[] txMsgBuf = Encoding.ASCII.GetBytes(sendMsg);
         try
         {
             m_NetStream.Write(txMsgBuf, 0, txMsgBuf.Length);

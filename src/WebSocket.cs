@@ -84,9 +84,7 @@ public class WebSocket : MonoBehaviour
 
     public void SendMessageToServer()
     {
-        string txMsg = input.text;
-        byte[] byteMessage = System.Text.Encoding.ASCII.GetBytes(txMsg);
-        this.SendWebMessage(txMsg);
+        this.SendWebMessage(input.text);
     }
     private async void SendWebMessage(string _msg)
     {

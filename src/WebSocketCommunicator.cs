@@ -144,8 +144,7 @@ public class WebSocketCommunicator : MonoBehaviour
         string txMsg = "";
         if (sendMsg.sharedVarObj != null && sendMsg.sharedVarObj.GetVarType() == SharedVarType.ENUM)
         {
-            string[][] items = sendMsg.sharedVarObj.GetItems().ToArray();
-            foreach (var item in items)
+            foreach (var item in sendMsg.sharedVarObj.GetItems())
             {
                 if (item[0] == sendMsg.value)
                 {
@@ -176,7 +175,6 @@ public class WebSocketCommunicator : MonoBehaviour
             default:
                 return;
         }
-        byte[] byteMessage = System.Text.Encoding.ASCII.GetBytes(txMsg);
         txMsgQueueWebsockets.Add(txMsg);
         SendWebMessage(txMsg);
     }

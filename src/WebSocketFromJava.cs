@@ -210,8 +210,6 @@ public class WebSocketFromJava : MonoBehaviour
 
         }
 
-        byte[] msg = Encoding.ASCII.GetBytes(txStr);
-
         if (CheckConnection())
         {
             Send(txStr);

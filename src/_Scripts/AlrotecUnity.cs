@@ -312,7 +312,7 @@ public class AlrotecUnity : MonoBehaviour
             GetComponent<WebSocketFromJava>().txMsgQueueWebsockets.Add(newMsg);
             return;
         }
-        base.gameObject.GetComponent<AlrotecCommunicator>().setMessage(newMsg);
+        gameObject.GetComponent<AlrotecCommunicator>().setMessage(newMsg);
     }
 
 
