@@ -1109,8 +1109,8 @@ public class AlrotecCommunicator : MonoBehaviour {
         if (_root.ChildNodes.Count > 0 && _root.ChildNodes[0].ChildNodes.Count > 0 && _root.ChildNodes[0].ChildNodes[0].ChildNodes.Count > 0) {
             foreach (XmlNode node in _root.ChildNodes[0].ChildNodes[0]) {
                 try {
-                    bool isShare = node.Attributes["Type"].Value == "Task";
-                    if (isShare) {
+                    bool isTask = node.Attributes["Type"].Value == "Task";
+                    if (isTask) {
                         string name = node.Attributes["Name"].Value;
                         string value = node.Attributes["Value"].Value;
                         string description = node.Attributes["Description"].Value;

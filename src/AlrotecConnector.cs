@@ -269,13 +269,13 @@ public class AlrotecConnector : MonoBehaviour //Component added to a widget when
 					string setattribname = _msg.value.Substring (mid + 1, setMid - mid - 1);
 					string setattribvalue = _msg.value.Substring (setMid + 1);
 
-					bool subString = ( objName.Contains ("*") || objName.Contains ("?")) ? true : false;
+					bool isPattern = ( objName.Contains ("*") || objName.Contains ("?")) ? true : false;
 
 					foreach (var item in Widget.allWidgets)
 					{
 						string theirName = item.GetAttrib (XmlAttrib.nameKey.key);
 						bool match = true;
-						if(subString)
+						if(isPattern)
 						{
 							for (int c = 0; c < objName.Length; ++c)
 							{

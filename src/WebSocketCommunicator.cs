@@ -61,11 +61,11 @@ public class WebSocketCommunicator : MonoBehaviour
                     {
                         for (int j = i+1; j < webTxMsg.Count; j++)
                         {
-                            AlrotecMsg msg2 = webTxMsg[j];
-                            if (msg2.name == msg.name && msg2.property == msg.property && msg2.type == msg.type)
+                            AlrotecMsg nextMsg = webTxMsg[j];
+                            if (nextMsg.name == msg.name && nextMsg.property == msg.property && nextMsg.type == msg.type)
                             {
                                 msg.type = AlrotecMsgType.NOTHING;
-                                msg = msg2;    
+                                msg = nextMsg;    
                             }
                         }
                         this.SendMessageToServer(msg);

@@ -299,31 +299,31 @@ public class WebSocketFromJava : MonoBehaviour
                 {
                     if (node.Name == "propertychanges")
                     {
-                        foreach (XmlNode itemsNode in node)
+                        foreach (XmlNode propertyNode in node)
                         {
-                            if (itemsNode.Name == "property")
+                            if (propertyNode.Name == "property")
                             {
-                                XmlNode itemsSubNode = null;
-                                foreach (XmlNode thingy in itemsNode)
+                                XmlNode subpropNode = null;
+                                foreach (XmlNode childPropertyNode in propertyNode)
                                 {
-                                    if (thingy.Name == "subprop")
+                                    if (childPropertyNode.Name == "subprop")
                                     {
-                                        itemsSubNode = thingy;
+                                        subpropNode = childPropertyNode;
                                     }
                                 }
 
-                                string hello = itemsNode.Attributes["object"].Value;
-                                string hi = itemsNode.Attributes["value"].Value;
+                                string objectName = propertyNode.Attributes["object"].Value;
+                                string objectValue = propertyNode.Attributes["value"].Value;
 
 
-                                AlrotecUnity.SetAlrotecObject(itemsNode);
+                                AlrotecUnity.SetAlrotecObject(propertyNode);
 
           
-                                text.text = itemsNode.OuterXml;
+                                text.text = propertyNode.OuterXml;
 
                                 if (isLive)
                                 {
-                                    AlrotecMsg msg = new AlrotecMsg(AlrotecMsgType.SET_OBJECT_VAL, itemsNode, itemsSubNode);
+                                    AlrotecMsg msg = new AlrotecMsg(AlrotecMsgType.SET_OBJECT_VAL, propertyNode, subpropNode);
                                     bool objectFoundInBuffer = false;
 
                                     lock (rxMsgQueueWebsockets)
@@ -392,9 +392,9 @@ public class WebSocketFromJava : MonoBehaviour
 
                                 bool foundMatch = false;
 
-                                foreach (string[] arr in AlrotecUnity.allSharedTasks)
+                                foreach (string[] task in AlrotecUnity.allSharedTasks)
                                 {
-                                    if (arr[0] == name)
+                                    if (task[0] == name)
                                     {
                                         foundMatch = true;
                                         break;
