@@ -61,11 +61,11 @@ public class WebSocketCommunicator : MonoBehaviour
                     {
                         for (int j = i+1; j < webTxMsg.Count; j++)
                         {
-                            AlrotecMsg msg2 = webTxMsg[j];
-                            if (msg2.name == msg.name && msg2.property == msg.property && msg2.type == msg.type)
+                            AlrotecMsg nextMsg = webTxMsg[j];
+                            if (nextMsg.name == msg.name && nextMsg.property == msg.property && nextMsg.type == msg.type)
                             {
                                 msg.type = AlrotecMsgType.NOTHING;
-                                msg = msg2;    
+                                msg = nextMsg;    
                             }
                         }
                         this.SendMessageToServer(msg);
@@ -144,8 +144,7 @@ public class WebSocketCommunicator : MonoBehaviour
         string txMsg = "";
         if (sendMsg.sharedVarObj != null && sendMsg.sharedVarObj.GetVarType() == SharedVarType.ENUM)
         {
-            string[][] items = sendMsg.sharedVarObj.GetItems().ToArray();
-            foreach (var item in items)
+            foreach (var item in sendMsg.sharedVarObj.GetItems())
             {
                 if (item[0] == sendMsg.value)
                 {
@@ -176,7 +175,6 @@ public class WebSocketCommunicator : MonoBehaviour
             default:
                 return;
         }
-        byte[] byteMessage = System.Text.Encoding.ASCII.GetBytes(txMsg);
         txMsgQueueWebsockets.Add(txMsg);
         SendWebMessage(txMsg);
     }
